@@ -1,0 +1,107 @@
+using System;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public class TTGuiColorChooserSpeedDependent : TTGuiColorChooser
+{
+    public AnimationCurve itsCurvePuk;
+    public AnimationCurve itsCurveColor;
+    public AnimationCurve itsCurveAlpha;
+    private float itsPositionXLast;
+    private float itsPositionYLast;
+    public AnimationCurve itsBrushSizeCurve;
+    public float itsBrushSizeSensitivity = 1f;
+
+    public override void OnPointerDown(PointerEventData theData)
+    {
+        if ((UnityEngine.Object)itsLockControl) return;
+        base.OnPointerDown(theData);
+
+        TTPointer p = itsDownPointers[theData.pointerId];
+        itsPositionXLast = p.itsPositionCurrent.x;
+        itsPositionYLast = p.itsPositionCurrent.y;
+    }
+
+    public override void Reset(int theIndex, Vector2 thePosition)
+    {
+        base.Reset(theIndex, thePosition);
+        itsPositionXLast = thePosition.x;
+        itsPositionYLast = thePosition.y;
+    }
+
+
+    protected override Vector2 CalculateNormalizedValueDrag(int theIndex, Vector2 thePosition, eColorMode theMode, bool theClampX = true, bool theClampY = true)
+    {
+        float width = itsWidthScreen;
+        float height = itsHeightScreen;
+        if (!TTGlobals.GetSetting(TTSetting.UseFullDeviceResolution, 0))
+        {
+            width /= 2;
+            height /= 2;
+        }
+
+        float sensitivityX = itsSensitivityPukX;
+        float sensitivityY = itsSensitivityPukY;
+        AnimationCurve curveToUse = itsCurvePuk;
+        if (theMode == eColorMode.eChangeAlpha)
+        {
+            sensitivityY = itsSensitivityAlpha;
+            curveToUse = itsCurveAlpha;
+        }
+        else if (theMode == eColorMode.eChangeColor)
+        {
+            sensitivityX = itsSensitivityColor;
+            curveToUse = itsCurveColor;
+        }
+
+
+        float ppX = (thePosition.x - itsPositionXLast) / width;
+        float puk = curveToUse.Evaluate(Mathf.Abs(ppX));
+        puk *= sensitivityX;
+
+        float directionX = 1f;
+        if (ppX < 0) directionX = -1f;
+        puk *= directionX;
+        itsPositionXLast = thePosition.x;
+        itsCurrentPositionX[theIndex] += puk;
+
+        if (theClampX) itsCurrentPositionX[theIndex] = Mathf.Clamp(itsCurrentPositionX[theIndex], 0f, 1f);
+        else
+        {
+            if (itsCurrentPositionX[theIndex] < 0f) itsCurrentPositionX[theIndex] += 1f;
+            else if (itsCurrentPositionX[theIndex] > 1f) itsCurrentPositionX[theIndex] -= 1f;
+        }
+
+
+        float ppY = (thePosition.y - itsPositionYLast) / height;
+        float puk2 = curveToUse.Evaluate(Mathf.Abs(ppY));
+        puk2 *= sensitivityY;
+
+        directionX = 1f;
+        if (ppY < 0) directionX = -1f;
+        puk2 *= directionX;
+        itsPositionYLast = thePosition.y;
+        itsCurrentPositionY[theIndex] += puk2;
+
+        if (theClampY) itsCurrentPositionY[theIndex] = Mathf.Clamp(itsCurrentPositionY[theIndex], 0f, 1f);
+        else
+        {
+            itsCurrentPositionY[theIndex] = itsCurrentPositionY[theIndex] % 1;
+            if (itsCurrentPositionY[theIndex] < 0) itsCurrentPositionY[theIndex] = 1 + itsCurrentPositionY[theIndex];
+
+        }
+
+        return new Vector2(itsCurrentPositionX[theIndex], itsCurrentPositionY[theIndex]);
+    }
+
+    public override void ChangeBrushSize(float theDifference, bool theFireEvent)
+    {
+        float p = theDifference * itsBrushSizeSensitivity;
+        float dChanged = itsBrushSizeCurve.Evaluate(Mathf.Abs(p));
+        float dir = 1;
+        if (p < 0) dir = -1;
+        dChanged *= dir;
+        base.ChangeBrushSize(dChanged, theFireEvent);
+    }
+}

@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class TTSceneGraphCloneManager : DORRATECObject
+{
+    private Transform itsNirvana;
+
+    private TTUniverse itsUniverse;
+
+    private void Start()
+    {
+        itsNirvana = new GameObject("nirvana").transform;
+        itsNirvana.transform.parent = transform;
+        itsNirvana.localPosition = Vector3.zero;
+        itsNirvana.localRotation = Quaternion.identity;
+        itsNirvana.localScale = Vector3.one;
+        itsUniverse = DORRATECAccessor.GetObject<TTUniverse>();
+    }
+
+    public void CreateCloneRig(TTSceneGraphLayer theLayer)
+    {
+        if ((bool)theLayer.GetCloneRig())
+        {
+            return;
+        }
+
+        GameObject gameObject = new GameObject("clones_" + theLayer.GetName());
+        gameObject.transform.parent = transform;
+        gameObject.transform.localPosition = Vector3.zero;
+        gameObject.transform.localRotation = Quaternion.identity;
+        gameObject.transform.localScale = Vector3.one;
+        TTSceneGraphCloneRig tTSceneGraphCloneRig = gameObject.AddComponent<TTSceneGraphCloneRig>();
+        tTSceneGraphCloneRig.Init(itsUniverse);
+        theLayer.SetCloneRig(tTSceneGraphCloneRig);
+        tTSceneGraphCloneRig.SetPosition(theLayer.GetTransform().position, theLayer.GetBoundsCenter());
+        tTSceneGraphCloneRig.SetRotationAndScale(theLayer.GetTransform().rotation, theLayer.GetTransform().lossyScale);
+    }
+
+    public void CreateCloneRigBaked(TTSceneGraphLayer theLayer)
+    {
+        if ((bool)theLayer.GetCloneRigBaked())
+        {
+            return;
+        }
+
+        GameObject gameObject = new GameObject("clones_baked_" + theLayer.GetName());
+        gameObject.transform.parent = transform;
+        gameObject.transform.localPosition = Vector3.zero;
+        gameObject.transform.localRotation = Quaternion.identity;
+        gameObject.transform.localScale = Vector3.one;
+        TTSceneGraphCloneRig component = gameObject.AddComponent<TTSceneGraphCloneRig>();
+        component.Init(itsUniverse);
+        theLayer.SetCloneRigBaked(component);
+    }
+
+    public static void AdaptRigTransformToLayerTransform(TTSceneGraphLayer theLayer)
+    {
+        TTSceneGraphAnimations nodeAnimations = theLayer.GetNodeAnimations();
+        Transform transform = nodeAnimations.GetTransform();
+        Vector3 boundsCenter = nodeAnimations.GetBoundsCenter();
+        TTSceneGraphCloneRig tTSceneGraphCloneRig = theLayer.GetCloneRigBaked();
+        if (tTSceneGraphCloneRig == null)
+        {
+            tTSceneGraphCloneRig = theLayer.GetCloneRig();
+        }
+
+        tTSceneGraphCloneRig.SetPosition(transform.position, boundsCenter);
+        tTSceneGraphCloneRig.SetRotationAndScale(transform.rotation, transform.lossyScale);
+    }
+
+    private void CreateClonesForRig(TTSceneGraphCloneRig theRig, Transform theTransform, bool theKeepScale)
+    {
+        MeshRenderer component = theTransform.GetChild(0).GetComponent<MeshRenderer>();
+        Material sharedMaterial = component.sharedMaterial;
+        MeshRenderer component2 = theTransform.GetChild(1).GetComponent<MeshRenderer>();
+        Material sharedMaterial2 = component2.sharedMaterial;
+        MeshFilter component3 = theTransform.GetChild(0).GetComponent<MeshFilter>();
+        Mesh sharedMesh = component3.sharedMesh;
+        for (int i = 0; i < 3; i++)
+        {
+            Transform transform = new GameObject("mesh").transform;
+            transform.gameObject.layer = TTSceneGraphLayerManager.itsRenderLayerClonesPaint;
+            TTSceneGraphNodeComponent tTSceneGraphNodeComponent = transform.gameObject.AddComponent<TTSceneGraphNodeComponent>();
+            tTSceneGraphNodeComponent.SetID(theTransform.GetComponent<TTSceneGraphNodeComponent>().GetID());
+            MeshRenderer meshRenderer = transform.gameObject.AddComponent<MeshRenderer>();
+            meshRenderer.sharedMaterial = sharedMaterial;
+            MeshFilter meshFilter = transform.gameObject.AddComponent<MeshFilter>();
+            meshFilter.sharedMesh = sharedMesh;
+            Transform transform2 = new GameObject("mesh_desaturated").transform;
+            transform2.SetParent(transform);
+            transform2.gameObject.layer = TTSceneGraphLayerManager.itsRenderLayerClonesAnimation;
+            transform2.localPosition = Vector3.zero;
+            transform2.localRotation = Quaternion.identity;
+            transform2.localScale = theTransform.localScale;
+            MeshRenderer meshRenderer2 = transform2.gameObject.AddComponent<MeshRenderer>();
+            meshRenderer2.sharedMaterial = sharedMaterial2;
+            MeshFilter meshFilter2 = transform2.gameObject.AddComponent<MeshFilter>();
+            meshFilter2.sharedMesh = sharedMesh;
+            theRig.AddClone(i, transform, theKeepScale);
+        }
+    }
+
+    private void CreateRasterGraphicsClonesForRig(TTSceneGraphCloneRig theRig, Transform theRasterGraphicsColorsReal, Transform theRasterGraphicsColorsGrayscale, Vector2 theOffset)
+    {
+        MeshRenderer rendererReal = theRasterGraphicsColorsReal.GetComponent<MeshRenderer>();
+        Material materialReal = rendererReal.sharedMaterial;
+        MeshRenderer rendererGrayscale = theRasterGraphicsColorsGrayscale.GetComponent<MeshRenderer>();
+        Material materialGrayscale = rendererGrayscale.sharedMaterial;
+        for (int i = 0; i < 3; i++)
+        {
+            Transform cloneReal = UnityEngine.Object.Instantiate(theRasterGraphicsColorsReal);
+            Transform cloneGrayscale = UnityEngine.Object.Instantiate(theRasterGraphicsColorsGrayscale);
+            MeshRenderer cloneRendererReal = cloneReal.GetComponent<MeshRenderer>();
+            cloneRendererReal.sharedMaterial = materialReal;
+            MeshRenderer cloneRendererGrayscale = cloneGrayscale.GetComponent<MeshRenderer>();
+            cloneRendererGrayscale.sharedMaterial = materialGrayscale;
+            theRig.AddRasterGraphicsColorsReal(i, cloneReal);
+            theRig.AddRasterGraphicsColorsGrayscale(i, cloneGrayscale);
+        }
+
+        theRig.SetRasterGraphicsOffset(theOffset);
+    }
+
+    public void MoveRigToNirvana(TTSceneGraphLayer theLayer, bool theMoveToNirvana)
+    {
+        TTSceneGraphCloneRig cloneRig = theLayer.GetCloneRig();
+        if (theMoveToNirvana)
+        {
+            cloneRig.gameObject.SetActive(value: false);
+            cloneRig.gameObject.transform.parent = itsNirvana;
+            CreateCloneRigBaked(theLayer);
+            TTSceneGraphCloneRig cloneRigBaked = theLayer.GetCloneRigBaked();
+            foreach (TTSceneGraphImage image in theLayer.GetImages())
+            {
+                CreateClonesForRig(cloneRigBaked, image.GetTransform(), theKeepScale: true);
+            }
+
+            Dictionary<Guid, TTSceneGraphMesh> meshes = theLayer.GetMeshes();
+            foreach (TTSceneGraphMesh mesh in meshes.Values)
+            {
+                CreateClonesForRig(cloneRigBaked, mesh.GetTransform(), theKeepScale: false);
+            }
+
+            theLayer.CheckIfUseRasterGraphics();
+        }
+        else
+        {
+            TTSceneGraphCloneRig cloneRigBaked = theLayer.GetCloneRigBaked();
+            UnityEngine.Object.Destroy(cloneRigBaked.gameObject);
+            theLayer.SetCloneRigBaked(null);
+            cloneRig.gameObject.transform.parent = transform;
+            cloneRig.gameObject.SetActive(value: true);
+        }
+
+        AdaptRigTransformToLayerTransform(theLayer);
+    }
+
+    private void UpdateCloneRigBaked()
+    {
+    }
+}

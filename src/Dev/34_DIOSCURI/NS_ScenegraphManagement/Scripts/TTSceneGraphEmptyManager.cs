@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class TTSceneGraphEmptyManager : DORRATECObject
+{
+    private TTSceneGraph itsSceneGraph;
+
+    private TTDataStoreNodeDepthManager itsDepthManager;
+
+    private TTUniverse itsUniverse;
+
+    private TTDataStore itsDataStore;
+
+    private void Start()
+    {
+        itsSceneGraph = DORRATECAccessor.GetObject<TTSceneGraph>();
+        itsDepthManager = DORRATECAccessor.GetObject<TTDataStoreNodeDepthManager>();
+        itsUniverse = DORRATECAccessor.GetObject<TTUniverse>();
+        itsDataStore = DORRATECAccessor.GetObject<TTDataStore>();
+        itsDataStore.EventGroupDestroy += HandleEventGroupDestroy;
+        itsDataStore.EventGroupUngroup += HandleEventGroupUngroup;
+    }
+
+    private void OnDrawGizmos()
+    {
+        if (Application.isPlaying && (bool)itsSceneGraph)
+        {
+            Dictionary<Guid, TTSceneGraphEmpty>.ValueCollection sceneGraphEmpties = itsSceneGraph.GetSceneGraphEmpties().Values;
+            foreach (TTSceneGraphEmpty empty in sceneGraphEmpties)
+            {
+                empty.DrawGizmos();
+            }
+        }
+    }
+
+    public void CreateEmpty(Guid theNodeID, Guid theRecordingNodeID, Guid theAnimationsNodeID, bool theIsFavourite, Vector3 thePosition, float theScale, Quaternion theRotation, float theDepth, float theAlpha, float theAnimationSpeed, Guid[] theChildNodes, bool theIsLoadCommand)
+    {
+        Vector3 thePosition2 = Vector3.zero;
+        float theDepth2 = 0f;
+        CalculateEmptyPositionBasedOnChildren(theChildNodes, out thePosition2, out theDepth2);
+        List<TTSceneGraphNode> sceneGraphNodes = itsSceneGraph.GetSceneGraphNodes(theChildNodes);
+        TTSceneGraphEmpty tTSceneGraphEmpty = new TTSceneGraphEmpty(theNodeID, theIsFavourite, $"empty", itsSceneGraph, itsUniverse);
+        itsSceneGraph.AddSceneGraphEmpty(tTSceneGraphEmpty, sceneGraphNodes);
+        if (!theIsLoadCommand)
+        {
+            tTSceneGraphEmpty.SetPositionLocal(thePosition2, true);
+            tTSceneGraphEmpty.SetDepth(theDepth2, false);
+        }
+
+        TTSceneGraphRecording tTSceneGraphRecording = new TTSceneGraphRecording(theRecordingNodeID, $"recordingnode", itsSceneGraph, itsUniverse);
+        tTSceneGraphEmpty.SetNodeRecording(tTSceneGraphRecording);
+        itsSceneGraph.AddSceneGraphRecording(tTSceneGraphRecording);
+        tTSceneGraphRecording.SetParent(tTSceneGraphEmpty);
+        tTSceneGraphRecording.SetTransformToIdentity();
+        TTSceneGraphAnimations tTSceneGraphAnimations = new TTSceneGraphAnimations(theAnimationsNodeID, theNodeID, $"animationsnode", itsSceneGraph, itsUniverse);
+        tTSceneGraphEmpty.SetNodeAnimations(tTSceneGraphAnimations);
+        itsSceneGraph.AddSceneGraphAnimationsNode(tTSceneGraphAnimations, tTSceneGraphRecording);
+        tTSceneGraphAnimations.SetTransformToIdentity();
+        tTSceneGraphAnimations.SetChildNodes(sceneGraphNodes);
+        tTSceneGraphEmpty.CalculateBounds();
+        if (theIsLoadCommand)
+        {
+            tTSceneGraphEmpty.SetPositionLocal(thePosition, true);
+            tTSceneGraphEmpty.SetScaleLocal(theScale);
+            tTSceneGraphEmpty.SetRotationLocal(theRotation);
+            tTSceneGraphEmpty.SetDepth(theDepth, false);
+            tTSceneGraphEmpty.SetAlphaLocal(theAlpha);
+            tTSceneGraphEmpty.SetAnimationSpeedLocal(theAnimationSpeed);
+        }
+    }
+
+    private void CalculateEmptyPositionBasedOnChildren(Guid[] theChildNodes, out Vector3 thePosition, out float theDepth)
+    {
+        List<TTSceneGraphNode> sceneGraphNodes = itsSceneGraph.GetSceneGraphNodes(theChildNodes);
+        theDepth = 0f;
+        if (sceneGraphNodes.Count != 0)
+        {
+            theDepth = itsDepthManager.GetAverageDepthOfNodes(sceneGraphNodes);
+        }
+
+        Vector3 center = Vector3.zero;
+        foreach (TTSceneGraphNode node in sceneGraphNodes)
+        {
+            center += node.GetBoundsCenter();
+        }
+
+        center /= sceneGraphNodes.Count;
+        thePosition = center;
+    }
+
+    private void HandleEventGroupDestroy(Guid theGroupID)
+    {
+        itsSceneGraph.DeleteSceneGraphNode(theGroupID);
+    }
+
+    private void HandleEventGroupUngroup(Guid theGroupID)
+    {
+        TTSceneGraphEmpty sceneGraphEmpty = itsSceneGraph.GetSceneGraphEmpty(theGroupID);
+        TTSceneGraphAnimations nodeAnimations = sceneGraphEmpty.GetNodeAnimations();
+        TTSceneGraphNode parent = sceneGraphEmpty.GetParent();
+        List<TTSceneGraphNode> childNodes = new List<TTSceneGraphNode>(nodeAnimations.GetChildNodes());
+        for (int i = 0; i < childNodes.Count; i++)
+        {
+            TTSceneGraphNode childNode = childNodes[i];
+            if (parent == null)
+            {
+                childNode.SetIsRootNode(sceneGraphEmpty.GetTransform().parent, nodeAnimations);
+                itsSceneGraph.SetNodeSelected(childNode, true);
+            }
+            else
+            {
+                childNode.SetParent(parent);
+            }
+        }
+
+        itsSceneGraph.DeleteSceneGraphNode(theGroupID);
+    }
+}

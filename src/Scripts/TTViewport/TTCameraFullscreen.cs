@@ -1,0 +1,6 @@
+using UnityEngine;
+using DORRATECCore;
+
+public class TTCameraFullscreen : TTCamera
+{
+}
