@@ -70,7 +70,7 @@ public class TTGuiMenuQuality: TTGuiControl
             if (tUseFullDeviceResolution == false &&
                 tAntialisingTablet == false &&
                 tDisplayResolution == eExternalDisplayResolution.e800 &&
-                tDisplayAA == eAntialiasing.e0 &&
+                tDisplayAA == eAntialiasing.eNone &&
                 tScreenshotResolution == eScreenshotResolution.e1024 &&
                 tRecordingAntialiasing == false &&
                 tRecordingResolution == eRecordingSize.e800

@@ -48,7 +48,7 @@ public class TTGuiPanelMeta : TTGuiControl
     private void HandleButtonBackgroundTap(object theObject, UnityEngine.EventSystems.PointerEventData theData)
     {
         itsMenuManager.CloseAll();
-        itsMenuManager.OpenMenuBackground();
+        itsMenuManager.OpenMenuBackground(true);
     }
 
     private void HandleEventButtonStartRecording(object theObject, UnityEngine.EventSystems.PointerEventData theData)
@@ -176,12 +176,12 @@ public class TTGuiPanelMeta : TTGuiControl
 
     private void HandleButtonMainMenuTap(object theObject, UnityEngine.EventSystems.PointerEventData theData)
     {
-        itsMenuManager.OpenMenuMain();
+        itsMenuManager.OpenMenuMain(true);
     }
 
     private void HandleButtonNetworkTap(object theObject, UnityEngine.EventSystems.PointerEventData theData)
     {
-        itsMenuManager.OpenMenuNetwork();
+        itsMenuManager.OpenMenuNetwork(true);
     }
 
     void Update()

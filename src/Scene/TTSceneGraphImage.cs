@@ -80,7 +80,7 @@ public class TTSceneGraphImage : TTSceneGraphNode
         itsMeshRendererRealColors = itsTransformRealColors.gameObject.AddComponent<MeshRenderer>();
         itsMeshRendererRealColors.material = itsMaterialPaintMode;
 
-        itsTransformDesaturated = Instantiate(itsTransformRealColors);
+        itsTransformDesaturated = UnityEngine.Object.Instantiate(itsTransformRealColors);
         itsTransformDesaturated.SetParent(GetTransform());
         itsTransformDesaturated.localPosition = Vector3.zero;
         itsTransformDesaturated.localRotation = Quaternion.identity;
@@ -276,12 +276,12 @@ public class TTSceneGraphImage : TTSceneGraphNode
 
     protected override void DestroyStuff()
     {
-        Destroy(itsMaterialPaintMode);
-        Destroy(itsTexture);
-        Destroy(itsMeshRendererRealColors.material);
-        Destroy(itsMeshFilterDesaturatedColors);
-        Destroy(itsMeshFilterRealColors);
-        Destroy(itsMesh);
+        UnityEngine.Object.Destroy(itsMaterialPaintMode);
+        UnityEngine.Object.Destroy(itsTexture);
+        UnityEngine.Object.Destroy(itsMeshRendererRealColors.material);
+        UnityEngine.Object.Destroy(itsMeshFilterDesaturatedColors);
+        UnityEngine.Object.Destroy(itsMeshFilterRealColors);
+        UnityEngine.Object.Destroy(itsMesh);
         base.DestroyStuff();
     }
 

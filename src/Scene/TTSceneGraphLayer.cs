@@ -432,7 +432,7 @@ public class TTSceneGraphLayer : TTSceneGraphNode, TTIFlipable
     {
         foreach (Material theMaterial in itsListOfCreatedMaterials)
         {
-            Destroy(theMaterial);
+            UnityEngine.Object.Destroy(theMaterial);
         }
         itsListOfCreatedMaterials.Clear();
 
@@ -612,7 +612,7 @@ public class TTSceneGraphLayer : TTSceneGraphNode, TTIFlipable
         for (int i = 0; i < 3; i++)
         {
             Transform theCurrentTransform = theImage.GetTransform();
-            Transform theNewTransform = Instantiate<Transform>(theCurrentTransform);
+            Transform theNewTransform = UnityEngine.Object.Instantiate<Transform>(theCurrentTransform);
             if (itsCloneRig != null)
             {
                 itsCloneRig.AddClone(i, theNewTransform, true);

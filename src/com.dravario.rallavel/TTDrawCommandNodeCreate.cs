@@ -11,6 +11,7 @@ public class TTDrawCommandNodeCreate : TTDrawCommandBase
 	protected float itsPositionY;
 	protected float itsPositionZ;
 	public float itsScale;
+	public Quaternion itsRotation;
 	public float itsDepth;
 	public float itsAlpha;
 	public float itsAnimationSpeed;

@@ -92,6 +92,7 @@ public class TTNetwork : DORRATECObject
 		eHost,
 		eClient,
 		eNone,
+		eServer = eHost, eOffline,
 	}
 
 	private TTNetworkManager	itsNetworkManager;

@@ -141,7 +141,7 @@ public class TTSceneGraphAnimationManager : DORRATECObject
 			itsLastSyncTime = Time.time;
 			
 			//only clients (=unity plugin) sends the sync messages, not the received clients (=ipads)
-			if (itsNetwork.GetNetworkType() == eNetworkType.eClient && itsNetwork.GetIsClientConnected())
+			if (itsNetwork.GetNetworkType() == TTNetwork.eNetworkType.eClient && itsNetwork.GetIsClientConnected())
 			{
 				Dictionary<Guid, TTSceneGraphAnimation> aSceneGraphAnimationsDict = itsSceneGraph.GetSceneGraphAnimations();
 				itsNetworkClient.SendAnimationsTimeSync(aSceneGraphAnimationsDict);	

@@ -241,7 +241,7 @@ public class TTGuiFavouriteList : TTGuiControl
 
 
 	private void HandleEventRecordingAnimationStatusChanged() {
-		if(itsData.GetRecordingAnimationStatus()== TTData.RECORDING_ANIMATION_STATUS.STOPPED) {
+		if(itsData.GetRecordingAnimationStatus()== TTData.eRecordingAnimationStatus.eNone) {
 
 			for(int i = 0; i < itsSlots.Count; i ++) {
 				itsSlots[i].GetComponentInChildren<TTGuiBlink>(true).gameObject.SetActive(false);

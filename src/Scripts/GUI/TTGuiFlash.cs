@@ -13,7 +13,7 @@ public class TTGuiFlash : DORRATECObject
 
 	private Image itsImage;
 
-	public static void GenerateFlas(EndMethod theEndMethod)
+	public static void GenerateFlas(EndMethod theEndMethod = null)
 	{
 		TTGuiFlash aTTGuiFlash = DORRATECAccessor.GetObject<TTGuiFlash>();
 		aTTGuiFlash.Flash(theEndMethod);

@@ -11,6 +11,7 @@ public class TTSceneGraphAnimations : TTSceneGraphNode
 	//============================================================================================================
 	private List<TTSceneGraphAnimation> itsAnimations;
 	private Vector2                     itsPositionOffset;
+	private Quaternion                  itsRotationOffset;
 	private float                       itsScaleOffset;
 	private float                       itsAlphaOffset;
 

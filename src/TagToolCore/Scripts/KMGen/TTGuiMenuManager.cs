@@ -429,7 +429,7 @@ public class TTGuiMenuManager : DORRATECObject
 		return itsPanelMenuPanels.activeInHierarchy;
 	}
 
-	public void OpenMenuYesNo(bool theOpen, String theText, Action theEventYes, Action theEventNo)
+	public void OpenMenuYesNo(bool theOpen, String theText, Action theEventYes, Action theEventNo = null)
 	{
 		if (theOpen)
 		{

@@ -64,7 +64,7 @@ public class TTInputKeyboard : DORRATECObject
             }
             else if (Input.GetKeyUp(KeyCode.T))
             {
-                itsData.SetZoomEnd();
+                itsData.SetZoomEnd(null);
             }
             else if (Input.GetKeyDown(KeyCode.S))
             {

@@ -178,7 +178,7 @@ public class TTSceneGraphNodeManager : DORRATECObject
 	{
 		//add to datastore
 		List<TTDrawCommandBase> theDrawCommands = itsDataStore.GetNodeDrawCommands (theNodeID);
-		List<TTFileChunk> theChunks = itsDataStore.GetLayerDrawCommandsDependencies (theDrawCommands);
+		itsDataStore.GetLayerDrawCommandsDependencies (theDrawCommands);
 		Dictionary<Guid, Guid> theNewIDsResult = null;
 		itsDataStore.LoadCommandsDuplicate (theNodeID, theDrawCommands, out theNewIDsResult, theNewIDs);
 		return theNewIDsResult;

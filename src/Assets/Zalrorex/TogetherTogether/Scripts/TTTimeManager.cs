@@ -25,7 +25,7 @@ public class TTTimeManager : DORRATECObject
 		if (Time.time > itsLastSyncTime + itsSyncInterval) 
 		{
 			itsLastSyncTime = Time.time;
-			if (itsNetwork.GetNetworkType () == TTNetworkType.Server) 
+			if (itsNetwork.GetNetworkType () == TTNetwork.eNetworkType.eServer) 
 			{
 				itsNetworkClient.SendTimeSync (itsTime);
 			}

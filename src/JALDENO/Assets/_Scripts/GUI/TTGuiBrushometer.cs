@@ -72,7 +72,7 @@ public class TTGuiBrushometer : TTGuiButtonLongEvent
 
     void HandleEventBrushColorChanged ()
     {
-        Color theColorHSLA = itsData.GetBrushColorHSLA();
+        Color theColorHSLA = itsData.GetBrushColorHSLA(true);
 
         SetColorBrushHSLA(theColorHSLA);
         SetAlpha(theColorHSLA.a);

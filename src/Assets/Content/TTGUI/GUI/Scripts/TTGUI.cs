@@ -733,7 +733,7 @@ public class TTGUI : TTGuiControl {
 	// -----------------------------------------------------------------
 	protected override void HandleEventSettingsChange(System.Object arg1, TTSetting arg2) {
 		
-		if (arg2 == TTSetting.IsLeftHanded) {
+		if (arg2 == TTSetting.LeftHanded) {
 			
 			FlipHorizontal(TTGlobals.GetSettingLeftHanded());
 			
@@ -764,7 +764,7 @@ public class TTGUI : TTGuiControl {
 
 		} else if (arg2 == TTSetting.AntialiasingTablet) {
 
-			if (TTGlobals.GetSettingDeviceAntialiasing() == eRenderQuality.ePerformance) {
+			if (TTGlobals.GetSettingDeviceAntialiasing() == eAntialiasing.eNone) {
 
 				QualitySettings.antiAliasing = 1;
 

@@ -235,7 +235,7 @@ public class TTGuiWorkspaceDraw : TTGuiGestureHandler
 		 if (!itsPointerToFilterMapping.ContainsKey(thePointerID))
 		 {
 			itsPointerToFilterMapping.Add(thePointerID, new DoubleExponentialFilterVector2(1.0f));
-			itsPointerToFilterMapping[thePointerID].alpha = TTGlobals.GetSettingLineFilter();
+			itsPointerToFilterMapping[thePointerID].set_alpha(TTGlobals.GetSettingLineFilter());
 		}
 		
 

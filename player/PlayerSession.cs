@@ -1,0 +1,416 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+/// <summary>
+/// Does Unity's part for the app: holds the scene, runs frames and carries out the commands typed on standard input.
+/// Tests drive the same class.
+/// </summary>
+public class PlayerSession
+{
+	#region members
+	private SceneBuilder itsBuilder;
+	private readonly Dictionary<int, GameObject> itsPressed = new Dictionary<int, GameObject>();
+	private readonly Dictionary<int, Vector2> itsPointerPositions = new Dictionary<int, Vector2>();
+	private readonly HashSet<KeyCode> itsHeldKeys = new HashSet<KeyCode>();
+	private const int itsMousePointer = 0;
+	#endregion
+
+	public const string itsHelp =
+		"commands: tap NAME | press NAME [ID] | release NAME [ID] | drag NAME X1 Y1 X2 Y2 [STEPS] | down NAME ID X Y | move ID X Y | up ID X Y |\n" +
+		"          key KEYCODE | keydown KEYCODE | keyup KEYCODE | type TEXT | wait SECONDS | frames N | show [NAME] | quit";
+
+	public SceneBuilder GetBuilder()
+	{
+		return itsBuilder;
+	}
+
+	/// <summary>Builds the scene and runs the first frame.</summary>
+	public void Start()
+	{
+		Engine.Reset();
+		DORRATECAccessor.Clear();
+		itsBuilder = new SceneBuilder();
+		itsBuilder.Build();
+		RunFrames(1);
+	}
+
+	public void RunFrames(int theCount)
+	{
+		for (int i = 0; i < theCount && !Engine.IsQuitRequested; i++)
+		{
+			Engine.RunFrame();
+		}
+	}
+
+	public bool IsQuitRequested()
+	{
+		return Engine.IsQuitRequested;
+	}
+
+	#region commands
+	/// <summary>Carries out one command line and returns what it prints.</summary>
+	public string Execute(string theLine)
+	{
+		string[] aParts = theLine.Trim().Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+		if (aParts.Length == 0)
+		{
+			return "";
+		}
+		string aCommand = aParts[0].ToLowerInvariant();
+		try
+		{
+			switch (aCommand)
+			{
+				case "tap":
+				{
+					GameObject aTarget = FindObject(aParts[1]);
+					Vector2 aPosition = PointerInput.ScreenCenterOf(aTarget);
+					PointerDown(aTarget, itsMousePointer, aPosition);
+					RunFrames(2);
+					PointerUp(itsMousePointer, aPosition);
+					RunFrames(2);
+					return "tapped " + aTarget.name;
+				}
+				case "press":
+				{
+					GameObject aTarget = FindObject(aParts[1]);
+					int aId = aParts.Length > 2 ? int.Parse(aParts[2]) : itsMousePointer;
+					PointerDown(aTarget, aId, PointerInput.ScreenCenterOf(aTarget));
+					RunFrames(1);
+					return "pressed " + aTarget.name;
+				}
+				case "release":
+				{
+					int aId = aParts.Length > 2 ? int.Parse(aParts[2]) : itsMousePointer;
+					Vector2 aPosition = itsPointerPositions.TryGetValue(aId, out Vector2 aLast) ? aLast : Vector2.zero;
+					PointerUp(aId, aPosition);
+					RunFrames(1);
+					return "released " + aParts[1];
+				}
+				case "drag":
+				{
+					GameObject aTarget = FindObject(aParts[1]);
+					Vector2 aFrom = new Vector2(ParseFloat(aParts[2]), ParseFloat(aParts[3]));
+					Vector2 aTo = new Vector2(ParseFloat(aParts[4]), ParseFloat(aParts[5]));
+					int aSteps = aParts.Length > 6 ? int.Parse(aParts[6]) : 10;
+					PointerDown(aTarget, itsMousePointer, aFrom);
+					RunFrames(1);
+					for (int i = 1; i <= aSteps; i++)
+					{
+						PointerMove(itsMousePointer, Vector2.Lerp(aFrom, aTo, i / (float)aSteps));
+						RunFrames(1);
+					}
+					PointerUp(itsMousePointer, aTo);
+					RunFrames(1);
+					return "dragged " + aTarget.name;
+				}
+				case "down":
+				{
+					GameObject aTarget = FindObject(aParts[1]);
+					PointerDown(aTarget, int.Parse(aParts[2]), new Vector2(ParseFloat(aParts[3]), ParseFloat(aParts[4])));
+					RunFrames(1);
+					return "down " + aTarget.name;
+				}
+				case "move":
+					PointerMove(int.Parse(aParts[1]), new Vector2(ParseFloat(aParts[2]), ParseFloat(aParts[3])));
+					RunFrames(1);
+					return "moved " + aParts[1];
+				case "up":
+					PointerUp(int.Parse(aParts[1]), new Vector2(ParseFloat(aParts[2]), ParseFloat(aParts[3])));
+					RunFrames(1);
+					return "up " + aParts[1];
+				case "key":
+				{
+					KeyCode aKey = ParseKey(aParts[1]);
+					Input.SetKey(aKey, true);
+					RunFrames(1);
+					Input.SetKey(aKey, false);
+					RunFrames(1);
+					return "key " + aKey;
+				}
+				case "keydown":
+				{
+					KeyCode aKey = ParseKey(aParts[1]);
+					itsHeldKeys.Add(aKey);
+					Input.SetKey(aKey, true);
+					RunFrames(1);
+					return "keydown " + aKey;
+				}
+				case "keyup":
+				{
+					KeyCode aKey = ParseKey(aParts[1]);
+					itsHeldKeys.Remove(aKey);
+					Input.SetKey(aKey, false);
+					RunFrames(1);
+					return "keyup " + aKey;
+				}
+				case "type":
+					return TypeText(theLine.Trim().Substring(aParts[0].Length).Trim());
+				case "wait":
+					RunFrames(Mathf.Max(1, Mathf.RoundToInt(ParseFloat(aParts[1]) * 60f)));
+					return "waited " + aParts[1];
+				case "frames":
+					RunFrames(int.Parse(aParts[1]));
+					return "ran " + aParts[1] + " frames";
+				case "show":
+					return aParts.Length > 1 ? Describe(FindObject(theLine.Trim().Substring(aParts[0].Length).Trim()), 0, true) : Show();
+				case "quit":
+					Application.Quit();
+					return "quit";
+				case "help":
+					return itsHelp;
+				default:
+					return "unknown command: " + aParts[0] + "\n" + itsHelp;
+			}
+		}
+		catch (IndexOutOfRangeException)
+		{
+			return "missing argument\n" + itsHelp;
+		}
+		catch (FormatException theException)
+		{
+			return "bad argument: " + theException.Message;
+		}
+		catch (ArgumentException theException)
+		{
+			return theException.Message;
+		}
+	}
+
+	private static float ParseFloat(string theText)
+	{
+		return float.Parse(theText, CultureInfo.InvariantCulture);
+	}
+
+	private static KeyCode ParseKey(string theText)
+	{
+		if (theText.Length == 1 && char.IsDigit(theText[0]))
+		{
+			theText = "Alpha" + theText;
+		}
+		if (Enum.TryParse(theText, true, out KeyCode aKey))
+		{
+			return aKey;
+		}
+		throw new ArgumentException("unknown key: " + theText);
+	}
+	#endregion
+
+	#region pointers
+	private void PointerDown(GameObject theTarget, int theId, Vector2 thePosition)
+	{
+		itsPressed[theId] = theTarget;
+		itsPointerPositions[theId] = thePosition;
+		SetTouches(theId, TouchPhase.Began);
+		Input.SetMousePosition(new Vector3(thePosition.x, thePosition.y, 0));
+		Input.SetMouseButton(0, true);
+		PointerInput.Down(theTarget, theId, thePosition);
+	}
+
+	private void PointerMove(int theId, Vector2 thePosition)
+	{
+		itsPointerPositions[theId] = thePosition;
+		SetTouches(theId, TouchPhase.Moved);
+		Input.SetMousePosition(new Vector3(thePosition.x, thePosition.y, 0));
+		PointerInput.Move(theId, thePosition);
+	}
+
+	private void PointerUp(int theId, Vector2 thePosition)
+	{
+		itsPointerPositions[theId] = thePosition;
+		SetTouches(theId, TouchPhase.Ended);
+		PointerInput.Up(theId, thePosition);
+		itsPressed.Remove(theId);
+		itsPointerPositions.Remove(theId);
+		Input.SetMousePosition(new Vector3(thePosition.x, thePosition.y, 0));
+		Input.SetMouseButton(0, itsPressed.Count > 0);
+	}
+
+	private void SetTouches(int theChangedId, TouchPhase thePhase)
+	{
+		List<Touch> aTouches = new List<Touch>();
+		foreach (KeyValuePair<int, Vector2> aPair in itsPointerPositions)
+		{
+			TouchPhase aPhase = aPair.Key == theChangedId ? thePhase : TouchPhase.Stationary;
+			aTouches.Add(new Touch(aPair.Key, aPair.Value, aPhase));
+		}
+		Input.SetTouches(aTouches.ToArray());
+	}
+
+	private string TypeText(string theText)
+	{
+		InputField aField = null;
+		if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject != null)
+		{
+			aField = EventSystem.current.currentSelectedGameObject.GetComponent<InputField>();
+		}
+		if (aField == null)
+		{
+			aField = UnityEngine.Object.FindObjectsOfType<InputField>().FirstOrDefault(f => f.gameObject.activeInHierarchy);
+		}
+		if (aField == null)
+		{
+			Input.SetInputString(theText);
+			RunFrames(1);
+			Input.SetInputString("");
+			return "typed (no input field)";
+		}
+		aField.SetTextFromPlayer(theText);
+		RunFrames(1);
+		return "typed into " + aField.gameObject.name;
+	}
+	#endregion
+
+	#region show
+	/// <summary>Finds a GameObject by name or by a path ending in "A/B" (active ones first).</summary>
+	public GameObject FindObject(string theName)
+	{
+		List<GameObject> aAll = Engine.GetAllGameObjects().Where(g => g != null).ToList();
+		GameObject aFound = aAll.FirstOrDefault(g => g.activeInHierarchy && Matches(g, theName))
+			?? aAll.FirstOrDefault(g => Matches(g, theName));
+		if (aFound == null)
+		{
+			throw new ArgumentException("no object named " + theName);
+		}
+		return aFound;
+	}
+
+	private static bool Matches(GameObject theObject, string theName)
+	{
+		if (!theName.Contains("/"))
+		{
+			return theObject.name == theName;
+		}
+		return ("/" + GetPath(theObject)).EndsWith("/" + theName.TrimStart('/'));
+	}
+
+	public static string GetPath(GameObject theObject)
+	{
+		string aPath = theObject.name;
+		for (Transform aParent = theObject.transform.parent; aParent != null; aParent = aParent.parent)
+		{
+			aPath = aParent.name + "/" + aPath;
+		}
+		return aPath;
+	}
+
+	/// <summary>Prints the active hierarchy: what the screen would show.</summary>
+	public string Show()
+	{
+		StringBuilder aBuilder = new StringBuilder();
+		foreach (GameObject aRoot in Engine.GetAllGameObjects().Where(g => g != null && g.transform.parent == null && g.activeInHierarchy))
+		{
+			aBuilder.Append(Describe(aRoot, 0, true));
+		}
+		return aBuilder.ToString().TrimEnd('\n');
+	}
+
+	private static string Describe(GameObject theObject, int theDepth, bool theRecursive)
+	{
+		StringBuilder aBuilder = new StringBuilder();
+		aBuilder.Append(new string(' ', theDepth * 2)).Append(theObject.name);
+		if (!theObject.activeInHierarchy)
+		{
+			aBuilder.Append(" (inactive)");
+		}
+		List<string> aDetails = new List<string>();
+		foreach (Component aComponent in theObject.GetComponents<Component>())
+		{
+			if (aComponent == null)
+			{
+				continue;
+			}
+			switch (aComponent)
+			{
+				case Text aText:
+					aDetails.Add("text \"" + aText.text + "\"");
+					break;
+				case InputField aInput:
+					aDetails.Add("input \"" + aInput.text + "\"");
+					break;
+				case Image aImage:
+					aDetails.Add("image " + FormatColor(aImage.color));
+					break;
+				case RawImage aRaw:
+					aDetails.Add("rawimage " + FormatColor(aRaw.color));
+					break;
+				case Button aButton:
+					aDetails.Add(aButton.interactable ? "button" : "button disabled");
+					break;
+				case Slider aSlider:
+					aDetails.Add("slider " + aSlider.value.ToString("0.###", CultureInfo.InvariantCulture));
+					break;
+				case MeshFilter aFilter:
+					if (aFilter.sharedMesh != null)
+					{
+						aDetails.Add("mesh " + aFilter.sharedMesh.vertexCount + " vertices");
+					}
+					break;
+				case Camera aCamera:
+					aDetails.Add("camera background " + FormatColor(aCamera.backgroundColor));
+					break;
+				case Transform _:
+					break;
+				default:
+					if (aComponent.GetType().Assembly == typeof(TTGUI).Assembly)
+					{
+						aDetails.Add(DescribeProjectComponent(aComponent));
+					}
+					break;
+			}
+		}
+		Transform aTransform = theObject.transform;
+		if (aTransform.localPosition != Vector3.zero)
+		{
+			aDetails.Add("at " + aTransform.localPosition);
+		}
+		if (aTransform.localScale != Vector3.one)
+		{
+			aDetails.Add("scale " + aTransform.localScale);
+		}
+		if (aDetails.Count > 0)
+		{
+			aBuilder.Append(": ").Append(string.Join(", ", aDetails));
+		}
+		aBuilder.Append('\n');
+		if (theRecursive)
+		{
+			for (int i = 0; i < aTransform.childCount; i++)
+			{
+				GameObject aChild = aTransform.GetChild(i).gameObject;
+				if (aChild.activeInHierarchy || theDepth == 0 && !theObject.activeInHierarchy)
+				{
+					aBuilder.Append(Describe(aChild, theDepth + 1, true));
+				}
+			}
+		}
+		return aBuilder.ToString();
+	}
+
+	// The project's components: their name, and the size of any point list they hold (lines show their point count).
+	private static string DescribeProjectComponent(Component theComponent)
+	{
+		string aText = theComponent.GetType().Name;
+		foreach (FieldInfo aField in theComponent.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+		{
+			if (aField.Name == "itsPoints" && aField.GetValue(theComponent) is System.Collections.ICollection aPoints)
+			{
+				aText += " " + aPoints.Count + " points";
+			}
+		}
+		return aText;
+	}
+
+	private static string FormatColor(Color theColor)
+	{
+		return string.Format(CultureInfo.InvariantCulture, "rgba({0:0.##}, {1:0.##}, {2:0.##}, {3:0.##})", theColor.r, theColor.g, theColor.b, theColor.a);
+	}
+	#endregion
+}

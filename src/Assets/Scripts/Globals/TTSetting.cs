@@ -1,0 +1,40 @@
+/// <summary>
+/// The app's settings; each name is its PlayerPrefs key (TTGlobals).
+/// </summary>
+public enum TTSetting
+{
+  AntialiasingExternalDisplay,
+  AntialiasingTablet,
+  DemoMode,
+  EnableCatmullRom,
+  EnableConnectByIP,
+  EnableVideoRecording,
+  EnableViewports,
+  ExternalDisplayResolution,
+  IsPro,
+  IsServer,
+  Language,
+  LearningMode,
+  LeftHanded,
+  PencilMode,
+  PlayerMode,
+  PurchasedPro,
+  Quality,
+  RecordingAntialiasing,
+  RecordingAudio,
+  RecordingRemoveWatermark,
+  RecordingSize,
+  ScreenshotResolution,
+  ShowAnimations,
+  ShowButtonLabels,
+  ShowDebugInfo,
+  ShowDebugger,
+  ShowDeck,
+  ShowMeta,
+  ShowWelcomeScreen,
+  SimulateExternalDisplay,
+  TransparentBackground,
+  UseFavourites,
+  UseFullDeviceResolution,
+  UseRasterGraphics
+}

@@ -1,0 +1,140 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// The frame driver: calls once a frame the UpdateMethod() of every manager that no other class calls,
+/// in the order input, data, network, scene, GUI. TTDataStore also calls Update() to refresh at once after loading.
+/// </summary>
+public class TTUpdate : DORRATECObject
+{
+    #region PUBLIC
+
+    public void Update()
+    {
+        // input
+        TTInputKeyboard anInputKeyboard = DORRATECAccessor.GetObject<TTInputKeyboard>();
+        if (anInputKeyboard != null)
+        {
+            anInputKeyboard.UpdateMethod();
+        }
+        TTInputPressure anInputPressure = DORRATECAccessor.GetObject<TTInputPressure>();
+        if (anInputPressure != null)
+        {
+            anInputPressure.UpdateMethod();
+        }
+        List<TTKeyBoardShortcut> aShortcuts = DORRATECAccessor.GetObjects<TTKeyBoardShortcut>();
+        foreach (TTKeyBoardShortcut aShortcut in aShortcuts)
+        {
+            aShortcut.UpdateMethod();
+        }
+        TTInputSimulator anInputSimulator = DORRATECAccessor.GetObject<TTInputSimulator>();
+        if (anInputSimulator != null)
+        {
+            anInputSimulator.UpdateMethod();
+        }
+
+        // data
+        TTData aData = DORRATECAccessor.GetObject<TTData>();
+        if (aData != null)
+        {
+            aData.UpdateMethod();
+        }
+        TTTimeManager aTimeManager = DORRATECAccessor.GetObject<TTTimeManager>();
+        if (aTimeManager != null)
+        {
+            aTimeManager.UpdateMethod();
+        }
+        TTColorPicker aColorPicker = DORRATECAccessor.GetObject<TTColorPicker>();
+        if (aColorPicker != null)
+        {
+            aColorPicker.UpdateMethod();
+        }
+        TTDataStoreNodeDepthManager aNodeDepthManager = DORRATECAccessor.GetObject<TTDataStoreNodeDepthManager>();
+        if (aNodeDepthManager != null)
+        {
+            aNodeDepthManager.UpdateMethod();
+        }
+
+        // network
+        TTNetworkServer aNetworkServer = DORRATECAccessor.GetObject<TTNetworkServer>();
+        if (aNetworkServer != null)
+        {
+            aNetworkServer.UpdateMethod();
+        }
+        TTNetworkClient aNetworkClient = DORRATECAccessor.GetObject<TTNetworkClient>();
+        if (aNetworkClient != null)
+        {
+            aNetworkClient.UpdateMethod();
+        }
+        TTNetworkClientHandshakeSender aHandshakeSender = DORRATECAccessor.GetObject<TTNetworkClientHandshakeSender>();
+        if (aHandshakeSender != null)
+        {
+            aHandshakeSender.UpdateMethod();
+        }
+
+        // scene
+        TTSceneGraph aSceneGraph = DORRATECAccessor.GetObject<TTSceneGraph>();
+        if (aSceneGraph != null)
+        {
+            aSceneGraph.UpdateMethod();
+        }
+        TTSceneGraphAnimationManager anAnimationManager = DORRATECAccessor.GetObject<TTSceneGraphAnimationManager>();
+        if (anAnimationManager != null)
+        {
+            anAnimationManager.UpdateMethod();
+        }
+        TTSceneGraphViewportManager aViewportManager = DORRATECAccessor.GetObject<TTSceneGraphViewportManager>();
+        if (aViewportManager != null)
+        {
+            aViewportManager.UpdateMethod();
+        }
+        TTSceneGraphCameraManager aCameraManager = DORRATECAccessor.GetObject<TTSceneGraphCameraManager>();
+        if (aCameraManager != null)
+        {
+            aCameraManager.UpdateMethod();
+        }
+        TTDisplayManager aDisplayManager = DORRATECAccessor.GetObject<TTDisplayManager>();
+        if (aDisplayManager != null)
+        {
+            aDisplayManager.UpdateMethod();
+        }
+
+        // GUI
+        TTGUI aGUI = DORRATECAccessor.GetObject<TTGUI>();
+        if (aGUI != null)
+        {
+            aGUI.UpdateMethod();
+        }
+        TTGuiMessageSystem aMessageSystem = DORRATECAccessor.GetObject<TTGuiMessageSystem>();
+        if (aMessageSystem != null)
+        {
+            aMessageSystem.UpdateMethod();
+        }
+        TTGuiWorkspaceSelection aWorkspaceSelection = DORRATECAccessor.GetObject<TTGuiWorkspaceSelection>();
+        if (aWorkspaceSelection != null)
+        {
+            aWorkspaceSelection.UpdateMethod();
+        }
+        TTGuiWorkspaceCrosshair aWorkspaceCrosshair = DORRATECAccessor.GetObject<TTGuiWorkspaceCrosshair>();
+        if (aWorkspaceCrosshair != null)
+        {
+            aWorkspaceCrosshair.UpdateMethod();
+        }
+        TTGuiBrushometer aBrushometer = DORRATECAccessor.GetObject<TTGuiBrushometer>();
+        if (aBrushometer != null)
+        {
+            aBrushometer.UpdateMethod();
+        }
+        TTGuiInspectorAnimations anInspectorAnimations = DORRATECAccessor.GetObject<TTGuiInspectorAnimations>();
+        if (anInspectorAnimations != null)
+        {
+            anInspectorAnimations.UpdateMethod();
+        }
+        TTGuiLayerArea aLayerArea = DORRATECAccessor.GetObject<TTGuiLayerArea>();
+        if (aLayerArea != null)
+        {
+            aLayerArea.UpdateMethod();
+        }
+    }
+
+    #endregion
+}

@@ -1,0 +1,68 @@
+// Stand-in for Unity IAP's Product, ProductDefinition, ProductMetadata, ProductCollection and PurchaseEventArgs: plain data, unpaid unless a test said otherwise.
+namespace UnityEngine.Purchasing
+{
+	public class ProductDefinition
+	{
+		public ProductDefinition(string id, string storeSpecificId, ProductType type)
+		{
+			this.id = id;
+			this.storeSpecificId = storeSpecificId;
+			this.type = type;
+		}
+
+		public string id { get; private set; }
+		public string storeSpecificId { get; private set; }
+		public ProductType type { get; private set; }
+	}
+
+	public class ProductMetadata
+	{
+		public string localizedPriceString = "";
+		public string localizedTitle = "";
+		public string localizedDescription = "";
+		public string isoCurrencyCode = "";
+		public decimal localizedPrice;
+	}
+
+	public class Product
+	{
+		public Product(ProductDefinition theDefinition)
+		{
+			definition = theDefinition;
+			metadata = new ProductMetadata();
+		}
+
+		public ProductDefinition definition { get; private set; }
+		public ProductMetadata metadata { get; private set; }
+
+		// the stand-in store sells nothing
+		public bool availableToPurchase { get { return false; } }
+
+		// a receipt exists only for a product a test set as purchased
+		public bool hasReceipt { get { return StandInStore.IsPurchased(definition.id); } }
+		public string receipt { get { return hasReceipt ? "StandInStoreTestReceipt" : null; } }
+		public string transactionID { get { return hasReceipt ? "StandInStoreTestTransaction" : null; } }
+	}
+
+	public class ProductCollection
+	{
+		private Product[] itsProducts;
+
+		public ProductCollection(Product[] theProducts)
+		{
+			itsProducts = theProducts ?? new Product[0];
+		}
+
+		public Product[] all { get { return itsProducts; } }
+	}
+
+	public class PurchaseEventArgs
+	{
+		public PurchaseEventArgs(Product thePurchasedProduct)
+		{
+			purchasedProduct = thePurchasedProduct;
+		}
+
+		public Product purchasedProduct { get; private set; }
+	}
+}

@@ -1,0 +1,13 @@
+// Stand-in for Unity's AsyncOperation: a coroutine that yields it waits until isDone.
+namespace UnityEngine
+{
+	public class AsyncOperation : YieldInstruction
+	{
+		public bool isDone { get; internal set; }
+
+		public float progress
+		{
+			get { return isDone ? 1f : 0f; }
+		}
+	}
+}

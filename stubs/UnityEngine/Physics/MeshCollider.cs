@@ -1,0 +1,37 @@
+// Stand-in for Unity's MeshCollider: the box around its mesh (by default the mesh of the MeshFilter beside it).
+namespace UnityEngine
+{
+	public class MeshCollider : Collider
+	{
+		private Mesh itsSharedMesh;
+
+		public Mesh sharedMesh
+		{
+			get
+			{
+				if (itsSharedMesh != null)
+				{
+					return itsSharedMesh;
+				}
+				MeshFilter aFilter = GetComponent<MeshFilter>();
+				return aFilter != null ? aFilter.sharedMesh : null;
+			}
+			set { itsSharedMesh = value; }
+		}
+
+		public bool convex { get; set; }
+
+		public override Bounds bounds
+		{
+			get
+			{
+				Mesh aMesh = sharedMesh;
+				if (aMesh == null)
+				{
+					return base.bounds;
+				}
+				return Renderer.ToWorld(transform, aMesh.bounds);
+			}
+		}
+	}
+}

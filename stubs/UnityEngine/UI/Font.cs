@@ -1,0 +1,16 @@
+// Stand-in for Unity's Font: a named placeholder (no glyphs are rendered).
+namespace UnityEngine
+{
+	public sealed class Font : Object
+	{
+		public Font() { }
+
+		public Font(string name)
+		{
+			this.name = name;
+		}
+
+		public int fontSize;
+		public bool dynamic = true;
+	}
+}

@@ -1,0 +1,62 @@
+// Stand-in for Unity's Graphic: the colour, material and raycast flag of a UI element, held as data (nothing drawn).
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public abstract class Graphic : UIBehaviour
+	{
+		protected Color m_Color = Color.white;
+		protected Material m_Material;
+		private bool itsRaycastTarget = true;
+
+		public virtual Color color
+		{
+			get { return m_Color; }
+			set { m_Color = value; }
+		}
+
+		public virtual Material material
+		{
+			get { return m_Material; }
+			set { m_Material = value; }
+		}
+
+		public virtual bool raycastTarget
+		{
+			get { return itsRaycastTarget; }
+			set { itsRaycastTarget = value; }
+		}
+
+		public virtual Texture mainTexture
+		{
+			get { return null; }
+		}
+
+		public RectTransform rectTransform
+		{
+			get { return GetComponent<RectTransform>(); }
+		}
+
+		public Canvas canvas
+		{
+			get { return GetComponentInParent<Canvas>(); }
+		}
+
+		public virtual void SetAllDirty() { }
+		public virtual void SetVerticesDirty() { }
+		public virtual void SetMaterialDirty() { }
+		public virtual void SetNativeSize() { }
+
+		public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
+		{
+			color = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, color.a);
+		}
+
+		public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
+		{
+			Color aColor = color;
+			aColor.a = alpha;
+			color = aColor;
+		}
+	}
+}
