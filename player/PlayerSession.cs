@@ -263,6 +263,7 @@ public class PlayerSession
 			return "typed (no input field)";
 		}
 		aField.SetTextFromPlayer(theText);
+		aField.SubmitFromPlayer();
 		RunFrames(1);
 		return "typed into " + aField.gameObject.name;
 	}

@@ -18,14 +18,26 @@ public class SceneBuilder
 	private static readonly Dictionary<string, string[]> itsCompanions = new Dictionary<string, string[]>
 	{
 		{ "TTGUI", new[] { "TTData", "Canvas", "CanvasScaler", "EventSystem", "StandaloneInputModule" } },
-		{ "TTNetwork", new[] { "TTNetworkManager", "TTNetworkDiscovery", "TTNetworkClientHandshakeSender" } },
+		{ "TTNetwork", new[] { "TTNetworkManager", "TTNetworkDiscovery", "TTNetworkClientHandshakeSender", "TTNetworkServer", "TTNetworkClient" } },
+		{ "TTGuiFlash", new[] { "Image" } },
+		{ "TTGuiBackground", new[] { "Image" } },
+		{ "TTGuiColorChooser", new[] { "Image" } },
+		{ "TTGuiColorPalette", new[] { "TTGuiToggleGroupColor" } },
+		{ "TTGuiBackgroundPalette", new[] { "TTGuiToggleGroup" } },
+		{ "TTGuiPanelCapture", new[] { "RawImage" } },
+		{ "TTGuiFavouriteArea", new[] { "TTGuiSelectionFavouriteArea" } },
+		{ "TTGuiAnimationScrollview", new[] { "ScrollRect" } },
+		{ "TTCamera", new[] { "Camera" } },
+		{ "TTCameraRecording", new[] { "Camera", "FXAA" } },
+		{ "TTCameraSyphon", new[] { "Camera", "Funnel" } },
+		{ "TTCrossHair", new[] { "MeshRenderer", "MeshFilter" } },
+		{ "MeshRenderer", new[] { "MeshFilter" } },
 		{ "TTGuiButton", new[] { "Button" } },
 		{ "TTGuiControl", new[] { "Image" } },
 		{ "TTGuiMenuDecks", new[] { "TTGuiToggleGroup" } },
 		{ "TTGuiMenuSkins", new[] { "TTGuiToggleGroup" } },
 		{ "TTGuiDeckItems", new[] { "TTGuiScrollRect" } },
 		{ "TTGuiDeckItem", new[] { "RawImage" } },
-		{ "TTCameraGraphics", new[] { "Camera" } },
 		{ "TTSceneGraphSelectionCube", new[] { "BoxCollider" } },
 	};
 
@@ -46,6 +58,7 @@ public class SceneBuilder
 		{ "itsPanelLayerArea", "TTGuiLayerArea" },
 		{ "itsPanelPaint", "TTGuiPanelInspectorPaint" },
 		{ "itsPanelMeta", "TTGuiPanelMeta" },
+		{ "itsColorPalette", "TTGuiBackgroundPalette" },
 	};
 
 	// Children that callers look up by name under the object that holds the component.
@@ -53,6 +66,26 @@ public class SceneBuilder
 	{
 		{ "TTGuiButton", new[] { "Icon:Image", "Label:Text" } },
 		{ "TTGuiButtonColor", new[] { "Icon:Image" } },
+		{ "TTGuiScrollView", new[] { "Scrollview_Container:RectTransform", "Scrollview_ContainerTop:RectTransform", "Scrollview_ContainerBottom:RectTransform" } },
+		{ "TTGuiSlider", new[] { "Panel_Slider:RectTransform" } },
+		{ "itsPointerMarkerTemplatePick", new[] { "PointerMarkerPickSolid:Image", "PointerMarkerPickAlpha:Image" } },
+	};
+
+	// Components that callers look up on the object of a field.
+	private static readonly Dictionary<string, string[]> itsFieldCompanions = new Dictionary<string, string[]>
+	{
+		{ "itsPanelColorArea", new[] { "Mask" } },
+		{ "itsColorPalette", new[] { "TTGuiScrollView" } },
+		{ "itsScrollRect", new[] { "TTGuiScrollViewDecks" } },
+		{ "itsMarker", new[] { "TTGuiControl" } },
+		{ "itsScreenContainer", new[] { "HorizontalLayoutGroup" } },
+		{ "itsWaterMark", new[] { "MeshRenderer", "MeshFilter" } },
+	};
+
+	// Arrays that callers index without a check: the scene holds that many elements.
+	private static readonly Dictionary<string, int> itsArraySizes = new Dictionary<string, int>
+	{
+		{ "TTGuiMessageSystem.itsTexts", 1 },
 	};
 	#endregion
 
@@ -112,8 +145,10 @@ public class SceneBuilder
 
 			// the GUI: canvas root with TTGUI (and TTData beside it), panels below
 			itsGuiRoot = new GameObject("TTGUI");
+			itsGuiRoot.AddComponent<RectTransform>();
 			AddWithCompanions(itsGuiRoot, typeof(TTGUI));
 			GameObject aWorkspace = NewChild(itsGuiRoot, "itsPanelWorkspace", true);
+			itsGuiRoot.GetComponent<TTGUI>().itsPanelWorkspace = aWorkspace.GetComponent<RectTransform>();
 			foreach (string aHandler in itsWorkspaceHandlers)
 			{
 				Type aType = FindType(aHandler);
@@ -123,25 +158,11 @@ public class SceneBuilder
 				}
 			}
 
-			// one GameObject per remaining manager
-			foreach (string aName in itsManagerNames)
-			{
-				Type aType = FindType(aName);
-				if (aType == null || itsSingletons.ContainsKey(aType))
-				{
-					continue;
-				}
-				bool aIsGui = typeof(TTGuiControl).IsAssignableFrom(aType) || typeof(TTGuiGestureHandler).IsAssignableFrom(aType);
-				GameObject aObject = aIsGui ? NewChild(itsGuiRoot, aName, true) : new GameObject(aName);
-				AddWithCompanions(aObject, aType);
-			}
-
-			// the TTGUI fields first, so the GUI tree takes the scene's shape from them
-			while (itsToFill.Count > 0)
-			{
-				Component aComponent = itsToFill.Dequeue();
-				FillFields(aComponent);
-			}
+			// one GameObject per manager; the GUI's own managers take their place in the GUI tree where a field first names them
+			CreateManagers(false);
+			FillQueued();
+			CreateManagers(true);
+			FillQueued();
 		}
 		finally
 		{
@@ -150,6 +171,41 @@ public class SceneBuilder
 	}
 
 	#region building
+	private void CreateManagers(bool theGui)
+	{
+		foreach (string aName in itsManagerNames)
+		{
+			Type aType = FindType(aName);
+			if (aType == null || itsSingletons.ContainsKey(aType))
+			{
+				continue;
+			}
+			bool aIsGui = IsGuiType(aType);
+			if (aIsGui == theGui)
+			{
+				GameObject aObject = aIsGui ? NewChild(itsGuiRoot, aName, true) : new GameObject(aName);
+				AddWithCompanions(aObject, aType);
+				if (theGui)
+				{
+					FillQueued();
+				}
+			}
+		}
+	}
+
+	private static bool IsGuiType(Type theType)
+	{
+		return theType.Name.StartsWith("TTGui") || typeof(TTGuiControl).IsAssignableFrom(theType);
+	}
+
+	private void FillQueued()
+	{
+		while (itsToFill.Count > 0)
+		{
+			FillFields(itsToFill.Dequeue());
+		}
+	}
+
 	private Type FindType(string theName)
 	{
 		Type aType = itsAssembly.GetType(theName);
@@ -194,6 +250,11 @@ public class SceneBuilder
 		{
 			return null;
 		}
+		if (aComponent is Renderer aRenderer && aRenderer.sharedMaterial == null)
+		{
+			// the scene's material is a blank placeholder
+			aRenderer.sharedMaterial = new Material(Shader.Find("Standard"));
+		}
 		if (itsSingletonTypes.Contains(theType) && !itsSingletons.ContainsKey(theType))
 		{
 			itsSingletons[theType] = aComponent;
@@ -231,22 +292,27 @@ public class SceneBuilder
 			{
 				continue;
 			}
-			foreach (string aSpec in aPair.Value)
-			{
-				string[] aParts = aSpec.Split(':');
-				if (theObject.transform.Find(aParts[0]) == null)
-				{
-					GameObject aChild = NewChild(theObject, aParts[0], true);
-					AddWithCompanions(aChild, FindType(aParts[1]));
-				}
-			}
+			AddNamedChildren(theObject, aPair.Value);
 		}
 		return aComponent;
 	}
 
+	private void AddNamedChildren(GameObject theObject, string[] theSpecs)
+	{
+		foreach (string aSpec in theSpecs)
+		{
+			string[] aParts = aSpec.Split(':');
+			if (theObject.transform.Find(aParts[0]) == null)
+			{
+				GameObject aChild = NewChild(theObject, aParts[0], true);
+				AddWithCompanions(aChild, FindType(aParts[1]));
+			}
+		}
+	}
+
 	private static bool IsSerialized(FieldInfo theField)
 	{
-		if (theField.IsStatic || theField.IsInitOnly || theField.IsLiteral || theField.IsNotSerialized)
+		if (theField.IsStatic || theField.IsInitOnly || theField.IsLiteral || (theField.Attributes & FieldAttributes.NotSerialized) != 0)
 		{
 			return false;
 		}
@@ -291,6 +357,28 @@ public class SceneBuilder
 
 	private object MakeValue(Component theOwner, FieldInfo theField, object theValue)
 	{
+		object aValue = MakeFieldValue(theOwner, theField, theValue);
+		GameObject anObject = aValue is GameObject aGameObject ? aGameObject : (aValue as Component)?.gameObject;
+		if (anObject != null && itsNamedChildren.TryGetValue(theField.Name, out string[] aChildren))
+		{
+			AddNamedChildren(anObject, aChildren);
+		}
+		if (anObject != null && itsFieldCompanions.TryGetValue(theField.Name, out string[] aCompanions))
+		{
+			foreach (string aCompanion in aCompanions)
+			{
+				Type aType = FindType(aCompanion);
+				if (aType != null && anObject.GetComponent(aType) == null)
+				{
+					AddWithCompanions(anObject, aType);
+				}
+			}
+		}
+		return aValue;
+	}
+
+	private object MakeFieldValue(Component theOwner, FieldInfo theField, object theValue)
+	{
 		Type aType = theField.FieldType;
 		if (aType == typeof(string))
 		{
@@ -298,7 +386,18 @@ public class SceneBuilder
 		}
 		if (aType.IsArray)
 		{
-			return theValue == null ? Array.CreateInstance(aType.GetElementType(), 0) : null;
+			if (theValue != null)
+			{
+				return null;
+			}
+			itsArraySizes.TryGetValue(theOwner.GetType().Name + "." + theField.Name, out int aSize);
+			Array anArray = Array.CreateInstance(aType.GetElementType(), aSize);
+			for (int i = 0; i < aSize; i++)
+			{
+				GameObject aChild = NewChild(theOwner.gameObject, theField.Name + i, IsUi(theOwner.gameObject));
+				anArray.SetValue(AddWithCompanions(aChild, aType.GetElementType()), i);
+			}
+			return anArray;
 		}
 		if (aType.IsGenericType && aType.GetGenericTypeDefinition() == typeof(List<>))
 		{
@@ -364,26 +463,52 @@ public class SceneBuilder
 			{
 				return null;
 			}
-			foreach (Type aSingletonType in itsSingletonTypes)
+			if (!aPrefab && (aType == typeof(Canvas) || aType == typeof(CanvasScaler) || aType == typeof(EventSystem) || aType == typeof(StandaloneInputModule)))
 			{
-				if (aType.IsAssignableFrom(aSingletonType) && aType.Assembly == itsAssembly && itsSingletons.TryGetValue(aSingletonType, out aSingleton))
-				{
-					return aSingleton;
-				}
-			}
-			if (aType.Assembly != itsAssembly && aUi == false && (aType == typeof(Camera) || aType == typeof(Canvas)))
-			{
-				// a scene camera or canvas: the scene's one instance when there is one
+				// the scene's one canvas and event system
 				UnityEngine.Object aFound = UnityEngine.Object.FindObjectOfType(aType);
 				if (aFound != null)
 				{
 					return aFound;
 				}
 			}
-			GameObject aChild = NewChild(aParent, theField.Name, aUi || typeof(Graphic).IsAssignableFrom(aType) || aType == typeof(RectTransform) || typeof(UIBehaviour).IsAssignableFrom(aType));
+			if (aType.Assembly == itsAssembly && !aPrefab)
+			{
+				// a reference to the object itself or to the panel it sits in
+				for (Transform aPart = theOwner.transform; aPart != null; aPart = aPart.parent)
+				{
+					Component aOwnPart = aPart.gameObject.GetComponent(aType);
+					if (aOwnPart != null)
+					{
+						return aOwnPart;
+					}
+				}
+			}
+			if (Depth(aParent) > 12)
+			{
+				// a type that holds a field of its own type: the scene ends the chain
+				return null;
+			}
+			if (!aUi && !aPrefab && IsGuiType(aType))
+			{
+				// a GUI control named by a manager still lives in the GUI, where TTGUI starts it
+				aParent = itsGuiRoot;
+				aUi = true;
+			}
+			GameObject aChild = NewChild(aParent, theField.Name, aUi || typeof(Graphic).IsAssignableFrom(aType) || aType == typeof(RectTransform) || aType == typeof(Canvas) || typeof(UIBehaviour).IsAssignableFrom(aType));
 			return AddWithCompanions(aChild, aType);
 		}
 		return null;
+	}
+
+	private static int Depth(GameObject theObject)
+	{
+		int aDepth = 0;
+		for (Transform aParent = theObject.transform.parent; aParent != null; aParent = aParent.parent)
+		{
+			aDepth++;
+		}
+		return aDepth;
 	}
 
 	private Type GetPanelComponent(string theFieldName)

@@ -115,6 +115,8 @@ public class SessionServer {
 		itsCS.EventHostDisconnected += HandleHostDisconnected;
 		itsCS.EventReceiveProgress += HandleReceiveProgress;
 		itsCS.EventNetworkReset += HandleCS_EventNetworkReset;
+		itsIPsLocal.Add(itsCS.LocalAddress.ToString());
+		itsND.LocalAddress = itsCS.LocalAddress;
 
 		itsDataStore = new byte[theDataStoreSize];
 	}

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// The frame driver: calls once a frame the UpdateMethod() of every manager that no other class calls,
-/// in the order input, data, network, scene, GUI. TTDataStore also calls Update() to refresh at once after loading.
+/// in the order input, data, network, scene, GUI, like Update() only while the object is active and enabled. TTDataStore also calls Update() to refresh at once after loading.
 /// </summary>
 public class TTUpdate : DORRATECObject
 {
@@ -12,12 +12,12 @@ public class TTUpdate : DORRATECObject
     {
         // input
         TTInputKeyboard anInputKeyboard = DORRATECAccessor.GetObject<TTInputKeyboard>();
-        if (anInputKeyboard != null)
+        if (anInputKeyboard != null && anInputKeyboard.isActiveAndEnabled)
         {
             anInputKeyboard.UpdateMethod();
         }
         TTInputPressure anInputPressure = DORRATECAccessor.GetObject<TTInputPressure>();
-        if (anInputPressure != null)
+        if (anInputPressure != null && anInputPressure.isActiveAndEnabled)
         {
             anInputPressure.UpdateMethod();
         }
@@ -27,110 +27,110 @@ public class TTUpdate : DORRATECObject
             aShortcut.UpdateMethod();
         }
         TTInputSimulator anInputSimulator = DORRATECAccessor.GetObject<TTInputSimulator>();
-        if (anInputSimulator != null)
+        if (anInputSimulator != null && anInputSimulator.isActiveAndEnabled)
         {
             anInputSimulator.UpdateMethod();
         }
 
         // data
         TTData aData = DORRATECAccessor.GetObject<TTData>();
-        if (aData != null)
+        if (aData != null && aData.isActiveAndEnabled)
         {
             aData.UpdateMethod();
         }
         TTTimeManager aTimeManager = DORRATECAccessor.GetObject<TTTimeManager>();
-        if (aTimeManager != null)
+        if (aTimeManager != null && aTimeManager.isActiveAndEnabled)
         {
             aTimeManager.UpdateMethod();
         }
         TTColorPicker aColorPicker = DORRATECAccessor.GetObject<TTColorPicker>();
-        if (aColorPicker != null)
+        if (aColorPicker != null && aColorPicker.isActiveAndEnabled)
         {
             aColorPicker.UpdateMethod();
         }
         TTDataStoreNodeDepthManager aNodeDepthManager = DORRATECAccessor.GetObject<TTDataStoreNodeDepthManager>();
-        if (aNodeDepthManager != null)
+        if (aNodeDepthManager != null && aNodeDepthManager.isActiveAndEnabled)
         {
             aNodeDepthManager.UpdateMethod();
         }
 
         // network
         TTNetworkServer aNetworkServer = DORRATECAccessor.GetObject<TTNetworkServer>();
-        if (aNetworkServer != null)
+        if (aNetworkServer != null && aNetworkServer.isActiveAndEnabled)
         {
             aNetworkServer.UpdateMethod();
         }
         TTNetworkClient aNetworkClient = DORRATECAccessor.GetObject<TTNetworkClient>();
-        if (aNetworkClient != null)
+        if (aNetworkClient != null && aNetworkClient.isActiveAndEnabled)
         {
             aNetworkClient.UpdateMethod();
         }
         TTNetworkClientHandshakeSender aHandshakeSender = DORRATECAccessor.GetObject<TTNetworkClientHandshakeSender>();
-        if (aHandshakeSender != null)
+        if (aHandshakeSender != null && aHandshakeSender.isActiveAndEnabled)
         {
             aHandshakeSender.UpdateMethod();
         }
 
         // scene
         TTSceneGraph aSceneGraph = DORRATECAccessor.GetObject<TTSceneGraph>();
-        if (aSceneGraph != null)
+        if (aSceneGraph != null && aSceneGraph.isActiveAndEnabled)
         {
             aSceneGraph.UpdateMethod();
         }
         TTSceneGraphAnimationManager anAnimationManager = DORRATECAccessor.GetObject<TTSceneGraphAnimationManager>();
-        if (anAnimationManager != null)
+        if (anAnimationManager != null && anAnimationManager.isActiveAndEnabled)
         {
             anAnimationManager.UpdateMethod();
         }
         TTSceneGraphViewportManager aViewportManager = DORRATECAccessor.GetObject<TTSceneGraphViewportManager>();
-        if (aViewportManager != null)
+        if (aViewportManager != null && aViewportManager.isActiveAndEnabled)
         {
             aViewportManager.UpdateMethod();
         }
         TTSceneGraphCameraManager aCameraManager = DORRATECAccessor.GetObject<TTSceneGraphCameraManager>();
-        if (aCameraManager != null)
+        if (aCameraManager != null && aCameraManager.isActiveAndEnabled)
         {
             aCameraManager.UpdateMethod();
         }
         TTDisplayManager aDisplayManager = DORRATECAccessor.GetObject<TTDisplayManager>();
-        if (aDisplayManager != null)
+        if (aDisplayManager != null && aDisplayManager.isActiveAndEnabled)
         {
             aDisplayManager.UpdateMethod();
         }
 
         // GUI
         TTGUI aGUI = DORRATECAccessor.GetObject<TTGUI>();
-        if (aGUI != null)
+        if (aGUI != null && aGUI.isActiveAndEnabled)
         {
             aGUI.UpdateMethod();
         }
         TTGuiMessageSystem aMessageSystem = DORRATECAccessor.GetObject<TTGuiMessageSystem>();
-        if (aMessageSystem != null)
+        if (aMessageSystem != null && aMessageSystem.isActiveAndEnabled)
         {
             aMessageSystem.UpdateMethod();
         }
         TTGuiWorkspaceSelection aWorkspaceSelection = DORRATECAccessor.GetObject<TTGuiWorkspaceSelection>();
-        if (aWorkspaceSelection != null)
+        if (aWorkspaceSelection != null && aWorkspaceSelection.isActiveAndEnabled)
         {
             aWorkspaceSelection.UpdateMethod();
         }
         TTGuiWorkspaceCrosshair aWorkspaceCrosshair = DORRATECAccessor.GetObject<TTGuiWorkspaceCrosshair>();
-        if (aWorkspaceCrosshair != null)
+        if (aWorkspaceCrosshair != null && aWorkspaceCrosshair.isActiveAndEnabled)
         {
             aWorkspaceCrosshair.UpdateMethod();
         }
         TTGuiBrushometer aBrushometer = DORRATECAccessor.GetObject<TTGuiBrushometer>();
-        if (aBrushometer != null)
+        if (aBrushometer != null && aBrushometer.isActiveAndEnabled)
         {
             aBrushometer.UpdateMethod();
         }
         TTGuiInspectorAnimations anInspectorAnimations = DORRATECAccessor.GetObject<TTGuiInspectorAnimations>();
-        if (anInspectorAnimations != null)
+        if (anInspectorAnimations != null && anInspectorAnimations.isActiveAndEnabled)
         {
             anInspectorAnimations.UpdateMethod();
         }
         TTGuiLayerArea aLayerArea = DORRATECAccessor.GetObject<TTGuiLayerArea>();
-        if (aLayerArea != null)
+        if (aLayerArea != null && aLayerArea.isActiveAndEnabled)
         {
             aLayerArea.UpdateMethod();
         }

@@ -40,6 +40,7 @@ namespace UnityEngine
 					Report(anException);
 				}
 			}
+			Physics.SimulateTriggers();
 			Component[] aComponents = itsComponents.ToArray();
 			foreach (Component aComponent in aComponents)
 			{
@@ -107,6 +108,7 @@ namespace UnityEngine
 			Exceptions.Clear();
 			Time.Reset();
 			Input.Reset();
+			UnityEngine.EventSystems.PointerInput.Reset();
 			Screen.Reset();
 			PlayerPrefs.Reset();
 		}

@@ -9,8 +9,8 @@ namespace UnityEngine
 		private static readonly string[] theLayerNames = new string[]
 		{
 			"Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
-			"rendertexture", "selectioncube", "fullscreen", "layercards", "", "", "", "",
-			"", "", "", "", "", "", "", "", "", "", "", "", "", "", "", ""
+			"", "", "", "", "", "", "", "",
+			"", "", "", "", "", "", "", "", "", "", "", "rendertexture", "fullscreen", "selectioncube", "layercards", ""
 		};
 
 		private int itsMask;

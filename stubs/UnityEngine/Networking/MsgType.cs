@@ -5,7 +5,6 @@ namespace UnityEngine.Networking
 	{
 		public const short Connect = 32;
 		public const short Disconnect = 33;
-		public const short Error = 34;
 		public const short Ready = 35;
 	}
 }

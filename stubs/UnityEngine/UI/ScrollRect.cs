@@ -151,8 +151,9 @@ namespace UnityEngine.UI
 			{
 				return;
 			}
+			// From where the finger went down: the player's drag steps have no threshold to lose.
 			itsPointerStartLocalCursor = Vector2.zero;
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, PointerInput.GetEventCamera(gameObject), out itsPointerStartLocalCursor);
+			RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.pressPosition, PointerInput.GetEventCamera(gameObject), out itsPointerStartLocalCursor);
 			itsContentStartPosition = content != null ? content.anchoredPosition : Vector2.zero;
 			itsDragging = true;
 		}
