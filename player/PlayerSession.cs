@@ -36,9 +36,37 @@ public class PlayerSession
 	{
 		Engine.Reset();
 		DORRATECAccessor.Clear();
+		ForgetStaticState();
 		itsBuilder = new SceneBuilder();
 		itsBuilder.Build();
 		RunFrames(1);
+	}
+
+	// Unity starts each play with fresh static state: handlers and lists of an earlier scene in this process are dropped.
+	private static void ForgetStaticState()
+	{
+		foreach (Type aType in typeof(TTGUI).Assembly.GetTypes())
+		{
+			foreach (FieldInfo aField in aType.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+			{
+				if (aType.ContainsGenericParameters)
+				{
+					continue;
+				}
+				if (typeof(Delegate).IsAssignableFrom(aField.FieldType) && !aField.IsInitOnly)
+				{
+					aField.SetValue(null, null);
+				}
+				else if (aField.GetValue(null) is System.Collections.IDictionary aDictionary)
+				{
+					aDictionary.Clear();
+				}
+				else if (aField.GetValue(null) is System.Collections.IList aList && !aList.IsFixedSize)
+				{
+					aList.Clear();
+				}
+			}
+		}
 	}
 
 	public void RunFrames(int theCount)
