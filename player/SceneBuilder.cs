@@ -26,6 +26,7 @@ public class SceneBuilder
 		{ "TTGuiBackgroundPalette", new[] { "TTGuiToggleGroup" } },
 		{ "TTGuiPanelCapture", new[] { "RawImage" } },
 		{ "TTGuiFavouriteArea", new[] { "TTGuiSelectionFavouriteArea" } },
+		{ "TTGuiLayerArea", new[] { "TTGuiSelectionLayerArea" } },
 		{ "TTGuiAnimationScrollview", new[] { "ScrollRect" } },
 		{ "TTCamera", new[] { "Camera" } },
 		{ "TTCameraRecording", new[] { "Camera", "FXAA" } },
@@ -80,6 +81,7 @@ public class SceneBuilder
 		{ "itsMarker", new[] { "TTGuiControl" } },
 		{ "itsScreenContainer", new[] { "HorizontalLayoutGroup" } },
 		{ "itsWaterMark", new[] { "MeshRenderer", "MeshFilter" } },
+		{ "itsLayerCardTemplate", new[] { "TTGuiLayerCard" } },
 	};
 
 	// Arrays that callers index without a check: the scene holds that many elements.
@@ -101,7 +103,7 @@ public class SceneBuilder
 
 	public static readonly string[] itsManagerNames =
 	{
-		"TTGUI", "TTController", "TTGlobalsHolder", "TTUpdate", "TTFileIO", "TTData", "TTDataStore", "TTDataStoreNodeDepthManager",
+		"TTGUI", "TTController", "TTUpdate", "TTFileIO", "TTData", "TTDataStore", "TTDataStoreNodeDepthManager",
 		"TTSceneGraph", "TTSceneGraphLayerManager", "TTSceneGraphNodeManager", "TTSceneGraphImageManager", "TTSceneGraphEmptyManager",
 		"TTSceneGraphViewportManager", "TTSceneGraphAnimationManager", "TTSceneGraphColorManager", "TTSceneGraphCameraManager",
 		"TTSceneGraphCloneManager", "TTCameraManager", "TTUniverse", "TTSnapshotManager", "TTAnimationManager", "TTTimeManager",
@@ -111,6 +113,10 @@ public class SceneBuilder
 		"TTGuiFlash", "TTGuiPanelInput", "TTGuiLayerArea", "TTGuiPanelInspectorPaint", "TTGuiPanelDecks", "TTGuiDeckItems",
 		"TTGuiColorChooser", "TTGuiWorkspace", "TTGuiWorkspaceDraw", "TTGuiWorkspaceTransform", "TTGuiWorkspaceSelection",
 		"TTGuiWorkspaceCrosshair", "TTGuiWorkspaceZoom", "TTGuiHUD", "TTGuiFavouriteList",
+		// held by the scene only: no script looks them up
+		"TTCameraMain", "TTSceneGraphMeshManager", "TTSceneGraphLineManager", "TTGuiPanelMeta", "TTGuiInspectorActions",
+		"TTGuiInspectorAnimations", "TTGuiInspectorDecks", "TTGuiPanelCapture", "TTGuiPMPanelBrush", "TTGuiMask", "TTGuiBackground",
+		"TTGuiAnimationScrollview",
 	};
 
 	// Workspace gesture handlers share the workspace panel, which receives the pointer events.
@@ -489,9 +495,9 @@ public class SceneBuilder
 				// a type that holds a field of its own type: the scene ends the chain
 				return null;
 			}
-			if (!aUi && !aPrefab && IsGuiType(aType))
+			if (!aUi && !aPrefab && IsGuiType(aType) && !theOwner.transform.IsChildOf(itsPrefabRoot.transform))
 			{
-				// a GUI control named by a manager still lives in the GUI, where TTGUI starts it
+				// a GUI control named by a manager still lives in the GUI, where TTGUI starts it (a prefab's parts stay in the prefab)
 				aParent = itsGuiRoot;
 				aUi = true;
 			}
