@@ -31,7 +31,7 @@ public class PlayerSession
 		return itsBuilder;
 	}
 
-	/// <summary>Builds the scene and runs the first frame.</summary>
+	/// <summary>Builds the scene and runs the first frames: the shipped data is read and the GUI started.</summary>
 	public void Start()
 	{
 		Engine.Reset();
@@ -39,7 +39,7 @@ public class PlayerSession
 		ForgetStaticState();
 		itsBuilder = new SceneBuilder();
 		itsBuilder.Build();
-		RunFrames(1);
+		RunFrames(5);
 	}
 
 	// Unity starts each play with fresh static state: handlers and lists of an earlier scene in this process are dropped.
@@ -368,7 +368,7 @@ public class PlayerSession
 					aDetails.Add("image " + FormatColor(aImage.color));
 					break;
 				case RawImage aRaw:
-					aDetails.Add("rawimage " + FormatColor(aRaw.color));
+					aDetails.Add("rawimage " + FormatColor(aRaw.color) + (aRaw.texture != null ? " texture " + aRaw.texture.width + "x" + aRaw.texture.height : ""));
 					break;
 				case Button aButton:
 					aDetails.Add(aButton.interactable ? "button" : "button disabled");
@@ -383,7 +383,10 @@ public class PlayerSession
 					}
 					break;
 				case Camera aCamera:
-					aDetails.Add("camera background " + FormatColor(aCamera.backgroundColor));
+					aDetails.Add("camera background " + FormatColor(aCamera.backgroundColor) + DescribeCamera(aCamera));
+					break;
+				case Funnel.Funnel aFunnel:
+					aDetails.Add("syphon " + (aFunnel.enabled ? "on " : "off ") + aFunnel.screenWidth + "x" + aFunnel.screenHeight);
 					break;
 				case Transform _:
 					break;
@@ -423,6 +426,22 @@ public class PlayerSession
 		return aBuilder.ToString();
 	}
 
+	// A camera: off when disabled, its rect when not the whole screen, the size of the texture it renders into.
+	private static string DescribeCamera(Camera theCamera)
+	{
+		string aText = theCamera.enabled ? "" : " off";
+		Rect aRect = theCamera.rect;
+		if (aRect != new Rect(0f, 0f, 1f, 1f))
+		{
+			aText += string.Format(CultureInfo.InvariantCulture, " rect ({0:0.##}, {1:0.##}, {2:0.##}, {3:0.##})", aRect.x, aRect.y, aRect.width, aRect.height);
+		}
+		if (theCamera.targetTexture != null)
+		{
+			aText += " target " + theCamera.targetTexture.width + "x" + theCamera.targetTexture.height;
+		}
+		return aText;
+	}
+
 	// The project's components: their name, and the size of any point list they hold (lines show their point count).
 	private static string DescribeProjectComponent(Component theComponent)
 	{
@@ -433,6 +452,43 @@ public class PlayerSession
 			{
 				aText += " " + aPoints.Count + " points";
 			}
+		}
+		if (theComponent is TTSceneGraphNodeComponent aNodeComponent && DORRATECAccessor.GetObject<TTSceneGraph>()?.GetSceneGraphLine(aNodeComponent.GetID()) is TTSceneGraphLine aLine)
+		{
+			// a line: its points, the vertices of its meshes and its brush
+			List<TTLinePoint> aLinePoints = (List<TTLinePoint>)typeof(TTSceneGraphLine).GetField("itsPoints", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(aLine);
+			aText += " line " + aLinePoints.Count + " points " + aLine.GetVertexCount() + " vertices" + (aLine.GetIsEraser() ? " eraser" : "");
+			aText += " thickness " + (aLinePoints.Count > 0 ? aLinePoints.Max(p => p.itsThickness) : 0f).ToString("0.##", CultureInfo.InvariantCulture);
+			Mesh aLineMesh = aLine.GetMesh();
+			if (aLineMesh != null && aLineMesh.colors.Length > 0)
+			{
+				aText += " colour " + FormatColor(aLineMesh.colors[0]);
+			}
+		}
+		if (theComponent is TTSceneGraphNodeComponent aNodePart && DORRATECAccessor.GetObject<TTSceneGraph>() is TTSceneGraph aGraph
+			&& aGraph.GetSceneGraphNode(aNodePart.GetID()) is TTSceneGraphNode aNode && (aNode is TTSceneGraphLayer || aNode is TTSceneGraphEmpty))
+		{
+			// a layer or group: what the workspace and the layer cards show of it
+			aText += string.Format(CultureInfo.InvariantCulture, " {0}{1} depth {2:0.###} alpha {3:0.##} pos {4} scale {5:0.###} angle {6:0.#}{7}{8}",
+				aNode is TTSceneGraphEmpty ? "group" : "layer", aGraph.GetSceneGraphNodesSelected().Contains(aNode) ? " selected" : "",
+				aNode.GetDepth(), aNode.GetAlphaLocal(), aNode.GetPositionLocal(), aNode.GetScaleLocal(), aNode.GetRotationLocal().eulerAngles.z,
+				aNode is TTIFlipable aFlip && aFlip.GetIsFlipped() ? " flipped" : "", aNode.GetIsFavourite() ? " favourite" : "");
+		}
+		if (theComponent is TTCrossHair && theComponent.GetComponent<Renderer>() is Renderer aCrossRenderer)
+		{
+			// a crosshair of the loop matching: shown or hidden, grey or red
+			aText += (aCrossRenderer.enabled ? " shown " : " hidden ") + FormatColor(aCrossRenderer.sharedMaterial.GetColor("_Color"));
+		}
+		if (theComponent is TTSceneGraphNodeComponent aClipPart && DORRATECAccessor.GetObject<TTSceneGraph>()?.GetSceneGraphAnimation(aClipPart.GetID()) is TTSceneGraphAnimation aClip)
+		{
+			// an animation clip: its kinds, where it is in its loop and the values it sets now
+			TTAnimationKeyFrame[] aKeyFrames = (TTAnimationKeyFrame[])typeof(TTSceneGraphAnimation).GetField("itsKeyFrames", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(aClip);
+			aText += " animation " + aKeyFrames.Length + " keyframes" + (aKeyFrames[0].IsTheSameAs(aKeyFrames[aKeyFrames.Length - 1]) ? " loop closed" : "");
+			aText += string.Format(CultureInfo.InvariantCulture, " {0} time {1:0.00} of {2:0.00} offset {3:0.00} speed {4:0.##}{10}{5} pos {6} scale {7:0.###} angle {8:0.#} alpha {9:0.##} depth {11:0.###}",
+				string.Join("+", aClip.GetAnimationTypes().Select(t => t.ToString().Substring(1))), aClip.GetAnimationTimeCurrent(), aClip.GetAnimationLength(),
+				aClip.GetAnimationTimeOffset(), aClip.GetSpeed(), aClip.GetIsPaused() ? " paused" : "", aClip.GetPositionLocal(), aClip.GetScaleLocal(),
+				aClip.GetRotationLocal().eulerAngles.z, aClip.GetAlphaLocal(),
+				aClip.GetAnimationTypes().Any(t => t >= TTAnimation.eAnimationType.eLinearTransformHorizontal) ? string.Format(CultureInfo.InvariantCulture, " strength {0:0.##}", aClip.GetLinearAnimationStrength()) : "", aClip.GetDepth());
 		}
 		return aText;
 	}

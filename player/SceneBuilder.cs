@@ -31,6 +31,7 @@ public class SceneBuilder
 		{ "TTCamera", new[] { "Camera" } },
 		{ "TTCameraRecording", new[] { "Camera", "FXAA" } },
 		{ "TTCameraSyphon", new[] { "Camera", "Funnel" } },
+		{ "TTCameraCaptureGuiRect", new[] { "Camera" } },
 		{ "TTCrossHair", new[] { "MeshRenderer", "MeshFilter" } },
 		{ "MeshRenderer", new[] { "MeshFilter" } },
 		{ "TTGuiButton", new[] { "Button" } },
@@ -40,6 +41,7 @@ public class SceneBuilder
 		{ "TTGuiDeckItems", new[] { "TTGuiScrollRect" } },
 		{ "TTGuiDeckItem", new[] { "RawImage" } },
 		{ "TTSceneGraphSelectionCube", new[] { "BoxCollider" } },
+		{ "TTGuiLayerCardCollider", new[] { "BoxCollider" } },
 	};
 
 	// GameObject fields whose object carries a component of the project (the scene's panels).
@@ -67,6 +69,7 @@ public class SceneBuilder
 	{
 		{ "TTGuiButton", new[] { "Icon:Image", "Label:Text" } },
 		{ "TTGuiButtonColor", new[] { "Icon:Image" } },
+		{ "TTGuiDeckItem", new[] { "Preview:RawImage" } },
 		{ "TTGuiScrollView", new[] { "Scrollview_Container:RectTransform", "Scrollview_ContainerTop:RectTransform", "Scrollview_ContainerBottom:RectTransform" } },
 		{ "TTGuiSlider", new[] { "Panel_Slider:RectTransform" } },
 		{ "itsPointerMarkerTemplatePick", new[] { "PointerMarkerPickSolid:Image", "PointerMarkerPickAlpha:Image" } },
@@ -81,7 +84,7 @@ public class SceneBuilder
 		{ "itsMarker", new[] { "TTGuiControl" } },
 		{ "itsScreenContainer", new[] { "HorizontalLayoutGroup" } },
 		{ "itsWaterMark", new[] { "MeshRenderer", "MeshFilter" } },
-		{ "itsLayerCardTemplate", new[] { "TTGuiLayerCard" } },
+		{ "itsLayerCardTemplate", new[] { "TTGuiLayerCard", "TTGuiLayerCardCollider" } },
 	};
 
 	// Arrays that callers index without a check: the scene holds that many elements.
@@ -89,6 +92,129 @@ public class SceneBuilder
 	{
 		{ "TTGuiMessageSystem.itsTexts", 1 },
 	};
+
+	// Values the scene set on a component ("Type") or on the object of a field ("Type.field"): toggle buttons, labels, flags.
+	private static readonly Dictionary<string, string> itsSceneValues = new Dictionary<string, string>
+	{
+		{ "TTData", "itsBrushSizeMultiplicator=0.1" },
+		{ "TTGuiMenuMain.itsButtonHeader", "itsIsToggle=true" },
+		{ "TTGuiMenuMain.itsButtonLeftHanded", "itsIsToggle=true" },
+		{ "TTGuiMenuMain.itsButtonButtonLabels", "itsIsToggle=true" },
+		{ "TTGuiMenuMain.itsButtonLearningMode", "itsIsToggle=true" },
+		{ "TTGuiMenuLanguage.itsButtonEN", "itsIsToggle=true;itsCanBeUntoggled=false" },
+		{ "TTGuiMenuLanguage.itsButtonDE", "itsIsToggle=true;itsCanBeUntoggled=false" },
+		{ "TTGuiMenuLanguage.itsButtonZH", "itsIsToggle=true;itsCanBeUntoggled=false" },
+		{ "TTGuiMenuQuality.itsButtonLow", "itsIsToggle=true;itsCanBeUntoggled=false" },
+		{ "TTGuiMenuQuality.itsButtonMedium", "itsIsToggle=true;itsCanBeUntoggled=false" },
+		{ "TTGuiMenuQuality.itsButtonHigh", "itsIsToggle=true;itsCanBeUntoggled=false" },
+		{ "TTGuiMenuQuality.itsButtonCustom", "itsIsToggle=true;itsCanBeUntoggled=false" },
+		{ "TTGuiMenuSettingsAdvanced.itsButtonPencilMode", "itsIsToggle=true" },
+		{ "TTGuiMenuTabletDisplay.itsButtonHighResolution", "itsIsToggle=true" },
+		{ "TTGuiMenuTabletDisplay.itsButtonAntialiasing", "itsIsToggle=true" },
+		{ "TTGuiMenuExternalDisplay.itsButtonShowUI", "itsIsToggle=true" },
+		{ "TTGuiMenuExternalDisplay.itsButtonAntialiasing", "itsIsToggle=true" },
+		{ "TTGuiMenuScreenshots.itsButtonTransparentBackground", "itsIsToggle=true" },
+		{ "TTGuiMenuRecording.itsButtonAntialiasing", "itsIsToggle=true" },
+		{ "TTGuiMenuRecording.itsButtonRecordAudio", "itsIsToggle=true" },
+		{ "TTGuiMenuRecording.itsButtonRemoveWatermark", "itsIsToggle=true" },
+		{ "TTGuiMenuSettingsPlayer.itsButtonSyphon", "itsIsToggle=true" },
+		{ "TTGuiMenuPanels.itsButtonMeta", "itsIsToggle=true" },
+		{ "TTGuiMenuPanels.itsButtonDeck", "itsIsToggle=true" },
+		{ "TTGuiDeckItems.itsDeckItemTemplate", "itsIsActiveOnStart=false" },
+		{ "TTGuiMenuPanels.itsButtonAnimations", "itsIsToggle=true" },
+		{ "TTGuiInspectorAnimations.itsButtonPlayPause", "itsIsToggle=true" },
+		{ "TTGuiMenuDebug.itsButtonShowDebugInfo", "itsIsToggle=true" },
+		{ "TTGuiMenuDebug.itsButtonShowDebugger", "itsIsToggle=true" },
+		{ "TTGuiMenuDebug.itsButtonSimulateExternalDisplays", "itsIsToggle=true" },
+		{ "TTGuiMenuDebug.itsButtonSimulatePaint", "itsIsToggle=true" },
+		{ "TTGuiMenuDebug.itsButtonUseRasterGraphics", "itsIsToggle=true" },
+		{ "TTGuiMenuDebug.itsButtonEnableFavourites", "itsIsToggle=true" },
+		{ "TTGuiMenuDebug.itsButtonEnablePro", "itsIsToggle=true" },
+		{ "TTGuiMenuDebug.itsButtonEnableViewports", "itsIsToggle=true" },
+		{ "TTGuiMenuDebug.itsButtonEnableConnectByIP", "itsIsToggle=true" },
+		{ "TTGuiMenuDebug.itsButtonEnableCatmullRom", "itsIsToggle=true" },
+		{ "TTGuiMenuDebug.itsButtonEnableVideoRecording", "itsIsToggle=true" },
+		{ "TTGuiMenuDebug.itsButtonEnablePlayerMode", "itsIsToggle=true" },
+		{ "TTGuiPanelMeta.itsButtonMainMenu", "itsLegende=Menu" },
+		{ "TTGuiPanelMeta.itsButtonNetwork", "itsLegende=Network" },
+		{ "TTGuiPanelMeta.itsButtonFullscreen", "itsLegende=Fullscreen" },
+		{ "TTGuiPanelMeta.itsButtonCaptureScreenshot", "itsLegende=Screenshot" },
+		{ "TTGuiPanelMeta.itsButtonBackground", "itsLegende=Background" },
+	};
+
+	// Learning-mode entries the scene held beside controls ("Type.field" of the control: title|description).
+	private static readonly Dictionary<string, string> itsLearningModeEntries = new Dictionary<string, string>
+	{
+		{ "TTGUI.itsButtonOK", "OK|Tap to animate what you painted." },
+		{ "TTGuiPanelMeta.itsButtonMainMenu", "Menu|Opens the main menu with the settings." },
+		{ "TTGuiPanelMeta.itsButtonFullscreen", "Fullscreen|Shows the workspace without controls." },
+	};
+
+	// Render layers the scene set: on the object of a component ("Type") and in LayerMask fields ("Type.field").
+	private static readonly Dictionary<string, string> itsSceneLayers = new Dictionary<string, string>
+	{
+		{ "TTGuiLayerCardCollider", "layercards" },
+		{ "TTGuiLayerArea.itsLayerCardsLayer", "layercards" },
+	};
+
+	// Templates the scene held as hidden controls in the GUI (at its origin), not as prefabs: they wake with the scene (the deck list reads its
+	// card template's RectTransform, set in Awake) and StartInternal hides them (itsIsActiveOnStart=false in itsSceneValues).
+	private static readonly HashSet<string> itsHiddenTemplates = new HashSet<string> { "itsDeckItemTemplate" };
+
+	// Where the scene laid out panels (anchors min x, min y, max x, max y in the parent): the workspace left of the right-hand panels.
+	private static readonly Dictionary<string, Rect> itsLayout = new Dictionary<string, Rect>
+	{
+		{ "itsPanelWorkspace", Rect.MinMaxRect(0f, 0f, 0.8f, 1f) },
+		{ "itsPanelDeckDropArea", Rect.MinMaxRect(0f, 0f, 0.8f, 1f) },
+		// the deck panel: the right-hand column in animation mode, its list and the list's content filling it
+		{ "TTGuiPanelDecks", Rect.MinMaxRect(0.8f, 0f, 1f, 1f) },
+		{ "itsDeckItems", Rect.MinMaxRect(0f, 0f, 1f, 1f) },
+		{ "itsRectTransformScrollviewContent", Rect.MinMaxRect(0f, 0f, 1f, 1f) },
+	};
+
+	// Fields that name a child the object already has (by its name): the colour palette's containers are its scroll view's.
+	private static readonly Dictionary<string, string> itsChildFields = new Dictionary<string, string>
+	{
+		{ "TTGuiColorPalette.itsRectTransformContainer", "Scrollview_Container" },
+		{ "TTGuiColorPalette.itsRectTransformContainerTop", "Scrollview_ContainerTop" },
+		{ "TTGuiColorPalette.itsRectTransformContainerBottom", "Scrollview_ContainerBottom" },
+	};
+
+	// Cameras the scene set orthographic, by a component beside them: the workspace's graphics camera.
+	private static readonly string[] itsOrthographicCameras = { "TTCameraGraphics" };
+
+	// Fields ("Type.field") that hold another object than their owner or its panel: the object of another
+	// component's field ("Type.field"), or "" for an object of their own (the layer area's OK and paint buttons).
+	private static readonly Dictionary<string, string> itsOtherObjectFields = new Dictionary<string, string>
+	{
+		{ "TTGuiLayerArea.itsButtonOK", "TTGUI.itsButtonOK" },
+		{ "TTGuiLayerArea.itsButtonPaint", "" },
+		{ "TTGuiMessageSystem.itsLine1", "" },
+		{ "TTGuiMessageSystem.itsLine2", "" },
+		{ "TTGuiDeckItems.itsRectTransformScrollviewContent", "" },
+		{ "TTGuiDeckItems.itsDropZone", "TTGUI.itsPanelDeckDropArea" },
+		{ "TTGuiInspectorAnimations.itsButtonRecordAnimation", "" },
+		{ "TTGuiInspectorAnimations.itsButtonDeleteAnimation", "" },
+		{ "TTGuiInspectorAnimations.itsButtonPlayPause", "" },
+	};
+
+	// Fields whose object sits at the scene's root, at the world origin: the layer cards live in the GUI's world
+	// coordinates (TTGuiLayerArea places them by world corners) and are switched on and off with the layer area.
+	private static readonly HashSet<string> itsSceneRootFields = new HashSet<string> { "itsLayerCardRoot" };
+
+	// Cameras that look at the GUI's world, which is screen pixels here (the canvas has no camera): the layer cards' camera and the GUI camera (controls convert pointer positions with it).
+	// Buttons the scene held whose onClick (a persistent listener) called a public method with a bool, as nothing in the
+	// code opens that menu: "Type.field/button" (the button under the object of a manager's field) -> "Method(true)".
+	private static readonly Dictionary<string, string> itsSceneClicks = new Dictionary<string, string>
+	{
+		{ "TTGuiMenuManager.itsRectTransformMenuAdd/itsButtonImport", "OpenMenuImport" },
+	};
+
+	private static readonly HashSet<string> itsGuiPixelCameras = new HashSet<string> { "itsCameraLayercards", "itsCameraGui" };
+
+	// The GUI's camera (TTGUI, TTGuiMask: screen points of rects, the client rect): it sees the canvas, whose root is at the
+	// origin here, as the whole screen.
+	private static readonly HashSet<string> itsGuiCanvasCameras = new HashSet<string> { "itsCamera" };
 	#endregion
 
 	#region members
@@ -116,7 +242,7 @@ public class SceneBuilder
 		// held by the scene only: no script looks them up
 		"TTCameraMain", "TTSceneGraphMeshManager", "TTSceneGraphLineManager", "TTGuiPanelMeta", "TTGuiInspectorActions",
 		"TTGuiInspectorAnimations", "TTGuiInspectorDecks", "TTGuiPanelCapture", "TTGuiPMPanelBrush", "TTGuiMask", "TTGuiBackground",
-		"TTGuiAnimationScrollview",
+		"TTGuiAnimationScrollview", "TTGuiLearningModePanel",
 	};
 
 	// Workspace gesture handlers share the workspace panel, which receives the pointer events.
@@ -169,6 +295,9 @@ public class SceneBuilder
 			FillQueued();
 			CreateManagers(true);
 			FillQueued();
+			AddLearningModeEntries();
+			FillQueued();
+			AddSceneClicks();
 		}
 		finally
 		{
@@ -234,6 +363,12 @@ public class SceneBuilder
 		{
 			aChild.AddComponent<RectTransform>();
 		}
+		if (theUi && itsLayout.TryGetValue(theName, out Rect aAnchors))
+		{
+			aChild.GetComponent<RectTransform>().anchorMin = aAnchors.min;
+			aChild.GetComponent<RectTransform>().anchorMax = aAnchors.max;
+			aChild.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
+		}
 		if (theParent != null)
 		{
 			aChild.transform.SetParent(theParent.transform, false);
@@ -256,10 +391,19 @@ public class SceneBuilder
 		{
 			return null;
 		}
+		if (itsSceneLayers.TryGetValue(theType.Name, out string aLayerName))
+		{
+			theObject.layer = LayerMask.NameToLayer(aLayerName);
+		}
+		if (aComponent is Camera aSceneCamera && itsOrthographicCameras.Any(n => theObject.GetComponent(FindType(n)) != null))
+		{
+			aSceneCamera.orthographic = true;
+		}
 		if (aComponent is Renderer aRenderer && aRenderer.sharedMaterial == null)
 		{
-			// the scene's material is a blank placeholder
+			// the scene's material is a blank placeholder, with a blank texture (the recording's watermark reads its aspect)
 			aRenderer.sharedMaterial = new Material(Shader.Find("Standard"));
+			aRenderer.sharedMaterial.mainTexture = new Texture2D(4, 4);
 		}
 		if (itsSingletonTypes.Contains(theType) && !itsSingletons.ContainsKey(theType))
 		{
@@ -346,6 +490,7 @@ public class SceneBuilder
 		{
 			return;
 		}
+		ApplySceneValues(theComponent, theComponent.GetType().Name);
 		foreach (FieldInfo aField in GetFields(theComponent.GetType()))
 		{
 			if (!IsSerialized(aField))
@@ -364,6 +509,19 @@ public class SceneBuilder
 	private object MakeValue(Component theOwner, FieldInfo theField, object theValue)
 	{
 		object aValue = MakeFieldValue(theOwner, theField, theValue);
+		if (aValue is Camera aGuiCamera && itsGuiPixelCameras.Contains(theField.Name))
+		{
+			aGuiCamera.orthographic = true;
+			aGuiCamera.orthographicSize = Screen.height / 2f;
+			aGuiCamera.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, -100f);
+		}
+		if (aValue is Camera aCanvasCamera && itsGuiCanvasCameras.Contains(theField.Name) && IsUi(theOwner.gameObject))
+		{
+			aCanvasCamera.orthographic = true;
+			aCanvasCamera.orthographicSize = Screen.height / 2f;
+			aCanvasCamera.transform.position = itsGuiRoot.transform.position + new Vector3(0f, 0f, -100f);
+		}
+		ApplySceneValues(aValue as Component, theOwner.GetType().Name + "." + theField.Name);
 		GameObject anObject = aValue is GameObject aGameObject ? aGameObject : (aValue as Component)?.gameObject;
 		if (anObject != null && itsNamedChildren.TryGetValue(theField.Name, out string[] aChildren))
 		{
@@ -409,6 +567,10 @@ public class SceneBuilder
 		{
 			return theValue == null ? Activator.CreateInstance(aType) : null;
 		}
+		if (aType == typeof(LayerMask) && itsSceneLayers.TryGetValue(theOwner.GetType().Name + "." + theField.Name, out string aMaskLayer))
+		{
+			return (LayerMask)(1 << LayerMask.NameToLayer(aMaskLayer));
+		}
 		if (theValue != null && !(theValue is UnityEngine.Object aObject && aObject == null))
 		{
 			return null;
@@ -441,9 +603,19 @@ public class SceneBuilder
 		{
 			return new Mesh();
 		}
-		bool aPrefab = theField.Name.Contains("Template") || theField.Name == "itsGOCrossHair";
-		GameObject aParent = aPrefab ? itsPrefabRoot : theOwner.gameObject;
-		bool aUi = aPrefab ? IsUi(theOwner.gameObject) : IsUi(theOwner.gameObject);
+		// the viewport canvas is a prefab of its own that each viewport camera copies, not the GUI canvas
+		bool aPrefab = (theField.Name.Contains("Template") && !itsHiddenTemplates.Contains(theField.Name)) || theField.Name == "itsGOCrossHair" || theField.Name == "itsViewportCanvas";
+		GameObject aParent = aPrefab ? itsPrefabRoot : (itsSceneRootFields.Contains(theField.Name) ? null : theOwner.gameObject);
+		if (itsHiddenTemplates.Contains(theField.Name))
+		{
+			// at the GUI root's origin, as copies keep the template's world position
+			aParent = itsGuiRoot;
+		}
+		bool aUi = aParent != null && IsUi(theOwner.gameObject);
+		if (itsChildFields.TryGetValue(theOwner.GetType().Name + "." + theField.Name, out string aChildName) && theOwner.transform.Find(aChildName) != null)
+		{
+			return theOwner.transform.Find(aChildName).gameObject.GetComponent(aType);
+		}
 		if (aType == typeof(GameObject))
 		{
 			GameObject aChild = NewChild(aParent, theField.Name, aUi);
@@ -478,7 +650,18 @@ public class SceneBuilder
 					return aFound;
 				}
 			}
-			if (aType.Assembly == itsAssembly && !aPrefab)
+			itsOtherObjectFields.TryGetValue(theOwner.GetType().Name + "." + theField.Name, out string aOtherField);
+			if (!string.IsNullOrEmpty(aOtherField))
+			{
+				string[] aHolder = aOtherField.Split('.');
+				if (itsSingletons.TryGetValue(FindType(aHolder[0]), out Component aHolderComponent)
+					&& aHolderComponent.GetType().GetField(aHolder[1]).GetValue(aHolderComponent) is Component aOtherObject && aOtherObject != null)
+				{
+					// the other field may name the object by another of its components (a RectTransform for a control)
+					return aType.IsInstanceOfType(aOtherObject) ? aOtherObject : aOtherObject.gameObject.GetComponent(aType) ?? AddWithCompanions(aOtherObject.gameObject, aType);
+				}
+			}
+			if (aType.Assembly == itsAssembly && !aPrefab && aOtherField == null)
 			{
 				// a reference to the object itself or to the panel it sits in
 				for (Transform aPart = theOwner.transform; aPart != null; aPart = aPart.parent)
@@ -507,10 +690,65 @@ public class SceneBuilder
 		return null;
 	}
 
+	private static void ApplySceneValues(Component theComponent, string theKey)
+	{
+		if (theComponent == null || !itsSceneValues.TryGetValue(theKey, out string aValues))
+		{
+			return;
+		}
+		foreach (string aPair in aValues.Split(';'))
+		{
+			string[] aParts = aPair.Split('=');
+			FieldInfo aField = GetFields(theComponent.GetType()).First(f => f.Name == aParts[0]);
+			aField.SetValue(theComponent, Convert.ChangeType(aParts[1], aField.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+		}
+	}
+
+	private void AddSceneClicks()
+	{
+		foreach (KeyValuePair<string, string> aPair in itsSceneClicks)
+		{
+			string[] aPath = aPair.Key.Split('/');
+			string[] aHolder = aPath[0].Split('.');
+			if (!itsSingletons.TryGetValue(FindType(aHolder[0]), out Component aManager)
+				|| !(aManager.GetType().GetField(aHolder[1])?.GetValue(aManager) is Component aParent))
+			{
+				continue;
+			}
+			GameObject aChild = NewChild(aParent.gameObject, aPath[1], true);
+			AddWithCompanions(aChild, typeof(Image));
+			Button aButton = (Button)AddWithCompanions(aChild, typeof(Button));
+			MethodInfo aMethod = aManager.GetType().GetMethod(aPair.Value, new[] { typeof(bool) });
+			aButton.onClick.AddListener(() => aMethod.Invoke(aManager, new object[] { true }));
+		}
+	}
+
+	private void AddLearningModeEntries()
+	{
+		foreach (KeyValuePair<string, string> aPair in itsLearningModeEntries)
+		{
+			string[] aKey = aPair.Key.Split('.');
+			if (!itsSingletons.TryGetValue(FindType(aKey[0]), out Component aOwner))
+			{
+				continue;
+			}
+			TTGuiControl aControl = aOwner.GetType().GetField(aKey[1]).GetValue(aOwner) as TTGuiControl;
+			if (aControl == null)
+			{
+				continue;
+			}
+			string[] aTexts = aPair.Value.Split('|');
+			TTLearningModeEntry anEntry = (TTLearningModeEntry)AddWithCompanions(NewChild(aControl.gameObject, "LearningModeEntry", true), typeof(TTLearningModeEntry));
+			anEntry.itsControl = aControl;
+			anEntry.itsTitle = aTexts[0];
+			anEntry.itsDescription = aTexts[1];
+		}
+	}
+
 	private static int Depth(GameObject theObject)
 	{
 		int aDepth = 0;
-		for (Transform aParent = theObject.transform.parent; aParent != null; aParent = aParent.parent)
+		for (Transform aParent = theObject == null ? null : theObject.transform.parent; aParent != null; aParent = aParent.parent)
 		{
 			aDepth++;
 		}

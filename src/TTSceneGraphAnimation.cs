@@ -312,7 +312,7 @@ public class TTSceneGraphAnimation : TTSceneGraphNode
 
 	void CalculateFramesForLinearRotation()
 	{
-		if (itsKeyFrames.Length > 1)
+		if (itsKeyFrames.Length > 2)
 		{
 			itsKeyFrames[2].SetTime(1);
 		}

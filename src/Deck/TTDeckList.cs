@@ -327,7 +327,7 @@ public class TTDeckList : DORRATECObject
     string aNewPath = GetPathToDecks() + "/" + theNewDeckName + "_" + theDeck.itsID;
     try
     {
-      File.Move(aOriginalPath, aNewPath);
+      Directory.Move(aOriginalPath, aNewPath);
     }
     catch (System.Exception e)
     {
@@ -735,6 +735,7 @@ public class TTDeckList : DORRATECObject
       aTargetDeck = itsMyDeck;
     }
 
+    aNewItem.SetDeck(aTargetDeck);
     aNewItem.SetOrder(GetNextDeckitemOrderNumber(aTargetDeck));
     aTargetDeck.GetDeckItems().Add(aNewItem);
     aTargetDeck.GetDeckItems().Sort(CompareDeckItems);
@@ -770,7 +771,7 @@ public class TTDeckList : DORRATECObject
 
   private void HandleDestroyDeckItem(TTDeckItem theDeckItem)
   {
-    DestroyDeckItem(theDeckItem, itsMyDeck);
+    DestroyDeckItem(theDeckItem, theDeckItem.GetDeck());
   }
 
   private void HandleDeckSelect(TTDeck theDeck)

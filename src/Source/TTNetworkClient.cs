@@ -627,8 +627,8 @@ public class TTNetworkClient : DORRATECObject
 
 	private void OnReceivedBigDataHeader(NetworkMessage theNetworkMessage)
 	{
-		int aConnectionID = theNetworkMessage.conn.connectionId;
 		TTNetworkMessageBigDataHeader aHeader = theNetworkMessage.ReadMessage<TTNetworkMessageBigDataHeader>();
+		int aConnectionID = aHeader.itsConnectionIDSender;
 		itsReceivedHeaders[aConnectionID] = aHeader;
 
 		Log("Received C2C_SendBigDataHeader: " + aHeader.GetChunkCount(), "cr");
@@ -646,8 +646,8 @@ public class TTNetworkClient : DORRATECObject
 
 	private void OnReceivedBigDataChunk(NetworkMessage theNetworkMessage)
 	{
-		int aConnectionID = theNetworkMessage.conn.connectionId;
 		TTNetworkMessageBigDataChunk aBigDataChunk = theNetworkMessage.ReadMessage<TTNetworkMessageBigDataChunk>();
+		int aConnectionID = aBigDataChunk.itsConnectionIDSender;
 
 		if (!itsReceivedChunks.ContainsKey(aConnectionID))
 		{

@@ -203,6 +203,7 @@ public class TTGuiDeckItems : TTGuiButton
     public override void OnPointerDown(PointerEventData theData)
     {
         base.OnPointerDown(theData);
+        itsSelectedDeckItem = null;
         foreach (TTGuiDeckItem aGuiDeckItem in itsDeckItems)
         {
             RectTransform aDeckItemRecttransform = aGuiDeckItem.GetRectTransform();

@@ -327,7 +327,7 @@ public class TTGuiMessageSystem : TTGuiControl
 
     public void HideMessage()
     {
-        TTGuiMessage theMessage = itsMessageQueue[0];
+        TTGuiMessage theMessage = itsMessageQueue.Count > 0 ? itsMessageQueue[0] : null;
         if (theMessage != null) {
             if (theMessage.itsPinMessage) {
                 StartCoroutine( OnComplete2WithWait() );

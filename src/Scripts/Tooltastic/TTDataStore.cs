@@ -1241,7 +1241,7 @@ public class TTDataStore
 
     private void HandleEventImageChosen(byte[] theData)
     {
-        string aFileID = DateTime.Now.ToString();
+        string aFileID = Guid.NewGuid().ToString();
         Guid aFileIDEncoded = Guid.NewGuid();
         Guid aRecordingNodeID = Guid.NewGuid();
         Guid aAnimationsNodeID = Guid.NewGuid();
@@ -1259,7 +1259,7 @@ public class TTDataStore
 
         Guid aNodeID = Guid.NewGuid();
         TTDrawCommandNodeCreateImage aCreateCommand = new TTDrawCommandNodeCreateImage();
-        aCreateCommand.Init(aFileIDEncoded, aRecordingNodeID, aAnimationsNodeID, aNodeID, false, Vector3.zero, 1, UnityEngine.Quaternion.identity, 0, 0, 1, aFileID);
+        aCreateCommand.Init(aFileIDEncoded, aRecordingNodeID, aAnimationsNodeID, aNodeID, false, Vector3.zero, 1, UnityEngine.Quaternion.identity, 0, 1, 1, aFileID);
         AddDrawCommand(aCreateCommand);
 
         //deselect other layers

@@ -8,11 +8,29 @@ public class TTUpdate : DORRATECObject
 {
     #region PUBLIC
 
+    // true while the frame's own Update() runs: a call from inside it (TTDataStore after loading) skips the input,
+    // which would handle the same key press again (D duplicates, whose Update() would duplicate again, ...)
+    private bool itsIsUpdating;
+
     public void Update()
+    {
+        bool aIsNested = itsIsUpdating;
+        itsIsUpdating = true;
+        try
+        {
+            UpdateAll(aIsNested);
+        }
+        finally
+        {
+            itsIsUpdating = aIsNested;
+        }
+    }
+
+    private void UpdateAll(bool theIsNested)
     {
         // input
         TTInputKeyboard anInputKeyboard = DORRATECAccessor.GetObject<TTInputKeyboard>();
-        if (anInputKeyboard != null && anInputKeyboard.isActiveAndEnabled)
+        if (anInputKeyboard != null && anInputKeyboard.isActiveAndEnabled && !theIsNested)
         {
             anInputKeyboard.UpdateMethod();
         }
@@ -91,6 +109,12 @@ public class TTUpdate : DORRATECObject
         if (aCameraManager != null && aCameraManager.isActiveAndEnabled)
         {
             aCameraManager.UpdateMethod();
+        }
+        TTCameraManager aCameraManagerMain = DORRATECAccessor.GetObject<TTCameraManager>();
+        if (aCameraManagerMain != null && aCameraManagerMain.GetCameraGraphics() != null && aCameraManagerMain.GetCameraGraphics().isActiveAndEnabled)
+        {
+            // zoom follows its target, the camera stays inside the world
+            aCameraManagerMain.GetCameraGraphics().UpdateMethod();
         }
         TTDisplayManager aDisplayManager = DORRATECAccessor.GetObject<TTDisplayManager>();
         if (aDisplayManager != null && aDisplayManager.isActiveAndEnabled)

@@ -53,6 +53,7 @@ namespace UnityEngine
 			SendToRunning(aComponents, "Update");
 			ResumeCoroutines(false);
 			SendToRunning(aComponents, "LateUpdate");
+			Camera.RenderTextureCameras(aComponents);
 			SendToRunning(aComponents, "OnRenderObject");
 			ResumeCoroutines(true);
 			ProcessDestroyQueue();

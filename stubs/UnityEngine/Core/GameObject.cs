@@ -130,10 +130,7 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>(bool theIncludeInactive)
 		{
-			if (!theIncludeInactive && !activeInHierarchy)
-			{
-				return default(T);
-			}
+			// as in Unity, the object the call is made on is always searched; inactive children only with theIncludeInactive
 			T aFound = GetComponent<T>();
 			if (aFound != null)
 			{
@@ -141,6 +138,10 @@ namespace UnityEngine
 			}
 			foreach (Transform aChild in itsTransform.itsChildren)
 			{
+				if (!theIncludeInactive && !aChild.itsGameObject.activeInHierarchy)
+				{
+					continue;
+				}
 				aFound = aChild.itsGameObject.GetComponentInChildren<T>(theIncludeInactive);
 				if (aFound != null)
 				{

@@ -51,7 +51,16 @@ namespace UnityEngine.EventSystems
 			foreach (T aHandler in aHandlers)
 			{
 				// A handler may destroy or disable the next one, as in Unity the list was taken before the calls.
-				functor(aHandler, eventData);
+				// As in Unity, an exception of a handler is logged and the others still run.
+				try
+				{
+					functor(aHandler, eventData);
+				}
+				catch (System.Exception anException)
+				{
+					Engine.Exceptions.Add(anException);
+					Debug.LogException(anException);
+				}
 			}
 			return aHandlers.Count > 0;
 		}

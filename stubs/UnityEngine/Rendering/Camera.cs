@@ -81,24 +81,35 @@ namespace UnityEngine
 
 		#region Rendering
 		// Draws nothing: clears the target texture to backgroundColor (SolidColor, Skybox) or keeps it (Depth, Nothing).
+		// As in Unity, the scripts on the camera's object get OnPreCull, OnPreRender and OnPostRender around it.
 		public void Render()
 		{
 			current = this;
 			try
 			{
+				Engine.SendMessage(gameObject, "OnPreCull");
+				Engine.SendMessage(gameObject, "OnPreRender");
 				if (targetTexture != null && (clearFlags == CameraClearFlags.SolidColor || clearFlags == CameraClearFlags.Skybox))
 				{
-					Color32[] aPixels = targetTexture.GetPixelData();
-					Color32 aColor = Texture2D.ToColor32(backgroundColor);
-					for (int i = 0; i < aPixels.Length; i++)
-					{
-						aPixels[i] = aColor;
-					}
+					Array.Fill(targetTexture.GetPixelData(), Texture2D.ToColor32(backgroundColor));
 				}
+				Engine.SendMessage(gameObject, "OnPostRender");
 			}
 			finally
 			{
 				current = null;
+			}
+		}
+
+		// Unity renders every enabled camera once a frame; only those with a target texture have pixels here to fill.
+		internal static void RenderTextureCameras(Component[] theComponents)
+		{
+			foreach (Component aComponent in theComponents)
+			{
+				if (!aComponent.itsIsDestroyed && aComponent is Camera aCamera && aCamera.targetTexture != null && aCamera.isActiveAndEnabled)
+				{
+					aCamera.Render();
+				}
 			}
 		}
 		#endregion

@@ -147,10 +147,11 @@ public class TTController : DORRATECObject
 
   public void OpenGallery()
   {
+    PictureLibrary.ChooseImage(HandleImageChosenUniversalPlatform, HandleImageChooserCancelledUniversalPlatform);
   }
 
   public void TakePicture()
   {
-
+    PictureLibrary.TakePicture(HandleImageChosenUniversalPlatform, HandleImageChooserCancelledUniversalPlatform);
   }
 }

@@ -80,8 +80,8 @@ public class TTGuiColorPalette : TTGuiButton
 
         float itsButtonHeight = columns * buttonSize;
         itsRectTransformContainer.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, 0, itsButtonHeight);
-        itsRectTransformContainer.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, itsButtonHeight, itsButtonHeight);
-        itsRectTransformContainer.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, -itsButtonHeight, itsButtonHeight);
+        itsRectTransformContainerBottom.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, itsButtonHeight, itsButtonHeight);
+        itsRectTransformContainerTop.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, -itsButtonHeight, itsButtonHeight);
 
 
 

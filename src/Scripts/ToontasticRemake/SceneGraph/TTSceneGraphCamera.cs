@@ -69,6 +69,7 @@ public class TTSceneGraphCamera : TTSceneGraphNode
 			itsCameraEffectsTransform.localScale = Vector3.one;
 			itsCameraEffects.cullingMask = 1 << LayerMask.NameToLayer("rendertexture");
 			itsCameraEffects.aspect = itsCamera.aspect;
+			itsCameraEffects.enabled = false;
 		}
 
 		//ENABLE CAMERAS

@@ -45,8 +45,8 @@ public class TTNetworkServer : DORRATECObject
     {
         yield return new WaitForSeconds(5);
 
-        string aHostName = (string)TTGlobals.GetCommandLineArg(eCommandLineArgs.eHostName);
-        if (aHostName != string.Empty)
+        string aHostName = TTGlobals.GetCommandLineArg(eCommandLineArgs.eHostName) as string;
+        if (!string.IsNullOrEmpty(aHostName))
         {
             itsNetwork.SetNetworkName(aHostName);
         }
