@@ -97,6 +97,11 @@ public class SceneBuilder
 	private static readonly Dictionary<string, string> itsSceneValues = new Dictionary<string, string>
 	{
 		{ "TTData", "itsBrushSizeMultiplicator=0.1" },
+		{ "TTGuiScrollView", "itsIsVertical=true" },
+		{ "TTGuiColorPalette", "itsLockOtherButtonsOnPress=false" },
+		// the debug menu (version tapped three times) is the code's only way out of the player mode that InitSettings turns on
+		{ "TTGuiMenuPlayer", "itsEnableDebugMenu=true" },
+		{ "TTGuiMenuMain", "itsEnableDebugMenu=true" },
 		{ "TTGuiMenuMain.itsButtonHeader", "itsIsToggle=true" },
 		{ "TTGuiMenuMain.itsButtonLeftHanded", "itsIsToggle=true" },
 		{ "TTGuiMenuMain.itsButtonButtonLabels", "itsIsToggle=true" },
@@ -170,6 +175,9 @@ public class SceneBuilder
 		{ "TTGuiPanelDecks", Rect.MinMaxRect(0.8f, 0f, 1f, 1f) },
 		{ "itsDeckItems", Rect.MinMaxRect(0f, 0f, 1f, 1f) },
 		{ "itsRectTransformScrollviewContent", Rect.MinMaxRect(0f, 0f, 1f, 1f) },
+		// the previews of the two simulated external displays (4:3 and 16:9) at the bottom of the workspace
+		{ "itsRectTransformSimulatedDisplay1", Rect.MinMaxRect(0.38f, 0.02f, 0.58f, 0.22f) },
+		{ "itsRectTransformSimulatedDisplay2", Rect.MinMaxRect(0.59f, 0.02f, 0.79f, 0.17f) },
 	};
 
 	// Fields that name a child the object already has (by its name): the colour palette's containers are its scroll view's.
@@ -678,9 +686,10 @@ public class SceneBuilder
 				// a type that holds a field of its own type: the scene ends the chain
 				return null;
 			}
-			if (!aUi && !aPrefab && IsGuiType(aType) && !theOwner.transform.IsChildOf(itsPrefabRoot.transform))
+			if (!aUi && !aPrefab && (IsGuiType(aType) || itsLayout.ContainsKey(theField.Name)) && !theOwner.transform.IsChildOf(itsPrefabRoot.transform))
 			{
-				// a GUI control named by a manager still lives in the GUI, where TTGUI starts it (a prefab's parts stay in the prefab)
+				// a GUI control named by a manager still lives in the GUI, where TTGUI starts it (a prefab's parts stay in the prefab);
+				// so do the rects a manager has laid out in the GUI (the simulated displays' previews)
 				aParent = itsGuiRoot;
 				aUi = true;
 			}

@@ -345,9 +345,14 @@ public class DecksTests
 			byte[] aFirst = new Texture2D(4, 4).EncodeToPNG();
 			Texture2D aSecondTexture = new Texture2D(8, 8);
 			byte[] aSecond = aSecondTexture.EncodeToPNG();
-			TTController.EventImageChosen(aFirst);
+			// as the file chooser hands a picture over (it reads and deletes the file)
+			System.Reflection.MethodInfo aChosen = typeof(TTController).GetMethod("HandleImageChosenUniversalPlatform", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			string aPath = Path.Combine(aScene.itsDataPath, "picture.png");
+			File.WriteAllBytes(aPath, aFirst);
+			aChosen.Invoke(UnityEngine.Object.FindObjectOfType<TTController>(), new object[] { aPath });
 			Guid aFirstNode = aScene.Get<TTSceneGraph>().GetSceneGraphRootNodesSelected()[0].GetID();
-			TTController.EventImageChosen(aSecond);
+			File.WriteAllBytes(aPath, aSecond);
+			aChosen.Invoke(UnityEngine.Object.FindObjectOfType<TTController>(), new object[] { aPath });
 			aScene.Get<TTSceneGraph>().DeselectNodesSelected();
 			aScene.Get<TTSceneGraph>().SetTreeSelected(aScene.Get<TTSceneGraph>().GetSceneGraphNode(aFirstNode), true);
 			aScene.Get<TTSceneGraph>().SelectionChanged();

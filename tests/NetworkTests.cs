@@ -141,6 +141,7 @@ public class NetworkTests
 		using (TestScene aScene = new TestScene())
 		{
 			// the host paints before it starts the session from the Player menu
+			aHost.Send("wait 1");
 			aHost.Send("drag itsPanelWorkspace 800 600 1200 900");
 			aHost.Send("show TTSceneGraph");
 			aHost.Send("tap itsButtonStartSession");
@@ -153,11 +154,10 @@ public class NetworkTests
 			Assert.Equal(TTNetwork.eNetworkType.eClient, aNetwork.GetNetworkType());
 
 			// the host's scene arrives as big data
-			Stopwatch aW = Stopwatch.StartNew(); bool aOk = RunUntil(aScene, () => aScene.Run("show TTSceneGraph").Contains(aHostLine), 10); string d1 = aScene.Run("show TTSceneGraph"); RunUntil(aScene, () => false, 1); File.WriteAllText("/tmp/netjobs/dbg.txt", aOk + " " + aW.ElapsedMilliseconds + d1 + "\n=====\n" + aScene.Run("show TTSceneGraph"));
 			Assert.True(RunUntil(aScene, () => aScene.Run("show TTSceneGraph").Contains(aHostLine), 5));
 
 			aScene.Run("drag itsPanelWorkspace 300 300 600 500");
-			string aLine = aScene.Run("show TTSceneGraph").Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("line_"));
+			string aLine = aScene.Run("show TTSceneGraph").Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("line_") && !l.StartsWith(aHostLine));
 			string aLineName = aLine.Substring(0, aLine.IndexOf(':'));
 			RunUntil(aScene, () => false, 1);
 			aHost.Send("show TTSceneGraph");

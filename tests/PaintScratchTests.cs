@@ -11,12 +11,13 @@ public class PaintScratchTests
 	{
 		using (TestScene aScene = new TestScene())
 		{
-			Transform c = aScene.itsSession.FindObject("itsColorPalette/Scrollview_Container").transform;
-			for (int i = 0; i < c.childCount; i++)
-				itsOut.WriteLine(i + " " + PointerInput.ScreenCenterOf(c.GetChild(i).gameObject) + " " + c.GetChild(i).GetComponent<UnityEngine.UI.Image>().color);
-			itsOut.WriteLine("palette " + PointerInput.ScreenCenterOf(aScene.itsSession.FindObject("itsColorPalette")));
-			itsOut.WriteLine("brushometer " + PointerInput.ScreenCenterOf(aScene.itsSession.FindObject("itsBrushometer")));
-			itsOut.WriteLine("ws " + PointerInput.ScreenCenterOf(aScene.itsSession.FindObject("itsPanelWorkspace")));
+			itsOut.WriteLine("before " + aScene.Get<TTData>().GetBrushColorHSLA(true));
+			itsOut.WriteLine(aScene.Run("down itsColorPalette 0 -0.5 67.2", "up 0 -0.5 67.2", "wait 1", "down itsColorPalette 0 -0.5 67.2", "up 0 -0.5 67.2", "frames 3"));
+			var sv = aScene.itsSession.FindObject("itsColorPalette").GetComponent<TTGuiScrollView>();
+			foreach (var f in typeof(TTGuiScrollView).GetFields(System.Reflection.BindingFlags.Instance|System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Public))
+				if (!f.FieldType.IsArray) itsOut.WriteLine("F " + f.Name + "=" + f.GetValue(sv)); else itsOut.WriteLine("F " + f.Name + " len " + ((System.Array)f.GetValue(sv))?.Length);
+			itsOut.WriteLine("after " + aScene.Get<TTData>().GetBrushColorHSLA(true));
+			foreach (var e in Engine.Exceptions) itsOut.WriteLine("EXC " + e);
 		}
 	}
 }
