@@ -98,7 +98,8 @@ public class PlayerSession
 			{
 				case "tap":
 				{
-					GameObject aTarget = FindObject(aParts[1]);
+					// the rest of the line: names may hold spaces (the background swatches "color_RGBA(r, g, b, a)")
+					GameObject aTarget = FindObject(theLine.Trim().Substring(aParts[0].Length).Trim());
 					Vector2 aPosition = PointerInput.ScreenCenterOf(aTarget);
 					PointerDown(aTarget, itsMousePointer, aPosition);
 					RunFrames(2);

@@ -22,7 +22,8 @@ public class SceneBuilder
 		{ "TTGuiFlash", new[] { "Image" } },
 		{ "TTGuiBackground", new[] { "Image" } },
 		{ "TTGuiColorChooser", new[] { "Image" } },
-		{ "TTGuiColorPalette", new[] { "TTGuiToggleGroupColor" } },
+		{ "TTGuiColorPalette", new[] { "TTGuiToggleGroupColor", "TTGuiScrollView" } },
+		{ "TTInputSimulator", new[] { "Rotate" } },
 		{ "TTGuiBackgroundPalette", new[] { "TTGuiToggleGroup" } },
 		{ "TTGuiPanelCapture", new[] { "RawImage" } },
 		{ "TTGuiFavouriteArea", new[] { "TTGuiSelectionFavouriteArea" } },
@@ -79,7 +80,6 @@ public class SceneBuilder
 	private static readonly Dictionary<string, string[]> itsFieldCompanions = new Dictionary<string, string[]>
 	{
 		{ "itsPanelColorArea", new[] { "Mask" } },
-		{ "itsColorPalette", new[] { "TTGuiScrollView" } },
 		{ "itsScrollRect", new[] { "TTGuiScrollViewDecks" } },
 		{ "itsMarker", new[] { "TTGuiControl" } },
 		{ "itsScreenContainer", new[] { "HorizontalLayoutGroup" } },
@@ -98,6 +98,7 @@ public class SceneBuilder
 	{
 		{ "TTData", "itsBrushSizeMultiplicator=0.1" },
 		{ "TTGuiScrollView", "itsIsVertical=true" },
+		{ "Rotate", "itsSpeed=0 0 90" },
 		{ "TTGuiColorPalette", "itsLockOtherButtonsOnPress=false" },
 		// the debug menu (version tapped three times) is the code's only way out of the player mode that InitSettings turns on
 		{ "TTGuiMenuPlayer", "itsEnableDebugMenu=true" },
@@ -186,6 +187,12 @@ public class SceneBuilder
 		{ "TTGuiColorPalette.itsRectTransformContainer", "Scrollview_Container" },
 		{ "TTGuiColorPalette.itsRectTransformContainerTop", "Scrollview_ContainerTop" },
 		{ "TTGuiColorPalette.itsRectTransformContainerBottom", "Scrollview_ContainerBottom" },
+	};
+
+	// Where the scene placed objects of fields in their parent: the input simulator's dummy circles its turning parent.
+	private static readonly Dictionary<string, Vector3> itsLocalPositions = new Dictionary<string, Vector3>
+	{
+		{ "TTInputSimulator.itsDummy", new Vector3(100f, 0f, 0f) },
 	};
 
 	// Cameras the scene set orthographic, by a component beside them: the workspace's graphics camera.
@@ -306,6 +313,8 @@ public class SceneBuilder
 			AddLearningModeEntries();
 			FillQueued();
 			AddSceneClicks();
+			// the GUI canvas is seen through TTGUI's camera (screen space - camera), as the code's pointer tests expect
+			itsGuiRoot.GetComponent<Canvas>().worldCamera = itsGuiRoot.GetComponent<TTGUI>().itsCamera;
 		}
 		finally
 		{
@@ -523,6 +532,10 @@ public class SceneBuilder
 			aGuiCamera.orthographicSize = Screen.height / 2f;
 			aGuiCamera.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, -100f);
 		}
+		if (aValue is Component aPlaced && itsLocalPositions.TryGetValue(theOwner.GetType().Name + "." + theField.Name, out Vector3 aLocalPosition))
+		{
+			aPlaced.transform.localPosition = aLocalPosition;
+		}
 		if (aValue is Camera aCanvasCamera && itsGuiCanvasCameras.Contains(theField.Name) && IsUi(theOwner.gameObject))
 		{
 			aCanvasCamera.orthographic = true;
@@ -709,6 +722,13 @@ public class SceneBuilder
 		{
 			string[] aParts = aPair.Split('=');
 			FieldInfo aField = GetFields(theComponent.GetType()).First(f => f.Name == aParts[0]);
+			if (aField.FieldType == typeof(Vector3))
+			{
+				// "x y z"
+				float[] aXYZ = aParts[1].Split(' ').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+				aField.SetValue(theComponent, new Vector3(aXYZ[0], aXYZ[1], aXYZ[2]));
+				continue;
+			}
 			aField.SetValue(theComponent, Convert.ChangeType(aParts[1], aField.FieldType, System.Globalization.CultureInfo.InvariantCulture));
 		}
 	}

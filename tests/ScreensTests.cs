@@ -124,11 +124,16 @@ public class ScreensTests
 			TTSceneGraphViewport[] aSimulated = GetViewports(aScene);
 			Assert.Equal(new[] { TTDisplayManager.itsDisplayIDSimulated1, TTDisplayManager.itsDisplayIDSimulated2 }.OrderBy(s => s),
 				aSimulated.Select(v => v.GetDisplayID()).OrderBy(s => s));
+			TTSceneGraphCameraManager aCameraManager = aScene.Get<TTSceneGraphCameraManager>();
 			foreach (TTSceneGraphViewport aViewport in aSimulated)
 			{
 				TTSceneGraphCamera aCamera = GetCamera(aScene, aViewport);
+				bool aFirst = aViewport.GetDisplayID() == TTDisplayManager.itsDisplayIDSimulated1;
+				RectTransform aPreview = aFirst ? aCameraManager.itsRectTransformSimulatedDisplay1 : aCameraManager.itsRectTransformSimulatedDisplay2;
 				Assert.True(aCamera.GetCamera().enabled);
 				Assert.False(aCamera.GetCameraEffects().enabled);
+				Assert.Equal(aScene.Get<TTGUI>().CanvasToScreenRect(aPreview), aCamera.GetCamera().pixelRect);
+				Assert.Equal(aFirst ? 1024f / 768f : 1024f / 576f, aCamera.GetCamera().aspect, 3);
 			}
 
 			TTGlobals.SetSettingSimulateExternalDisplays(false);

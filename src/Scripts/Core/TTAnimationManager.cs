@@ -244,7 +244,7 @@ public class TTAnimationManager : DORRATECObject
     void RemoveIdleFramesAtBeginning(TTAnimation theAnimation)
     {
         float firstTime = theAnimation.itsKeyFrames[0].GetTime();
-        float secondTime = 0, diff = 0;
+        float secondTime = -1, diff = 0;
         List<TTKeyFrame> framesToRemove = new List<TTKeyFrame>();
         List<TTAnimation.eAnimationType> lastIdleFrameAnimationTypes = new List<TTAnimation.eAnimationType>();
         for (int i = 0; i < theAnimation.itsKeyFrames.Count; i++)
@@ -262,7 +262,7 @@ public class TTAnimationManager : DORRATECObject
             if (currentFrame.IsSameAs(nextFrame, lastIdleFrameAnimationTypes))
             {
                 // add objects that are to be removed
-                if (secondTime == 0)
+                if (secondTime < 0)
                 {
                     framesToRemove.Add(currentFrame);
                 }
@@ -270,7 +270,7 @@ public class TTAnimationManager : DORRATECObject
             else
             {
                 // find when they start changing
-                if (secondTime == 0)
+                if (secondTime < 0)
                 {
                     secondTime = currentFrame.GetTime();
                 }
