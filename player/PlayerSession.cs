@@ -440,6 +440,11 @@ public class PlayerSession
 		{
 			aText += " target " + theCamera.targetTexture.width + "x" + theCamera.targetTexture.height;
 		}
+		if (theCamera.GetComponent<TTCameraGraphics>() != null)
+		{
+			// the workspace's view: zoom (orthographic size) and where it looks
+			aText += string.Format(CultureInfo.InvariantCulture, " zoom {0:0.##} looking at ({1:0.#}, {2:0.#})", theCamera.orthographicSize, theCamera.transform.position.x, theCamera.transform.position.y);
+		}
 		return aText;
 	}
 
@@ -459,6 +464,8 @@ public class PlayerSession
 			// a line: its points, the vertices of its meshes and its brush
 			List<TTLinePoint> aLinePoints = (List<TTLinePoint>)typeof(TTSceneGraphLine).GetField("itsPoints", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(aLine);
 			aText += " line " + aLinePoints.Count + " points " + aLine.GetVertexCount() + " vertices" + (aLine.GetIsEraser() ? " eraser" : "");
+			// rewound (the inspector's rewind slider): how many of its points it shows
+			aText += aLine.GetPointCountToRender() < aLinePoints.Count ? " showing " + aLine.GetPointCountToRender() : "";
 			aText += " thickness " + (aLinePoints.Count > 0 ? aLinePoints.Max(p => p.itsThickness) : 0f).ToString("0.##", CultureInfo.InvariantCulture);
 			Mesh aLineMesh = aLine.GetMesh();
 			if (aLineMesh != null && aLineMesh.colors.Length > 0)

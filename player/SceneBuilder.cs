@@ -73,6 +73,10 @@ public class SceneBuilder
 		{ "TTGuiDeckItem", new[] { "Preview:RawImage" } },
 		{ "TTGuiScrollView", new[] { "Scrollview_Container:RectTransform", "Scrollview_ContainerTop:RectTransform", "Scrollview_ContainerBottom:RectTransform" } },
 		{ "TTGuiSlider", new[] { "Panel_Slider:RectTransform" } },
+		// the favourites panel holds the favourite list; favourite controls and slots each have a blinking recording marker
+		{ "itsPanelFavourites", new[] { "TTGuiFavouriteList:TTGuiFavouriteList" } },
+		{ "TTGuiFavouriteControl", new[] { "Blink:TTGuiBlink" } },
+		{ "itsSlotTemplate", new[] { "Blink:TTGuiBlink" } },
 		{ "itsPointerMarkerTemplatePick", new[] { "PointerMarkerPickSolid:Image", "PointerMarkerPickAlpha:Image" } },
 	};
 
@@ -85,6 +89,7 @@ public class SceneBuilder
 		{ "itsScreenContainer", new[] { "HorizontalLayoutGroup" } },
 		{ "itsWaterMark", new[] { "MeshRenderer", "MeshFilter" } },
 		{ "itsLayerCardTemplate", new[] { "TTGuiLayerCard", "TTGuiLayerCardCollider" } },
+		{ "itsPanelFavourites", new[] { "TTGuiFavouriteArea" } },
 	};
 
 	// Arrays that callers index without a check: the scene holds that many elements.
@@ -172,6 +177,8 @@ public class SceneBuilder
 	{
 		{ "itsPanelWorkspace", Rect.MinMaxRect(0f, 0f, 0.8f, 1f) },
 		{ "itsPanelDeckDropArea", Rect.MinMaxRect(0f, 0f, 0.8f, 1f) },
+		// the workspace's cursor is anchored at its bottom centre (TTGuiWorkspace.CalculateCursorPosition adds half the height)
+		{ "itsCursor", Rect.MinMaxRect(0.5f, 0f, 0.5f, 0f) },
 		// the deck panel: the right-hand column in animation mode, its list and the list's content filling it
 		{ "TTGuiPanelDecks", Rect.MinMaxRect(0.8f, 0f, 1f, 1f) },
 		{ "itsDeckItems", Rect.MinMaxRect(0f, 0f, 1f, 1f) },
@@ -198,6 +205,9 @@ public class SceneBuilder
 	// Cameras the scene set orthographic, by a component beside them: the workspace's graphics camera.
 	private static readonly string[] itsOrthographicCameras = { "TTCameraGraphics" };
 
+	// Colliders the scene set as triggers, by a component beside them: the workspace's selection cube (OnTriggerEnter/Exit/Stay).
+	private static readonly string[] itsTriggerColliders = { "TTSceneGraphSelectionCube" };
+
 	// Fields ("Type.field") that hold another object than their owner or its panel: the object of another
 	// component's field ("Type.field"), or "" for an object of their own (the layer area's OK and paint buttons).
 	private static readonly Dictionary<string, string> itsOtherObjectFields = new Dictionary<string, string>
@@ -211,6 +221,13 @@ public class SceneBuilder
 		{ "TTGuiInspectorAnimations.itsButtonRecordAnimation", "" },
 		{ "TTGuiInspectorAnimations.itsButtonDeleteAnimation", "" },
 		{ "TTGuiInspectorAnimations.itsButtonPlayPause", "" },
+		// the action inspector's slider panels are objects of their own (they were the inspector itself: hiding the rewind slider hid it)
+		{ "TTGuiInspectorActions.itsSliderTransparencyRectTransform", "" },
+		{ "TTGuiInspectorActions.itsSliderTransparencyMultiRectTransform", "" },
+		{ "TTGuiInspectorActions.itsSliderRewindRectTransform", "" },
+		// the favourite area selects in the favourites panel; the favourite list keeps its controls usable while select is held
+		{ "TTGuiSelectionFavouriteArea.itsPanelFavourites", "TTGUI.itsPanelFavourites" },
+		{ "TTGuiFavouriteList.itsButtonSelect", "TTGUI.itsButtonSelect" },
 	};
 
 	// Fields whose object sits at the scene's root, at the world origin: the layer cards live in the GUI's world
@@ -415,6 +432,13 @@ public class SceneBuilder
 		if (aComponent is Camera aSceneCamera && itsOrthographicCameras.Any(n => theObject.GetComponent(FindType(n)) != null))
 		{
 			aSceneCamera.orthographic = true;
+			// the scene graph places root layers at z 4000 and nearer (TTSceneGraph.RecalculateRealWorldDepthValues): the workspace's
+			// selection cube spans near to far plane
+			aSceneCamera.farClipPlane = 5000f;
+		}
+		if (aComponent is Collider aSceneCollider && itsTriggerColliders.Any(n => theObject.GetComponent(FindType(n)) != null))
+		{
+			aSceneCollider.isTrigger = true;
 		}
 		if (aComponent is Renderer aRenderer && aRenderer.sharedMaterial == null)
 		{

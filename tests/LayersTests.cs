@@ -122,4 +122,219 @@ public class LayersTests
 			Assert.Equal(4, aScene.Get<TTGuiLayerArea>().itsLayerCardRoot.GetComponentsInChildren<TTGuiLayerCard>().Length);
 		}
 	}
+
+	// two crossing strokes on two layers (the second one's layer drawn after N), then animation mode (layers baked)
+	private static readonly string[] itsTwoCrossingLayers = { "wait 1", "drag itsPanelWorkspace 800 700 1200 900 10", "key N", "drag itsPanelWorkspace 800 900 1200 700 10", "frames 3", "tap itsButtonOK", "frames 3" };
+
+	private static List<TTSceneGraphNode> Selected(TestScene theScene)
+	{
+		return theScene.Get<TTSceneGraph>().GetSceneGraphRootNodesSelected().ToList();
+	}
+
+	private static void RunTap(TestScene theScene, int theX, int theY)
+	{
+		theScene.Run("down itsPanelWorkspace 0 " + theX + " " + theY, "up 0 " + theX + " " + theY, "frames 3");
+	}
+
+	[Fact]
+	public void TapsOnTheWorkspaceStepThroughOverlappingLayersAndATapOnEmptySpaceDeselects()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsTwoCrossingLayers);
+			List<TTSceneGraphNode> aByNearness = Roots(aScene).OrderBy(n => n.GetDepthWorld()).ToList();
+			// where the strokes cross: the nearest layer first, then the one below, then the nearest again
+			RunTap(aScene, 1000, 800);
+			Assert.Equal(new[] { aByNearness[0] }, Selected(aScene));
+			RunTap(aScene, 1000, 800);
+			Assert.Equal(new[] { aByNearness[1] }, Selected(aScene));
+			RunTap(aScene, 1000, 800);
+			Assert.Equal(new[] { aByNearness[0] }, Selected(aScene));
+			RunTap(aScene, 300, 300);
+			Assert.Empty(Selected(aScene));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void HoldingSelectWhileDraggingABoxSelectsEveryLayerInIt()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsTwoCrossingLayers);
+			RunTap(aScene, 300, 300);
+			aScene.Run("keydown S", "down itsPanelWorkspace 0 700 600", "move 0 900 800", "move 0 1300 1000", "frames 2");
+			Assert.Contains("SelectionBox: TTSelectionBox", aScene.Run("show TTSelectionBoxManager"));
+			aScene.Run("wait 1.2", "up 0 1300 1000", "keyup S", "frames 3");
+			Assert.Equal(2, Selected(aScene).Count);
+			Assert.DoesNotContain("SelectionBox: TTSelectionBox", aScene.Run("show TTSelectionBoxManager"));
+		}
+	}
+
+	[Fact]
+	public void OneFingerMovesTwoFingersRotateAndScaleAndSWithArrowsScales()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsTwoCrossingLayers);
+			TTSceneGraphNode aLayer = Selected(aScene).Single();
+			Vector3 aStart = aLayer.GetPositionLocal();
+			// 2 screen pixels are one world unit at the start zoom
+			aScene.Run("drag itsPanelWorkspace 1000 800 1100 700 5", "frames 2");
+			Assert.Equal(aStart.x + 50f, aLayer.GetPositionLocal().x, 1);
+			Assert.Equal(aStart.y - 50f, aLayer.GetPositionLocal().y, 1);
+			// fingers 200 px apart on a line end 447 px apart at 26.6 degrees
+			aScene.Run("down itsPanelWorkspace 1 900 800", "down itsPanelWorkspace 2 1100 800", "move 1 850 750", "move 2 1150 850", "move 1 800 700", "move 2 1200 900", "up 1 800 700", "up 2 1200 900", "frames 2");
+			Assert.Contains("scale 2.236 angle 26.6", aScene.Run("show TTSceneGraph"));
+			aScene.Run("keydown S", "key UpArrow", "keyup S", "frames 2");
+			Assert.Contains("scale 2.683 angle 26.6", aScene.Run("show TTSceneGraph"));
+			aScene.Run("keydown S", "key DownArrow", "keyup S", "frames 2");
+			Assert.Contains("scale 2.236 angle 26.6", aScene.Run("show TTSceneGraph"));
+		}
+	}
+
+	[Fact]
+	public void FKeyMirrorsTheSelectedLayerAndAThreeFingerTapMirrorsItAlongTheFingers()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsTwoCrossingLayers);
+			TTSceneGraphLayer aLayer = (TTSceneGraphLayer)Selected(aScene).Single();
+			Vector3 aStart = aLayer.GetPositionLocal();
+			aScene.Run("key F", "frames 2");
+			Assert.True(aLayer.GetIsFlipped());
+			Assert.Equal(aStart.y, aLayer.GetPositionLocal().y, 1);
+			// three fingers on the line y = 700 px (world y -34): mirrored about that line, flipped twice = turned by 180
+			aScene.Run("down itsPanelWorkspace 1 900 700", "down itsPanelWorkspace 2 1000 700", "down itsPanelWorkspace 3 1100 700", "frames 2", "up 1 900 700", "up 2 1000 700", "up 3 1100 700", "frames 2");
+			Assert.False(aLayer.GetIsFlipped());
+			Assert.Equal(2f * -34f - aStart.y, aLayer.GetPositionLocal().y, 1);
+			Assert.Contains("angle 180", aScene.Run("show TTSceneGraph"));
+		}
+	}
+
+	private static void BoxSelectBoth(TestScene theScene)
+	{
+		theScene.Run("keydown S", "down itsPanelWorkspace 0 700 600", "move 0 1300 1000", "wait 1.2", "up 0 1300 1000", "keyup S", "frames 3");
+	}
+
+	[Fact]
+	public void InspectorGroupsUngroupsAndDeletesTheSelectedLayers()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsTwoCrossingLayers);
+			List<TTSceneGraphNode> aLayers = Roots(aScene);
+			BoxSelectBoth(aScene);
+			aScene.Run("tap itsButtonGroupNodeds", "frames 3");
+			TTSceneGraphNode aGroup = Roots(aScene).Single();
+			Assert.IsType<TTSceneGraphEmpty>(aGroup);
+			Assert.All(aLayers, l => Assert.Equal(aGroup.GetID(), aScene.Get<TTDataStore>().GetNode(l.GetID()).GetParent()));
+			aScene.Run("tap itsButtonUngroupNodes", "frames 3");
+			Assert.Equal(aLayers.Select(l => l.GetID()).OrderBy(i => i), Roots(aScene).Select(l => l.GetID()).OrderBy(i => i));
+			Assert.All(aLayers, l => Assert.Null(aScene.Get<TTDataStore>().GetNode(l.GetID()).GetParent()));
+			// both stay selected: one tap deletes both (the player hung here while destroying them)
+			aScene.Run("tap itsButtonDeleteNodeSimpleMode", "frames 3");
+			Assert.Empty(Roots(aScene));
+			Assert.All(aLayers, l => Assert.True(aScene.Get<TTDataStore>().GetNode(l.GetID()) == null || aScene.Get<TTDataStore>().GetNode(l.GetID()).GetIsDeleted()));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void DeletingAGroupRemovesItsChildLayersFromTheDataStore()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsTwoCrossingLayers);
+			List<TTSceneGraphNode> aLayers = Roots(aScene);
+			BoxSelectBoth(aScene);
+			aScene.Run("key G", "frames 3");
+			TTSceneGraphNode aGroup = Roots(aScene).Single();
+			aScene.Run("key Delete", "frames 3");
+			Assert.Empty(Roots(aScene));
+			Assert.All(aLayers, l => Assert.Null(aScene.Get<TTSceneGraph>().GetSceneGraphNode(l.GetID())));
+			Assert.All(aLayers, l => Assert.True(aScene.Get<TTDataStore>().GetNode(l.GetID()) == null || aScene.Get<TTDataStore>().GetNode(l.GetID()).GetIsDeleted()));
+			Assert.Null(aScene.Get<TTDataStore>().GetNode(aGroup.GetID()));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void TransparencySliderSetsAlphaAndTheRewindSliderOfTheEditedLayerShowsFewerPoints()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsTwoCrossingLayers);
+			TTSceneGraphNode aLayer = Selected(aScene).Single();
+			// the slider spans 974..1074 px: half way
+			aScene.Run("drag itsSliderTransparency 1070 768 1024 768 5", "frames 2");
+			Assert.InRange(aLayer.GetAlphaLocal(), 0.45f, 0.55f);
+
+			aScene.Run("tap itsButtonEditLayer", "frames 3");
+			Assert.Equal(TTData.eGuiMode.ePaint, aScene.Get<TTData>().GetGuiMode());
+			Assert.Equal(aLayer.GetID(), aScene.Get<TTData>().GetCurrentLayerID());
+			aScene.Run("drag itsSliderRewind 1070 768 1010 768 5", "frames 2");
+			Assert.Contains("line 10 points 32 vertices showing 4", aScene.Run("show " + aLayer.GetTransform().name));
+		}
+	}
+
+	[Fact]
+	public void ZoomButtonHeldPansAndPinchesZWithArrowsZoomsAndADoubleTapResetsTheView()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsTwoCrossingLayers);
+			Camera aCamera = aScene.Get<TTCameraManager>().GetCameraGraphics().GetCamera();
+			Vector2 aLayerAt = Selected(aScene).Single().GetPositionLocal();
+			aScene.Run("press itsButtonTagtool 5", "drag itsPanelWorkspace 1000 800 800 700 5", "frames 2");
+			Assert.Equal(new Vector3(100f, 50f, 0f), aCamera.transform.position);
+			aScene.Run("down itsPanelWorkspace 1 900 800", "down itsPanelWorkspace 2 1100 800", "move 1 800 800", "move 2 1200 800", "up 1 800 800", "up 2 1200 800", "frames 30", "release itsButtonTagtool 5");
+			Assert.Equal(192f, aCamera.orthographicSize, 1);
+			// the layers stayed where they were
+			Assert.Equal(aLayerAt, Selected(aScene).Single().GetPositionLocal());
+			aScene.Run("keydown Z", "key UpArrow", "keyup Z", "frames 2");
+			Assert.Equal(192f / 1.1f, aCamera.orthographicSize, 1);
+			aScene.Run("keydown Z", "key DownArrow", "key DownArrow", "keyup Z", "frames 2");
+			Assert.Equal(192f * 1.1f, aCamera.orthographicSize, 1);
+			aScene.Run("tap itsButtonTagtool", "frames 5", "tap itsButtonTagtool", "frames 60");
+			Assert.Equal(aScene.Get<TTCameraManager>().GetCameraGraphics().GetMaxZoomSize(), aCamera.orthographicSize, 1);
+			Assert.Equal(Vector3.zero, aCamera.transform.position);
+		}
+	}
+
+	// favourites (UseFavourites, debug menu): a favourite inside the selected group gets a control in the favourite list; a tap on
+	// it selects it and the inspector then acts on the favourite only; a root favourite has none (the gestures handle roots)
+	[Fact]
+	public void AFavouriteInTheSelectedGroupIsListedAndATapSelectsItForTheInspector()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run("wait 1", "tap itsButtonVersion", "tap itsButtonVersion", "tap itsButtonVersion", "tap itsButtonEnableFavourites", "tap itsButtonClickAnywhere");
+			aScene.Run(itsTwoCrossingLayers);
+			TTSceneGraphNode aFavourite = Selected(aScene).Single();
+			TTSceneGraphNode anOther = Roots(aScene).Single(n => n != aFavourite);
+			aScene.Run("tap itsButtonFavouriteTrue", "frames 2");
+			Assert.True(aFavourite.GetIsFavourite());
+			TTGuiFavouriteList aList = aScene.Get<TTGuiFavouriteList>();
+			Assert.Empty(aList.GetControls());
+			BoxSelectBoth(aScene);
+			aScene.Run("key G", "frames 3");
+			TTGuiFavouriteControl aControl = Assert.Single(aList.GetControls()).Value;
+			Assert.Equal(aFavourite.GetID(), aList.GetControls().Keys.Single());
+			Assert.Same(aScene.Get<TTSnapshotManager>().GetSnapshotColorsReal(aFavourite.GetID()), aControl.itsIconImage.texture);
+			// the control sits at the top of the favourites panel, at the screen's centre here
+			aScene.Run("down itsPanelFavourites 0 1024 768", "up 0 1024 768", "frames 3");
+			Assert.Equal(new[] { aFavourite }, aScene.Get<TTSceneGraph>().GetFavouritesSelected());
+			Assert.Equal(TTSceneGraphColorManager.itsColorSelectedFavourite, aControl.itsImageSelection.color);
+			aScene.Run("drag itsSliderTransparency 1070 768 1024 768 5", "frames 2");
+			Assert.InRange(aFavourite.GetAlphaLocal(), 0.45f, 0.55f);
+			Assert.Equal(1f, anOther.GetAlphaLocal());
+			// a tap beside the controls deselects the favourite
+			aScene.Run("down itsPanelFavourites 0 1024 300", "up 0 1024 300", "frames 3");
+			Assert.Empty(aScene.Get<TTSceneGraph>().GetFavouritesSelected());
+			aScene.Run("key U", "frames 3");
+			Assert.Empty(aList.GetControls());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
 }

@@ -104,12 +104,36 @@ public class NetworkTests
 		}
 		return theCondition();
 	}
+
+	private static readonly string[] itsDebugMenuPlayerModeOff = { "tap itsButtonVersion", "tap itsButtonVersion", "tap itsButtonVersion", "tap itsButtonEnablePlayerMode", "tap itsButtonClickAnywhere", "frames 2" };
+
+	// the host process: -h HOSTB, player mode switched off in the debug menu so that it paints; true once it hosts
+	private static OtherPlayer StartHostB(TestScene theScene)
+	{
+		OtherPlayer aHost = new OtherPlayer("-h", "HOSTB");
+		foreach (string aCommand in itsDebugMenuPlayerModeOff)
+		{
+			aHost.Send(aCommand);
+		}
+		Assert.True(RunUntil(theScene, () => aHost.Output.Contains("OnStartHost"), 10));
+		return aHost;
+	}
+
+	// what the other player prints for a show command (its output from this command on)
+	private static string ShowOther(TestScene theScene, OtherPlayer thePlayer, string theName)
+	{
+		int aFrom = thePlayer.Output.Length;
+		thePlayer.Send("show " + theName);
+		thePlayer.Send("frames 1");
+		RunUntil(theScene, () => thePlayer.Output.Substring(aFrom).Contains("ran 1 frames"), 5);
+		return thePlayer.Output.Substring(aFrom);
+	}
 	#endregion
 
 	private static string FindAndListSessions(TestScene theScene)
 	{
-		theScene.Get<TTGuiMenuManager>().OpenMenuNetwork(true);
-		theScene.Run("tap itsButtonFindSessions");
+		theScene.Run(itsDebugMenuPlayerModeOff);
+		theScene.Run("tap itsButtonOK", "tap itsButtonNetwork", "tap itsButtonFindSessions");
 		RunUntil(theScene, () => theScene.Get<TTNetworkClient>().GetFoundSessions().Count > 0, 10);
 		return theScene.Run("show itsPanelMenuNetworkSessions/itsContainer");
 	}
@@ -146,27 +170,45 @@ public class NetworkTests
 			aHost.Send("show TTSceneGraph");
 			aHost.Send("tap itsButtonStartSession");
 			FindAndListSessions(aScene);
-			string aHostLine = aHost.Output.Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("line_"));
-			aHostLine = aHostLine.Substring(0, aHostLine.IndexOf(':'));
+			string aHostLayer = aHost.Output.Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("layer_"));
+			aHostLayer = aHostLayer.Substring(0, aHostLayer.IndexOf(':'));
 			aScene.Run("tap itsPanelMenuNetworkSessions/itsContainer/itsButtonTemplate(Clone)");
 			TTNetwork aNetwork = aScene.Get<TTNetwork>();
 			Assert.True(RunUntil(aScene, () => aNetwork.GetIsClientConnected(), 5));
 			Assert.Equal(TTNetwork.eNetworkType.eClient, aNetwork.GetNetworkType());
 
-			// the host's scene arrives as big data
-			Assert.True(RunUntil(aScene, () => aScene.Run("show TTSceneGraph").Contains(aHostLine), 5));
+			// the host's scene arrives as big data: its layer with the line (baked to a mesh on load)
+			Assert.True(RunUntil(aScene, () => aScene.Run("show TTSceneGraph").Contains(aHostLayer), 5));
+			Assert.Contains("mesh_realcolors", aScene.Run("show " + aHostLayer));
 
-			aScene.Run("drag itsPanelWorkspace 300 300 600 500");
-			string aLine = aScene.Run("show TTSceneGraph").Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("line_") && !l.StartsWith(aHostLine));
-			string aLineName = aLine.Substring(0, aLine.IndexOf(':'));
-			RunUntil(aScene, () => false, 1);
-			aHost.Send("show TTSceneGraph");
-			Assert.True(RunUntil(aScene, () => aHost.Output.Contains(aLineName), 5));
+			// a line drawn here (in a new layer) appears at the host
+			aScene.Run("tap itsPanelLayerArea/itsButtonPaint", "frames 2", "drag itsPanelWorkspace 300 300 600 500");
+			string aLayer = "layer_" + aScene.Get<TTData>().GetCurrentLayerID().ToString().Substring(0, 5);
+			Assert.Contains("line_", aScene.Run("show " + aLayer));
+			Assert.True(RunUntil(aScene, () => ShowOther(aScene, aHost, aLayer).Contains("line_"), 5));
 
-			aScene.Get<TTGuiMenuManager>().OpenMenuNetwork(true);
-			aScene.Run("tap itsButtonExitSession");
+			// job 6: the selected deck item goes to the user the Users menu lists; the host saves it in its deck
+			aScene.Run("tap itsButtonOK", "wait 0.3", "tap itsButtonAddItem");
+			TTGuiDeckItem aCard = aScene.Get<TTGuiDeckItems>().GetComponentsInChildren<TTGuiDeckItem>().First(c => c.GetDeckItem() != null && c.gameObject.activeInHierarchy);
+			Vector3[] aCorners = new Vector3[4];
+			aCard.GetRectTransform().GetWorldCorners(aCorners);
+			Vector2 aPoint = RectTransformUtility.WorldToScreenPoint(aScene.Get<TTGUI>().GetCamera(), (aCorners[0] + aCorners[2]) / 2f);
+			aScene.Run(FormattableString.Invariant($"down itsDeckItems 0 {aPoint.x} {aPoint.y}"), FormattableString.Invariant($"up 0 {aPoint.x} {aPoint.y}"), "tap itsButtonShare");
+			Assert.True(RunUntil(aScene, () => aScene.Run("show itsPanelMenuNetworkUsers/itsContainer").Contains("itsButtonTemplate(Clone)"), 5));
+			Assert.Single(aScene.Get<TTGuiMenuManager>().itsPanelMenuNetworkUsers.GetComponentsInChildren<TTGuiButton>().Where(b => b.name == "itsButtonTemplate(Clone)"));
+			aScene.Run("tap itsPanelMenuNetworkUsers/itsContainer/itsButtonTemplate(Clone)");
+			string aItem = aCard.GetDeckItem().itsID;
+			string[] aSent = Directory.GetFiles(Path.Combine(aScene.itsDataPath, "decks"), "*", SearchOption.AllDirectories).Where(f => f.Contains(aItem)).ToArray();
+			Func<string[]> aReceived = () => Directory.GetFiles(Path.Combine(aHost.itsDataPath, "decks"), "*", SearchOption.AllDirectories).Where(f => f.Contains(aItem)).ToArray();
+			Func<string, byte[]> aRead = f => { try { return File.ReadAllBytes(f); } catch (IOException) { return new byte[0]; } };
+			Func<string, bool> aArrivedWhole = f => aRead(f).SequenceEqual(aRead(aReceived().FirstOrDefault(r => Path.GetFileName(r) == Path.GetFileName(f)) ?? f + ".none"));
+			Assert.True(RunUntil(aScene, () => aReceived().Length == 3 && aSent.Where(f => !f.EndsWith("data.dat")).All(aArrivedWhole), 5));
+
+			// job 8: the exit button ends the client (the fullscreen player-mode host shows no messages but its pinned one)
+			aScene.Run("tap itsButtonNetwork", "tap itsButtonExitSession");
 			Assert.Equal(TTNetwork.eNetworkType.eNone, aNetwork.GetNetworkType());
 			Assert.False(aNetwork.GetIsClientConnected());
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -202,6 +244,132 @@ public class NetworkTests
 			Assert.Equal("Painter7", PlayerPrefs.GetString("TagtoolNetworkID", ""));
 			Assert.Contains("Painter7", aScene.Run("show itsPanelMenuNetwork/itsButtonSessionName"));
 			Assert.EndsWith(";Painter7", aScene.Get<TTNetwork>().GetComponent<TTNetworkDiscovery>().broadcastData);
+		}
+	}
+
+	// the state a show prints for a node (without "selected", which is each player's own)
+	private static string NodeState(string theShow, string theNode)
+	{
+		string aLine = theShow.Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith(theNode + ":")) ?? "";
+		return aLine.Replace("selected ", "").Split(", at")[0];
+	}
+
+	// jobs 3 and 5: join by IP (setting EnableConnectByIP from the debug menu, 127.0.0.1 typed), both sides show their connect messages;
+	// layers, lines, transform, lock, alpha, animation pause/speed/offset, background colour and time sync arrive on the other side
+	[Fact]
+	public void EnterIPJoinsAndSyncsBothWays()
+	{
+		UseFreePorts();
+		using (TestScene aScene = new TestScene())
+		using (OtherPlayer aHost = StartHostB(aScene))
+		{
+			float aTimeSync = -1, aTimeHere = -1;
+			aScene.Get<TTNetworkClient>().EventReceivedMessageTimeSync += m => { aTimeSync = m.itsFloat; aTimeHere = aScene.Get<TTTimeManager>().GetTime(); };
+			aScene.Run("tap itsButtonVersion", "tap itsButtonVersion", "tap itsButtonVersion", "tap itsButtonEnableConnectByIP");
+			aScene.Run(itsDebugMenuPlayerModeOff.Skip(3).ToArray());
+			aScene.Run("tap itsButtonOK", "tap itsButtonNetwork", "tap itsButtonFindSessions", "tap itsButtonEnterIP", "type 127.0.0.1");
+			TTNetwork aNetwork = aScene.Get<TTNetwork>();
+			Assert.True(RunUntil(aScene, () => aNetwork.GetIsClientConnected(), 5));
+			Assert.True(RunUntil(aScene, () => aScene.Run("show itsGuiMessageSystem").Contains("Connected to: <color=#00b3ffff> HOSTB"), 5));
+			Assert.True(RunUntil(aScene, () => ShowOther(aScene, aHost, "itsGuiMessageSystem").Contains("has joined"), 10));
+
+			// the host makes a layer (selected there: locked here), moves it in animation mode, and picks a background colour
+			foreach (string aCommand in new[] { "key N", "frames 2", "tap itsButtonOK", "frames 2", "drag itsPanelWorkspace 1024 768 1024 968 30",
+				"tap itsButtonBackground", "tap color_RGBA(0.266, 0.261, 0.239, 1.000)", "tap itsButtonClickAnywhere" })
+			{
+				aHost.Send(aCommand);
+			}
+			TTSceneGraph aSceneGraph = aScene.Get<TTSceneGraph>();
+			Assert.True(RunUntil(aScene, () => aScene.Run("show TTSceneGraph").Contains("pos (0.0, 100.0)"), 5));
+			Assert.True(aSceneGraph.GetNodeIsLocked(aSceneGraph.GetSceneGraphRootLayers().Single()));
+			Color aHostColor = DORRATECUtility.RGB_to_HSL(new Color(0.266f, 0.261f, 0.239f, 1f));
+			Assert.True(RunUntil(aScene, () => Vector4.Distance(aScene.Get<TTData>().GetBackgroundColorHSLA(true), aHostColor) < 0.01f, 5));
+
+			// here: a new layer with a line, a recorded movement paused, sped up and offset, the layer faded, another background colour
+			aScene.Run("tap itsPanelLayerArea/itsButtonPaint", "frames 2", "drag itsPanelWorkspace 300 300 600 500", "tap itsButtonOK", "frames 2");
+			aScene.Run("press itsButtonRecordAnimation 5", "drag itsPanelWorkspace 400 400 600 400 20", "release itsButtonRecordAnimation 5", "frames 1", "tap itsButtonPlayPause", "frames 2");
+			aScene.Run("down TTGuiInspectorAnimations 1 0 0", "down TTGuiInspectorAnimations 2 0 20", "move 1 -10 0", "move 2 -10 20", "up 1 -10 0", "up 2 -10 20");
+			aScene.Run("down TTGuiInspectorAnimations 1 0 0", "frames 1", "move 1 -5 0", "frames 5", "up 1 -5 0", "frames 2");
+			Vector3[] aCorners = new Vector3[4];
+			UnityEngine.Object.FindObjectOfType<TTGuiInspectorActions>().itsSliderTransparency.GetComponent<RectTransform>().GetWorldCorners(aCorners);
+			Camera aGuiCamera = aScene.Get<TTCameraManager>().GetCameraGui();
+			Vector3 aFrom = aGuiCamera.WorldToScreenPoint((aCorners[0] + aCorners[2]) / 2f), aTo = aGuiCamera.WorldToScreenPoint(aCorners[0]);
+			aScene.Run(FormattableString.Invariant($"drag itsSliderTransparency {aFrom.x} {aFrom.y} {aTo.x} {aFrom.y} 10"), "frames 2");
+			aScene.Run("tap itsButtonBackground", "tap color_RGBA(0.135, 0.135, 0.135, 1.000)", "tap itsButtonClickAnywhere", "wait 1");
+
+			TTSceneGraphLayer aLayer = aSceneGraph.GetSceneGraphRootLayers().Single(l => !aSceneGraph.GetNodeIsLocked(l));
+			string aLayerName = "layer_" + aLayer.GetID().ToString().Substring(0, 5);
+			string aShow = aScene.Run("show TTSceneGraph");
+			string aClip = aShow.Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("animation_"));
+			aClip = aClip.Substring(0, aClip.IndexOf(':'));
+			Assert.Contains("speed 1.4 paused", NodeState(aShow, aClip));
+			Assert.Contains("mesh_realcolors", aShow);
+			Assert.True(RunUntil(aScene, () => NodeState(ShowOther(aScene, aHost, "TTSceneGraph"), aLayerName) == NodeState(aScene.Run("show TTSceneGraph"), aLayerName), 5));
+			string aHostShow = ShowOther(aScene, aHost, "TTSceneGraph");
+			Assert.Contains("speed 1.4 paused", NodeState(aHostShow, aClip));
+			Assert.Contains(NodeState(aShow, aClip).Split(" time ")[1].Split(" speed ")[0].Split(" offset ")[1], NodeState(aHostShow, aClip));
+			Assert.Contains("mesh_realcolors", aHostShow);
+			Assert.Contains("camera background rgba(0.13, 0.13, 0.13, 1)", aHostShow);
+
+			// the host sends its time every 10 s; this side takes it over
+			Assert.True(RunUntil(aScene, () => aTimeSync >= 0, 10));
+			Assert.Equal(aTimeSync, aTimeHere);
+
+			// job 7: the host aims (A held): its trail appears here while the finger moves and goes when it lifts
+			aHost.Send("keydown A");
+			aHost.Send("down itsPanelWorkspace 0 700 700");
+			aHost.Send("move 0 750 720");
+			aHost.Send("frames 2");
+			aHost.Send("move 0 800 740");
+			Assert.True(RunUntil(aScene, () => aScene.Run("show TTAim").Contains("_0: mesh"), 5));
+			Assert.StartsWith("aimtrail_", aScene.Get<TTAim>().transform.GetChild(0).name);
+			aHost.Send("up 0 800 740");
+			aHost.Send("keyup A");
+			Assert.True(RunUntil(aScene, () => aScene.Get<TTAim>().transform.childCount == 0, 5));
+
+			// job 8: the exit button ends the client and the host shows the disconnect; the host's stop button ends the session
+			aScene.Run("tap itsButtonNetwork", "tap itsButtonExitSession");
+			Assert.False(aNetwork.GetIsClientConnected());
+			Assert.True(RunUntil(aScene, () => ShowOther(aScene, aHost, "itsGuiMessageSystem").Contains("Client disconnected"), 10));
+			aHost.Send("tap itsButtonNetwork");
+			aHost.Send("tap itsButtonStopSession");
+			Assert.True(RunUntil(aScene, () => aHost.Output.Contains("OnStopHost"), 5));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// rule of job 4: a scene bigger than one 5 kB chunk goes to the newcomer in several chunks and arrives whole
+	[Fact]
+	public void BigSceneArrivesWholeInChunks()
+	{
+		UseFreePorts();
+		using (TestScene aScene = new TestScene())
+		using (OtherPlayer aClient = new OtherPlayer())
+		{
+			aScene.Run("wait 1");
+			for (int i = 0; i < 12; i++)
+			{
+				aScene.Run("key N", "frames 1", FormattableString.Invariant($"drag itsPanelWorkspace {100 + i * 37} {200 + i * 53} {1500 - i * 41} {1300 - i * 29} 80"));
+			}
+			byte[] aCompressed = new byte[0];
+			brotli.compressBuffer(aScene.Get<TTDataStore>().GetAllDrawCommandsAsBytes(), ref aCompressed, new int[1], true, 9, 19, 0, 0);
+			Assert.True(aCompressed.Length > TTNetworkMessageBigDataHeader.itsChunkSize);
+			List<string> aLayers = aScene.Get<TTSceneGraph>().GetSceneGraphRootLayers().Select(l => "layer_" + l.GetID().ToString().Substring(0, 5)).ToList();
+			Assert.Equal(12, aLayers.Count);
+			aScene.Run("tap itsPanelMenuPlayer/itsButtonStartSession");
+
+			// the other player joins by IP (debug menu: EnableConnectByIP, player mode off)
+			foreach (string aCommand in new[] { "tap itsButtonVersion", "tap itsButtonVersion", "tap itsButtonVersion", "tap itsButtonEnableConnectByIP" }
+				.Concat(itsDebugMenuPlayerModeOff.Skip(3)).Concat(new[] { "tap itsButtonOK", "tap itsButtonNetwork", "tap itsButtonFindSessions", "tap itsButtonEnterIP", "type 127.0.0.1" }))
+			{
+				aClient.Send(aCommand);
+			}
+			Assert.True(RunUntil(aScene, () => aClient.Output.Contains("Decode scene data"), 10));
+			string aClientShow = ShowOther(aScene, aClient, "TTSceneGraph");
+			Assert.All(aLayers, l => Assert.Contains(l, aClientShow));
+			Assert.Equal(12, aClientShow.Split('\n').Count(l => l.Trim().StartsWith("mesh_realcolors")));
+			Assert.Empty(Engine.Exceptions);
+			aScene.Get<TTNetworkServer>().StopSession();
 		}
 	}
 }

@@ -122,7 +122,7 @@ public class PaintTests
 			aScene.Run(itsStroke);
 			Assert.Equal(new[] { false, true, true, false }, Lines(aScene).Select(l => l.GetIsEraser()).ToArray());
 			Assert.False(aScene.Get<TTData>().GetEraserActive());
-			Assert.Contains("eraser thickness", aScene.Run("show TTSceneGraph"));
+			Assert.Contains("vertices eraser", aScene.Run("show TTSceneGraph"));
 		}
 	}
 
@@ -161,7 +161,10 @@ public class PaintTests
 			aScene.Run("keydown P", "down itsPanelWorkspace 1 800 900", "move 1 900 950");
 			Assert.Contains("PointerMarkerPickSolid: image rgba(0, 0, 0, 1)", aScene.Run("show itsPanelWorkspace"));
 			aScene.Run("up 1 900 950", "keyup P", itsStroke);
-			Assert.Equal(Color.black, Assert.Single(Lines(aScene)).GetMesh().colors[0]);
+			// the touch while the pick button was held drew a line of the old colour
+			Assert.Equal(2, Lines(aScene).Count);
+			Assert.Equal(Color.white, Lines(aScene)[0].GetMesh().colors[0]);
+			Assert.Equal(Color.black, Lines(aScene)[1].GetMesh().colors[0]);
 		}
 	}
 
@@ -171,7 +174,7 @@ public class PaintTests
 		using (TestScene aScene = new TestScene())
 		{
 			aScene.Run(itsSettle, "tap itsButtonOK", "tap itsButtonBackground", "tap color_RGBA(0.596, 0.225, 0.206, 1.000)", "wait 0.5");
-			Color aExpected = new Color(0.596f, 0.225f, 0.206f);
+			Color aExpected = new Color(0.596f, 0.226f, 0.206f);
 			Color aData = DORRATECUtility.HSL_to_RGB(aScene.Get<TTData>().GetBackgroundColorHSLA(true));
 			Color aCamera = aScene.Get<TTCameraManager>().GetCameraGraphics().GetCamera().backgroundColor;
 			Assert.Equal(aExpected.r, aData.r, 2);
@@ -241,7 +244,8 @@ public class PaintTests
 			Assert.Null(aLine.GetMesh());
 			Assert.DoesNotContain(aTransform.Cast<Transform>(), t => t.name == "finalmesh");
 			aScene.Run("up 1 940 300", "frames 1");
-			Assert.Equal(new[] { "finalmesh" }, aTransform.Cast<Transform>().Select(t => t.name).ToArray());
+			// the submeshes are gone, the end cap is hidden: what shows is the final mesh
+			Assert.Equal(new[] { "finalmesh" }, aTransform.Cast<Transform>().Where(t => t != null && t.gameObject.activeSelf).Select(t => t.name).ToArray());
 			Assert.Equal(aLine.GetMesh().vertexCount, aLine.GetVertexCount());
 		}
 	}

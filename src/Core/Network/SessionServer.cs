@@ -298,6 +298,7 @@ public class SessionServer {
 		}
 	}
 
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 	private void UpdateUserSessionLists(bool theSendLeftJoinedEvents = true) {
 		List<string> aListSessions = new List<string>();
 		List<string> aListUsers = new List<string>();

@@ -190,6 +190,7 @@ public class TTGuiFavouriteList : TTGuiControl
 
 	private void HandleEventSelectionChanged(int theCount)
 	{
+		UpdateButtons();
 	}
 
 	private void HandleEventFavouriteSelectionChanged()

@@ -376,7 +376,7 @@ public class TTGuiWorkspaceSelection : TTGuiGestureHandler
 		if (itsSelectionCubes.ContainsKey (theFingerID)) {
 			TTSceneGraphSelectionCube cube = itsSelectionCubes [theFingerID];
 			cube.EventTriggerEntered -= HandleEventSelectionCubeTriggerEntered;
-			cube.EventTriggerEntered -= HandleEventSelectionCubeTriggerExited;
+			cube.EventTriggerExit -= HandleEventSelectionCubeTriggerExited;
 			GameObject.Destroy (cube.gameObject);
 			itsSelectionCubes.Remove (theFingerID);
 			itsSelectionCubeStartPositions.Remove (theFingerID);

@@ -983,13 +983,11 @@ public class TTDataStore
         {
             if (!aNode.GetParent().HasValue)
             {
-                if (this.EventGroupDestroy != null)
-                {
-                    this.EventGroupDestroy(theGroupID);
-                }
                 Guid[] aChildIDs = aNode.GetChildNodes();
                 foreach (Guid aGuid in aChildIDs)
                 {
+                    // the children go first, as roots (the deletes skip nodes with a parent; the group's destroy takes their scene nodes)
+                    this.GetNode(aGuid).ClearParent();
                     if (this.GetNodeIsGroup(aGuid))
                     {
                         this.GroupDelete(aGuid);
@@ -998,6 +996,10 @@ public class TTDataStore
                     {
                         this.LayerDelete(aGuid);
                     }
+                }
+                if (this.EventGroupDestroy != null)
+                {
+                    this.EventGroupDestroy(theGroupID);
                 }
                 this.itsNodes.Remove(theGroupID);
             }

@@ -68,6 +68,19 @@ public class TTSceneGraphLayerManager : DORRATECObject
         itsNetworkClient = DORRATECAccessor.GetObject<TTNetworkClient>();
         itsNetworkClient.EventReceivedMessageNodeBake += HandleEventReceivedMessageNodeBake;
         itsNetworkClient.EventReceivedMessageLayerSetPointCount += HandleEventReceivedMessageLayerSetPointCount;
+        DORRATECAccessor.GetObject<TTData>().EventGuiModeChanged += HandleEventGuiModeChanged;
+    }
+
+    /// <summary>
+    /// A mode change that asks for it (SetGuiMode's theVacuumLayers) vacuums and bakes the layers: baked layers carry the
+    /// colliders that selection in the workspace picks.
+    /// </summary>
+    private void HandleEventGuiModeChanged(bool theVacuumLayers)
+    {
+        if (theVacuumLayers)
+        {
+            VacuumLayers();
+        }
     }
 
     /// <summary>

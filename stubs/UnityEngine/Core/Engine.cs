@@ -110,6 +110,7 @@ namespace UnityEngine
 			Time.Reset();
 			Input.Reset();
 			UnityEngine.EventSystems.PointerInput.Reset();
+			UnityEngine.Networking.NetworkTransportPump.Reset();
 			Screen.Reset();
 			PlayerPrefs.Reset();
 		}

@@ -76,7 +76,8 @@ namespace UnityEngine
 		public override bool Equals(object theOther)
 		{
 			Object anOther = theOther as Object;
-			if (anOther == null && theOther != null)
+			// as Unity: only a non-Object is unequal here; a destroyed object equals itself (the destroy queue removes it by Equals)
+			if (ReferenceEquals(anOther, null) && theOther != null)
 			{
 				return false;
 			}

@@ -12,6 +12,12 @@ namespace UnityEngine.Networking
 		private NetworkConnection itsConnection;
 		private bool itsIsConnected;
 		private bool itsIsShutdown;
+		private static List<NetworkClient> itsAllClients = new List<NetworkClient>();
+
+		public NetworkClient()
+		{
+			itsAllClients.Add(this);
+		}
 
 		public NetworkConnection connection
 		{
@@ -116,6 +122,15 @@ namespace UnityEngine.Networking
 			itsIsConnected = false;
 			theConnection.Disconnect();
 			theConnection.InvokeHandler(MsgType.Disconnect, null);
+		}
+
+		internal static void ShutdownAll()
+		{
+			foreach (NetworkClient aClient in itsAllClients.ToArray())
+			{
+				aClient.Shutdown();
+			}
+			itsAllClients.Clear();
 		}
 
 		internal void Shutdown()

@@ -27,6 +27,7 @@ namespace UnityEngine.Networking
 		private long itsNextSendMilliseconds;
 
 		private static List<NetworkDiscovery> itsRunningServers = new List<NetworkDiscovery>();
+		private static List<NetworkDiscovery> itsRunning = new List<NetworkDiscovery>();
 		private static Stopwatch itsClock = Stopwatch.StartNew();
 
 		public string broadcastData
@@ -139,6 +140,7 @@ namespace UnityEngine.Networking
 			itsSocket = aSocket;
 			itsIsClient = true;
 			itsIsRunning = true;
+			itsRunning.Add(this);
 			Thread aThread = new Thread(() => ReceiveLoop(aSocket));
 			aThread.IsBackground = true;
 			aThread.Name = "UNet discovery " + broadcastPort;
@@ -153,11 +155,24 @@ namespace UnityEngine.Networking
 				return;
 			}
 			itsRunningServers.Remove(this);
+			itsRunning.Remove(this);
 			itsSocket.Close();
 			itsSocket = null;
 			itsIsRunning = false;
 			itsIsServer = false;
 			itsIsClient = false;
+		}
+
+		internal static void StopAll()
+		{
+			foreach (NetworkDiscovery aDiscovery in itsRunning.ToArray())
+			{
+				aDiscovery.StopBroadcast();
+			}
+			foreach (NetworkDiscovery aDiscovery in itsRunningServers.ToArray())
+			{
+				aDiscovery.StopBroadcast();
+			}
 		}
 
 		public virtual void OnReceivedBroadcast(string fromAddress, string data)

@@ -21,6 +21,15 @@ namespace UnityEngine.Networking
 			itsQueue.Enqueue(theAction);
 		}
 
+		// the play ends (Engine.Reset): every socket closes and nothing queued for the old scene runs
+		internal static void Reset()
+		{
+			NetworkDiscovery.StopAll();
+			NetworkClient.ShutdownAll();
+			NetworkServer.Shutdown();
+			itsQueue = new ConcurrentQueue<Action>();
+		}
+
 		public static void Poll()
 		{
 			NetworkDiscovery.SendDueBroadcasts();

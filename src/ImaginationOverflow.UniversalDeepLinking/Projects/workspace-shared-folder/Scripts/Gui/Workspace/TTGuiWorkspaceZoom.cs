@@ -119,12 +119,12 @@ public class TTGuiWorkspaceZoom : TTGuiGestureHandler
 
 	void HandleEventZoomIn()
 	{
-		this.itsCameraGraphics.GetCamera().orthographicSize /= 1.1f;
+		this.itsCameraGraphics.SetOrthographicSizeTarget(this.itsCameraGraphics.GetOrthographicSizeTarget() / 1.1f);
 	}
 	
 	void HandleEventZoomOut()
 	{
-		this.itsCameraGraphics.GetCamera().orthographicSize *= 1.1f;
+		this.itsCameraGraphics.SetOrthographicSizeTarget(this.itsCameraGraphics.GetOrthographicSizeTarget() * 1.1f);
 	}
 	
 	void HandleEventZoomTap()
