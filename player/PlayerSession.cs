@@ -31,7 +31,7 @@ public class PlayerSession
 		return itsBuilder;
 	}
 
-	/// <summary>Builds the scene and runs the first frames: the shipped data is read and the GUI started.</summary>
+	/// <summary>Builds the scene and runs the first frames (0.67 s): the shipped data is read and the GUI started.</summary>
 	public void Start()
 	{
 		Engine.Reset();
@@ -39,7 +39,7 @@ public class PlayerSession
 		ForgetStaticState();
 		itsBuilder = new SceneBuilder();
 		itsBuilder.Build();
-		RunFrames(5);
+		RunFrames(40);
 	}
 
 	// Unity starts each play with fresh static state: handlers and lists of an earlier scene in this process are dropped.

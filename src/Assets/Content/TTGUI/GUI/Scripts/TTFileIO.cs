@@ -6,8 +6,8 @@ using UnityEngine;
 
 /// <summary>
 /// Reads the data shipped in StreamingAssets: version and build number, GUI skins, colour palette,
-/// background colours and the tuning settings. The events fire one frame after Start, when every
-/// other object has subscribed.
+/// background colours and the tuning settings. The events fire after Start, when every other object has
+/// subscribed and the data store has cleared itself after start-up.
 /// </summary>
 public class TTFileIO : DORRATECObject
 {
@@ -25,6 +25,7 @@ public class TTFileIO : DORRATECObject
 	private Dictionary<string, string> itsSkinData = new Dictionary<string, string>();
 	private string itsColorData = string.Empty;
 	private string itsBackgroundData = string.Empty;
+	private bool itsIsDataStoreCleared;
 
 	#region UNITY
 
@@ -40,7 +41,19 @@ public class TTFileIO : DORRATECObject
 
 	private void Start()
 	{
+		// loading lasts until the data store has cleared what start-up left in it (TTDataStore.StartSystem)
+		TTDataStore aDataStore = DORRATECAccessor.GetObject<TTDataStore>();
+		if (aDataStore != null)
+		{
+			aDataStore.EventCleared += HandleEventDataStoreCleared;
+		}
+		itsIsDataStoreCleared = aDataStore == null;
 		StartCoroutine(FinishReadingDelayed());
+	}
+
+	private void HandleEventDataStoreCleared(object theSender, EventArgs theArgs)
+	{
+		itsIsDataStoreCleared = true;
 	}
 
 	#endregion
@@ -50,6 +63,10 @@ public class TTFileIO : DORRATECObject
 	private IEnumerator FinishReadingDelayed()
 	{
 		yield return null;
+		while (!itsIsDataStoreCleared)
+		{
+			yield return null;
+		}
 
 		if (EventFinishedReadingSkins != null)
 		{
