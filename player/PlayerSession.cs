@@ -465,7 +465,7 @@ public class PlayerSession
 			List<TTLinePoint> aLinePoints = (List<TTLinePoint>)typeof(TTSceneGraphLine).GetField("itsPoints", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(aLine);
 			aText += " line " + aLinePoints.Count + " points " + aLine.GetVertexCount() + " vertices" + (aLine.GetIsEraser() ? " eraser" : "");
 			// rewound (the inspector's rewind slider): how many of its points it shows
-			aText += aLine.GetPointCountToRender() < aLinePoints.Count ? " showing " + aLine.GetPointCountToRender() : "";
+			aText += aLine.GetPointCountToRender() >= 0 && aLine.GetPointCountToRender() < aLinePoints.Count ? " showing " + aLine.GetPointCountToRender() : "";
 			aText += " thickness " + (aLinePoints.Count > 0 ? aLinePoints.Max(p => p.itsThickness) : 0f).ToString("0.##", CultureInfo.InvariantCulture);
 			Mesh aLineMesh = aLine.GetMesh();
 			if (aLineMesh != null && aLineMesh.colors.Length > 0)
