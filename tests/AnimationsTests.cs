@@ -294,4 +294,54 @@ public class AnimationsTests
 			Assert.InRange(aCommand.itsTimeStamp, 0.1f, aStamp);
 		}
 	}
+	private static readonly string[] itsTwoPaintedLayersInAnimationMode = { "key N", "frames 2", "drag itsPanelWorkspace 600 700 700 800 10", "frames 2", "key N", "frames 2", "drag itsPanelWorkspace 1200 700 1300 800 10", "frames 2", "tap itsButtonOK", "frames 3" };
+
+	[Fact]
+	public void TwoLayersSelectedInTheLayerAreaEachGetTheirClipAndBothMove()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsTwoPaintedLayersInAnimationMode);
+			aScene.Run("keydown S", "drag itsPanelLayerArea 0 300 0 -300 20", "keyup S", "frames 3");
+			List<TTSceneGraphNode> aRoots = aScene.Get<TTSceneGraph>().GetSceneGraphRootNodesSelected();
+			Assert.Equal(2, aRoots.Count);
+			aScene.Run("keydown R", "frames 1", "drag itsPanelWorkspace 650 750 950 750 30", "keyup R", "frames 1");
+
+			List<TTSceneGraphAnimation> aClips = aRoots.Select(r => r.GetNodeAnimations().GetAnimations().Single()).ToList();
+			List<float> aXs = aClips.Select(c => c.GetPositionLocal().x).ToList();
+			aScene.Run("frames 5");
+			for (int i = 0; i < 2; i++)
+			{
+				Assert.Equal(TTAnimation.eAnimationType.eTransform, aClips[i].GetAnimationTypes().Single());
+				Assert.True(aClips[i].GetPositionLocal().x > aXs[i]);
+			}
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void TheTransparencySliderMovedWhileRecordingRecordsAnAlphaAnimation()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsTwoPaintedLayersInAnimationMode);
+			TTSceneGraphNode aLayer = Selected(aScene);
+			aScene.Run("keydown R", "frames 1", "drag itsSliderTransparency 100 0 0 0 20", "keyup R", "frames 1");
+
+			TTSceneGraphAnimation aClip = Clips(aScene).Single();
+			Assert.Equal(new[] { TTAnimation.eAnimationType.eAlpha }, aClip.GetAnimationTypes());
+			// the layer's own alpha goes back to 1: the clip fades it, and the layer's meshes with it
+			Assert.Equal(1f, aLayer.GetAlphaLocal());
+			TTSceneGraphMesh aMesh = aScene.Get<TTSceneGraph>().GetSceneGraphMeshes().Values.Single(m => aScene.Get<TTSceneGraph>().GetRootNode(m) == aLayer);
+			List<float> aAlphas = new List<float>();
+			for (int i = 0; i < 12; i++)
+			{
+				aScene.Run("frames 1");
+				aAlphas.Add(aMesh.GetAlphaGlobal());
+			}
+			Assert.Contains(aAlphas, a => a < 0.6f);
+			Assert.True(aAlphas.Zip(aAlphas.Skip(1), (a, b) => b - a).Count(d => d < 0) >= 3);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
 }
