@@ -15,10 +15,8 @@ using UnityEngine.UI;
 public class PlayerSession
 {
 	#region members
-	private SceneBuilder itsBuilder;
 	private readonly Dictionary<int, GameObject> itsPressed = new Dictionary<int, GameObject>();
 	private readonly Dictionary<int, Vector2> itsPointerPositions = new Dictionary<int, Vector2>();
-	private readonly HashSet<KeyCode> itsHeldKeys = new HashSet<KeyCode>();
 	private const int itsMousePointer = 0;
 	#endregion
 
@@ -26,19 +24,13 @@ public class PlayerSession
 		"commands: tap NAME | press NAME [ID] | release NAME [ID] | drag NAME X1 Y1 X2 Y2 [STEPS] | down NAME ID X Y | move ID X Y | up ID X Y |\n" +
 		"          key KEYCODE | keydown KEYCODE | keyup KEYCODE | type TEXT | wait SECONDS | frames N | show [NAME] | quit";
 
-	public SceneBuilder GetBuilder()
-	{
-		return itsBuilder;
-	}
-
 	/// <summary>Builds the scene and runs the first frames (0.67 s): the shipped data is read and the GUI started.</summary>
 	public void Start()
 	{
 		Engine.Reset();
 		DORRATECAccessor.Clear();
 		ForgetStaticState();
-		itsBuilder = new SceneBuilder();
-		itsBuilder.Build();
+		new SceneBuilder().Build();
 		RunFrames(40);
 	}
 
@@ -92,14 +84,15 @@ public class PlayerSession
 			return "";
 		}
 		string aCommand = aParts[0].ToLowerInvariant();
+		// the rest of the line: names may hold spaces (the background swatches "color_RGBA(r, g, b, a)")
+		string aRest = theLine.Trim().Substring(aParts[0].Length).Trim();
 		try
 		{
 			switch (aCommand)
 			{
 				case "tap":
 				{
-					// the rest of the line: names may hold spaces (the background swatches "color_RGBA(r, g, b, a)")
-					GameObject aTarget = FindObject(theLine.Trim().Substring(aParts[0].Length).Trim());
+					GameObject aTarget = FindObject(aRest);
 					Vector2 aPosition = PointerInput.ScreenCenterOf(aTarget);
 					PointerDown(aTarget, itsMousePointer, aPosition);
 					RunFrames(2);
@@ -167,7 +160,6 @@ public class PlayerSession
 				case "keydown":
 				{
 					KeyCode aKey = ParseKey(aParts[1]);
-					itsHeldKeys.Add(aKey);
 					Input.SetKey(aKey, true);
 					RunFrames(1);
 					return "keydown " + aKey;
@@ -175,13 +167,12 @@ public class PlayerSession
 				case "keyup":
 				{
 					KeyCode aKey = ParseKey(aParts[1]);
-					itsHeldKeys.Remove(aKey);
 					Input.SetKey(aKey, false);
 					RunFrames(1);
 					return "keyup " + aKey;
 				}
 				case "type":
-					return TypeText(theLine.Trim().Substring(aParts[0].Length).Trim());
+					return TypeText(aRest);
 				case "wait":
 					RunFrames(Mathf.Max(1, Mathf.RoundToInt(ParseFloat(aParts[1]) * 60f)));
 					return "waited " + aParts[1];
@@ -189,7 +180,7 @@ public class PlayerSession
 					RunFrames(int.Parse(aParts[1]));
 					return "ran " + aParts[1] + " frames";
 				case "show":
-					return aParts.Length > 1 ? Describe(FindObject(theLine.Trim().Substring(aParts[0].Length).Trim()), 0, true) : Show();
+					return aParts.Length > 1 ? Describe(FindObject(aRest), 0) : Show();
 				case "quit":
 					Application.Quit();
 					return "quit";
@@ -337,12 +328,12 @@ public class PlayerSession
 		StringBuilder aBuilder = new StringBuilder();
 		foreach (GameObject aRoot in Engine.GetAllGameObjects().Where(g => g != null && g.transform.parent == null && g.activeInHierarchy))
 		{
-			aBuilder.Append(Describe(aRoot, 0, true));
+			aBuilder.Append(Describe(aRoot, 0));
 		}
 		return aBuilder.ToString().TrimEnd('\n');
 	}
 
-	private static string Describe(GameObject theObject, int theDepth, bool theRecursive)
+	private static string Describe(GameObject theObject, int theDepth)
 	{
 		StringBuilder aBuilder = new StringBuilder();
 		aBuilder.Append(new string(' ', theDepth * 2)).Append(theObject.name);
@@ -413,15 +404,12 @@ public class PlayerSession
 			aBuilder.Append(": ").Append(string.Join(", ", aDetails));
 		}
 		aBuilder.Append('\n');
-		if (theRecursive)
+		for (int i = 0; i < aTransform.childCount; i++)
 		{
-			for (int i = 0; i < aTransform.childCount; i++)
+			GameObject aChild = aTransform.GetChild(i).gameObject;
+			if (aChild.activeInHierarchy || theDepth == 0 && !theObject.activeInHierarchy)
 			{
-				GameObject aChild = aTransform.GetChild(i).gameObject;
-				if (aChild.activeInHierarchy || theDepth == 0 && !theObject.activeInHierarchy)
-				{
-					aBuilder.Append(Describe(aChild, theDepth + 1, true));
-				}
+				aBuilder.Append(Describe(aChild, theDepth + 1));
 			}
 		}
 		return aBuilder.ToString();
@@ -448,17 +436,10 @@ public class PlayerSession
 		return aText;
 	}
 
-	// The project's components: their name, and the size of any point list they hold (lines show their point count).
+	// The project's components: their name, and what the scene graph shows of the node, crosshair or clip they stand for.
 	private static string DescribeProjectComponent(Component theComponent)
 	{
 		string aText = theComponent.GetType().Name;
-		foreach (FieldInfo aField in theComponent.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-		{
-			if (aField.Name == "itsPoints" && aField.GetValue(theComponent) is System.Collections.ICollection aPoints)
-			{
-				aText += " " + aPoints.Count + " points";
-			}
-		}
 		if (theComponent is TTSceneGraphNodeComponent aNodeComponent && DORRATECAccessor.GetObject<TTSceneGraph>()?.GetSceneGraphLine(aNodeComponent.GetID()) is TTSceneGraphLine aLine)
 		{
 			// a line: its points, the vertices of its meshes and its brush

@@ -33,32 +33,24 @@ public class SceneBuilder
 		{ "TTCameraRecording", new[] { "Camera", "FXAA" } },
 		{ "TTCameraSyphon", new[] { "Camera", "Funnel" } },
 		{ "TTCameraCaptureGuiRect", new[] { "Camera" } },
-		{ "TTCrossHair", new[] { "MeshRenderer", "MeshFilter" } },
+		{ "TTCrossHair", new[] { "MeshRenderer" } },
 		{ "MeshRenderer", new[] { "MeshFilter" } },
 		{ "TTGuiButton", new[] { "Button" } },
 		{ "TTGuiControl", new[] { "Image" } },
 		{ "TTGuiMenuDecks", new[] { "TTGuiToggleGroup" } },
 		{ "TTGuiMenuSkins", new[] { "TTGuiToggleGroup" } },
 		{ "TTGuiDeckItems", new[] { "TTGuiScrollRect" } },
-		{ "TTGuiDeckItem", new[] { "RawImage" } },
 		{ "TTSceneGraphSelectionCube", new[] { "BoxCollider" } },
 		{ "TTGuiLayerCardCollider", new[] { "BoxCollider" } },
 	};
 
-	// GameObject fields whose object carries a component of the project (the scene's panels).
+	// GameObject fields whose object carries a component of the project (the scene's panels) other than GetPanelComponent's rule finds.
 	private static readonly Dictionary<string, string> itsGameObjectComponents = new Dictionary<string, string>
 	{
 		{ "itsPanelMenuAntialiasing", "TTGuiMenuTabletDisplay" },
 		{ "itsPanelMenuPlayerSettings", "TTGuiMenuSettingsPlayer" },
 		{ "itsPanelMenuPlayerSettingsAntialiasing", "TTGuiMenuSettingsPlayerAntialiasing" },
-		{ "itsPanelMenuSettingsExternalDisplay", "TTGuiMenuExternalDisplay" },
-		{ "itsPanelMenuSettingsExternalDisplayResolution", "TTGuiMenuExternalDisplayResolution" },
-		{ "itsPanelMenuSettingsExternalDisplayAntialiasing", "TTGuiMenuExternalDisplayAntialiasing" },
-		{ "itsPanelMenuSettingsScreenshots", "TTGuiMenuScreenshots" },
-		{ "itsPanelMenuSettingsScreenshotResolution", "TTGuiMenuScreenshotResolution" },
 		{ "itsPanelMenuSettingsSupport", "TTGuiPanelSupport" },
-		{ "itsPanelMenuSettingsSkins", "TTGuiMenuSkins" },
-		{ "itsPanelMenuSettingsLanguage", "TTGuiMenuLanguage" },
 		{ "itsPanelLayerArea", "TTGuiLayerArea" },
 		{ "itsPanelPaint", "TTGuiPanelInspectorPaint" },
 		{ "itsPanelMeta", "TTGuiPanelMeta" },
@@ -87,7 +79,7 @@ public class SceneBuilder
 		{ "itsScrollRect", new[] { "TTGuiScrollViewDecks" } },
 		{ "itsMarker", new[] { "TTGuiControl" } },
 		{ "itsScreenContainer", new[] { "HorizontalLayoutGroup" } },
-		{ "itsWaterMark", new[] { "MeshRenderer", "MeshFilter" } },
+		{ "itsWaterMark", new[] { "MeshRenderer" } },
 		{ "itsLayerCardTemplate", new[] { "TTGuiLayerCard", "TTGuiLayerCardCollider" } },
 		{ "itsPanelFavourites", new[] { "TTGuiFavouriteArea" } },
 	};
@@ -234,7 +226,6 @@ public class SceneBuilder
 	// coordinates (TTGuiLayerArea places them by world corners) and are switched on and off with the layer area.
 	private static readonly HashSet<string> itsSceneRootFields = new HashSet<string> { "itsLayerCardRoot" };
 
-	// Cameras that look at the GUI's world, which is screen pixels here (the canvas has no camera): the layer cards' camera and the GUI camera (controls convert pointer positions with it).
 	// Buttons the scene held whose onClick (a persistent listener) called a public method with a bool, as nothing in the
 	// code opens that menu: "Type.field/button" (the button under the object of a manager's field) -> "Method(true)".
 	private static readonly Dictionary<string, string> itsSceneClicks = new Dictionary<string, string>
@@ -242,6 +233,7 @@ public class SceneBuilder
 		{ "TTGuiMenuManager.itsRectTransformMenuAdd/itsButtonImport", "OpenMenuImport" },
 	};
 
+	// Cameras that look at the GUI's world, which is screen pixels here (the canvas has no camera): the layer cards' camera and the GUI camera (controls convert pointer positions with it).
 	private static readonly HashSet<string> itsGuiPixelCameras = new HashSet<string> { "itsCameraLayercards", "itsCameraGui" };
 
 	// The GUI's camera (TTGUI, TTGuiMask: screen points of rects, the client rect): it sees the canvas, whose root is at the
@@ -283,11 +275,6 @@ public class SceneBuilder
 		"TTGuiWorkspace", "TTGuiWorkspaceDraw", "TTGuiWorkspaceTransform", "TTGuiWorkspaceSelection", "TTGuiWorkspaceCrosshair",
 		"TTGuiWorkspaceZoom", "TTGuiHUD",
 	};
-
-	public GameObject GetGuiRoot()
-	{
-		return itsGuiRoot;
-	}
 
 	/// <summary>Builds the whole scene; Awake/OnEnable run at the end as when Unity loads a scene.</summary>
 	public void Build()

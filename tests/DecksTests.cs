@@ -343,16 +343,15 @@ public class DecksTests
 		{
 			aScene.Run("wait 1");
 			byte[] aFirst = new Texture2D(4, 4).EncodeToPNG();
-			Texture2D aSecondTexture = new Texture2D(8, 8);
-			byte[] aSecond = aSecondTexture.EncodeToPNG();
+			byte[] aSecond = new Texture2D(8, 8).EncodeToPNG();
 			// as the file chooser hands a picture over (it reads and deletes the file)
 			System.Reflection.MethodInfo aChosen = typeof(TTController).GetMethod("HandleImageChosenUniversalPlatform", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 			string aPath = Path.Combine(aScene.itsDataPath, "picture.png");
 			File.WriteAllBytes(aPath, aFirst);
-			aChosen.Invoke(UnityEngine.Object.FindObjectOfType<TTController>(), new object[] { aPath });
+			aChosen.Invoke(aScene.Get<TTController>(), new object[] { aPath });
 			Guid aFirstNode = aScene.Get<TTSceneGraph>().GetSceneGraphRootNodesSelected()[0].GetID();
 			File.WriteAllBytes(aPath, aSecond);
-			aChosen.Invoke(UnityEngine.Object.FindObjectOfType<TTController>(), new object[] { aPath });
+			aChosen.Invoke(aScene.Get<TTController>(), new object[] { aPath });
 			aScene.Get<TTSceneGraph>().DeselectNodesSelected();
 			aScene.Get<TTSceneGraph>().SetTreeSelected(aScene.Get<TTSceneGraph>().GetSceneGraphNode(aFirstNode), true);
 			aScene.Get<TTSceneGraph>().SelectionChanged();

@@ -22,10 +22,14 @@ public class MenusTests
 			Assert.Contains("default", aScene.Get<TTFileIO>().GetSkinData().Keys);
 			Assert.Equal(20, TTGlobals.GetSettingsAnimationFrameRate());
 			Assert.False(aScene.Get<TTGUI>().itsPanelLoading.activeSelf);
+			// TTGlobals.InitSettings turns player mode on, so the first screen is the Player menu
 			Assert.True(IsOpen(aScene, m => m.itsPanelMenuPlayer));
+			Assert.Contains("itsPanelMenuPlayer", aScene.Run("show"));
 			Assert.Contains("itsLabelVersion: text \"1.0.2 b1\"", aScene.Run("show itsPanelMenuPlayer"));
 			// the default skin colours the buttons (eButton normal 31,31,31)
 			Assert.Contains("itsButtonSettings: TTGuiButton, button, image rgba(0.19, 0.19, 0.19, 1)", aScene.Run("show itsPanelMenuPlayer"));
+			aScene.Run("quit");
+			Assert.True(aScene.itsSession.IsQuitRequested());
 		}
 	}
 
@@ -207,10 +211,7 @@ public class MenusTests
 	{
 		using (TestScene aScene = new TestScene())
 		{
-			System.Net.Sockets.TcpListener aFree = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-			aFree.Start();
-			Environment.SetEnvironmentVariable("TAGTOOL_NETWORK_PORT", ((System.Net.IPEndPoint)aFree.LocalEndpoint).Port.ToString());
-			aFree.Stop();
+			Environment.SetEnvironmentVariable("TAGTOOL_NETWORK_PORT", NetworkTests.FreePort(System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp).ToString());
 			aScene.Run("tap itsPanelMenuPlayer/itsButtonStartSession");
 			Assert.True(aScene.Get<TTData>().GetFullScreen());
 			Assert.False(IsOpen(aScene, m => m.itsPanelMenuPlayer));

@@ -12,7 +12,7 @@ using Xunit;
 public class NetworkTests
 {
 	#region helpers
-	private static int FreePort(SocketType theType, ProtocolType theProtocol)
+	internal static int FreePort(SocketType theType, ProtocolType theProtocol)
 	{
 		using (Socket aSocket = new Socket(AddressFamily.InterNetwork, theType, theProtocol))
 		{

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using DORRATEC.Network;
@@ -10,8 +9,8 @@ using Xunit;
 // Two or three SessionServers on this machine's loopback (each takes its own 127.0.0.x on the same free ports) make a session.
 public class SessionServerTests : IDisposable
 {
-	private readonly int itsDiscoveryPort = FreePort(SocketType.Dgram, ProtocolType.Udp);
-	private readonly int itsConnectionPort = FreePort(SocketType.Stream, ProtocolType.Tcp);
+	private readonly int itsDiscoveryPort = NetworkTests.FreePort(SocketType.Dgram, ProtocolType.Udp);
+	private readonly int itsConnectionPort = NetworkTests.FreePort(SocketType.Stream, ProtocolType.Tcp);
 	private readonly List<SessionServer> itsServers = new List<SessionServer>();
 
 	public void Dispose()
@@ -19,15 +18,6 @@ public class SessionServerTests : IDisposable
 		foreach (SessionServer aServer in itsServers)
 		{
 			aServer.Stop();
-		}
-	}
-
-	private static int FreePort(SocketType theType, ProtocolType theProtocol)
-	{
-		using (Socket aSocket = new Socket(AddressFamily.InterNetwork, theType, theProtocol))
-		{
-			aSocket.Bind(new IPEndPoint(IPAddress.Any, 0));
-			return ((IPEndPoint)aSocket.LocalEndPoint).Port;
 		}
 	}
 

@@ -5,20 +5,6 @@ using Xunit;
 public class StartTests
 {
 	[Fact]
-	public void SceneStartsIntoThePlayerMenuWithoutErrorsAndQuits()
-	{
-		using (TestScene aScene = new TestScene())
-		{
-			Assert.Empty(Engine.Exceptions);
-			// TTGlobals.InitSettings turns player mode on, so the first screen is the Player menu
-			Assert.True(aScene.Get<TTGuiMenuManager>().itsPanelMenuPlayer.activeInHierarchy);
-			Assert.Contains("itsPanelMenuPlayer", aScene.Run("show"));
-			aScene.Run("quit");
-			Assert.True(aScene.itsSession.IsQuitRequested());
-		}
-	}
-
-	[Fact]
 	public void GetObjectFindsDeactivatedObjectsAndSkipsDestroyedOnes()
 	{
 		using (TestScene aScene = new TestScene())

@@ -3,13 +3,13 @@ using System;
 /// <summary>
 /// An event whose action the scene configures; Trigger() runs it.
 /// </summary>
-public class DORRATECEvent : DORRATECEventBase
+public class DORRATECEvent : DORRATECObject
 {
 	public Action itsAction;
 
 	#region PUBLIC
 
-	public override void Trigger()
+	public void Trigger()
 	{
 		if (itsAction != null)
 		{

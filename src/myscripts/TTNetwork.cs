@@ -92,7 +92,7 @@ public class TTNetwork : DORRATECObject
 		eHost,
 		eClient,
 		eNone,
-		eServer = eHost, eOffline,
+		eServer = eHost, eOffline = eHost,
 	}
 
 	private TTNetworkManager	itsNetworkManager;

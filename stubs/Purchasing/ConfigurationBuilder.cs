@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP's ConfigurationBuilder, StandardPurchasingModule, IDs and store names: collects the product list, talks to no store.
+// Stand-in for Unity IAP's ConfigurationBuilder, StandardPurchasingModule, IDs and store names: talks to no store.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -47,8 +47,6 @@ namespace UnityEngine.Purchasing
 
 	public class ConfigurationBuilder
 	{
-		private List<ProductDefinition> itsProducts = new List<ProductDefinition>();
-
 		private ConfigurationBuilder()
 		{
 		}
@@ -58,17 +56,13 @@ namespace UnityEngine.Purchasing
 			return new ConfigurationBuilder();
 		}
 
-		public HashSet<ProductDefinition> products { get { return new HashSet<ProductDefinition>(itsProducts); } }
-
 		public ConfigurationBuilder AddProduct(string id, ProductType type)
 		{
-			itsProducts.Add(new ProductDefinition(id, id, type));
 			return this;
 		}
 
 		public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs)
 		{
-			itsProducts.Add(new ProductDefinition(id, id, type));
 			return this;
 		}
 	}

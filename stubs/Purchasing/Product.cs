@@ -38,10 +38,10 @@ namespace UnityEngine.Purchasing
 		// the stand-in store sells nothing
 		public bool availableToPurchase { get { return false; } }
 
-		// a receipt exists only for a product a test set as purchased
-		public bool hasReceipt { get { return StandInStore.IsPurchased(definition.id); } }
-		public string receipt { get { return hasReceipt ? "StandInStoreTestReceipt" : null; } }
-		public string transactionID { get { return hasReceipt ? "StandInStoreTestTransaction" : null; } }
+		// nothing is ever paid: no receipt
+		public bool hasReceipt { get { return false; } }
+		public string receipt { get { return null; } }
+		public string transactionID { get { return null; } }
 	}
 
 	public class ProductCollection

@@ -123,17 +123,6 @@ public class ScrollSnapRect : MonoBehaviour, IBeginDragHandler, IEndDragHandler,
 		itsCurrentPage = aPageIndex;
 	}
 
-	public int GetCurrentPage()
-	{
-		return itsCurrentPage;
-	}
-
-	public int GetPageCount()
-	{
-		Init();
-		return itsPageCount;
-	}
-
 	private void LerpToPage(int aPageIndex)
 	{
 		Init();

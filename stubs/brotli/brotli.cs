@@ -49,7 +49,7 @@ public static class brotli
 	}
 
 	// With useFooter the last 4 bytes of inBuffer hold the uncompressed size (little-endian) and are not part of the stream.
-	public static bool decompressBuffer(byte[] inBuffer, ref byte[] outBuffer, bool useFooter = false, int unCompressedSize = 0)
+	public static bool decompressBuffer(byte[] inBuffer, ref byte[] outBuffer, bool useFooter = false)
 	{
 		if (inBuffer == null || inBuffer.Length == 0)
 		{
@@ -69,10 +69,6 @@ public static class brotli
 			{
 				return false;
 			}
-		}
-		else if (unCompressedSize > 0)
-		{
-			anExpectedSize = unCompressedSize;
 		}
 		try
 		{

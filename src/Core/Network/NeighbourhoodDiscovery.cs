@@ -98,7 +98,6 @@ namespace DORRATEC.Network
 				}
 				try
 				{
-					aSocketOwn.EnableBroadcast = true;
 					aSocketOwn.Bind(new IPEndPoint(itsLocalAddress, 0));
 					if (anIsMulticast)
 					{

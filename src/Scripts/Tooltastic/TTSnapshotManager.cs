@@ -26,15 +26,6 @@ public class TTSnapshotManager : DORRATECObject
 
 	#endregion
 
-	#region UNITY
-
-	private void Start()
-	{
-		itsSceneGraph = DORRATECAccessor.GetObject<TTSceneGraph>();
-	}
-
-	#endregion
-
 	#region SNAPSHOT
 
 	public void UpdateSnapshotForNode(Guid theNodeID)

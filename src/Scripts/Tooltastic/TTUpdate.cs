@@ -1,4 +1,5 @@
-using System.Collections.Generic;
+using System;
+using UnityEngine;
 
 /// <summary>
 /// The frame driver: calls once a frame the UpdateMethod() of every manager that no other class calls,
@@ -29,134 +30,57 @@ public class TTUpdate : DORRATECObject
     private void UpdateAll(bool theIsNested)
     {
         // input
-        TTInputKeyboard anInputKeyboard = DORRATECAccessor.GetObject<TTInputKeyboard>();
-        if (anInputKeyboard != null && anInputKeyboard.isActiveAndEnabled && !theIsNested)
+        if (!theIsNested)
         {
-            anInputKeyboard.UpdateMethod();
+            UpdateIfActive<TTInputKeyboard>(theManager => theManager.UpdateMethod());
         }
-        TTInputPressure anInputPressure = DORRATECAccessor.GetObject<TTInputPressure>();
-        if (anInputPressure != null && anInputPressure.isActiveAndEnabled)
-        {
-            anInputPressure.UpdateMethod();
-        }
-        List<TTKeyBoardShortcut> aShortcuts = DORRATECAccessor.GetObjects<TTKeyBoardShortcut>();
-        foreach (TTKeyBoardShortcut aShortcut in aShortcuts)
+        UpdateIfActive<TTInputPressure>(theManager => theManager.UpdateMethod());
+        foreach (TTKeyBoardShortcut aShortcut in DORRATECAccessor.GetObjects<TTKeyBoardShortcut>())
         {
             aShortcut.UpdateMethod();
         }
-        TTInputSimulator anInputSimulator = DORRATECAccessor.GetObject<TTInputSimulator>();
-        if (anInputSimulator != null && anInputSimulator.isActiveAndEnabled)
-        {
-            anInputSimulator.UpdateMethod();
-        }
+        UpdateIfActive<TTInputSimulator>(theManager => theManager.UpdateMethod());
 
         // data
-        TTData aData = DORRATECAccessor.GetObject<TTData>();
-        if (aData != null && aData.isActiveAndEnabled)
-        {
-            aData.UpdateMethod();
-        }
-        TTTimeManager aTimeManager = DORRATECAccessor.GetObject<TTTimeManager>();
-        if (aTimeManager != null && aTimeManager.isActiveAndEnabled)
-        {
-            aTimeManager.UpdateMethod();
-        }
-        TTColorPicker aColorPicker = DORRATECAccessor.GetObject<TTColorPicker>();
-        if (aColorPicker != null && aColorPicker.isActiveAndEnabled)
-        {
-            aColorPicker.UpdateMethod();
-        }
-        TTDataStoreNodeDepthManager aNodeDepthManager = DORRATECAccessor.GetObject<TTDataStoreNodeDepthManager>();
-        if (aNodeDepthManager != null && aNodeDepthManager.isActiveAndEnabled)
-        {
-            aNodeDepthManager.UpdateMethod();
-        }
+        UpdateIfActive<TTData>(theManager => theManager.UpdateMethod());
+        UpdateIfActive<TTTimeManager>(theManager => theManager.UpdateMethod());
+        UpdateIfActive<TTColorPicker>(theManager => theManager.UpdateMethod());
+        UpdateIfActive<TTDataStoreNodeDepthManager>(theManager => theManager.UpdateMethod());
 
         // network
-        TTNetworkServer aNetworkServer = DORRATECAccessor.GetObject<TTNetworkServer>();
-        if (aNetworkServer != null && aNetworkServer.isActiveAndEnabled)
-        {
-            aNetworkServer.UpdateMethod();
-        }
-        TTNetworkClient aNetworkClient = DORRATECAccessor.GetObject<TTNetworkClient>();
-        if (aNetworkClient != null && aNetworkClient.isActiveAndEnabled)
-        {
-            aNetworkClient.UpdateMethod();
-        }
-        TTNetworkClientHandshakeSender aHandshakeSender = DORRATECAccessor.GetObject<TTNetworkClientHandshakeSender>();
-        if (aHandshakeSender != null && aHandshakeSender.isActiveAndEnabled)
-        {
-            aHandshakeSender.UpdateMethod();
-        }
+        UpdateIfActive<TTNetworkServer>(theManager => theManager.UpdateMethod());
+        UpdateIfActive<TTNetworkClient>(theManager => theManager.UpdateMethod());
+        UpdateIfActive<TTNetworkClientHandshakeSender>(theManager => theManager.UpdateMethod());
 
         // scene
-        TTSceneGraph aSceneGraph = DORRATECAccessor.GetObject<TTSceneGraph>();
-        if (aSceneGraph != null && aSceneGraph.isActiveAndEnabled)
-        {
-            aSceneGraph.UpdateMethod();
-        }
-        TTSceneGraphAnimationManager anAnimationManager = DORRATECAccessor.GetObject<TTSceneGraphAnimationManager>();
-        if (anAnimationManager != null && anAnimationManager.isActiveAndEnabled)
-        {
-            anAnimationManager.UpdateMethod();
-        }
-        TTSceneGraphViewportManager aViewportManager = DORRATECAccessor.GetObject<TTSceneGraphViewportManager>();
-        if (aViewportManager != null && aViewportManager.isActiveAndEnabled)
-        {
-            aViewportManager.UpdateMethod();
-        }
-        TTSceneGraphCameraManager aCameraManager = DORRATECAccessor.GetObject<TTSceneGraphCameraManager>();
-        if (aCameraManager != null && aCameraManager.isActiveAndEnabled)
-        {
-            aCameraManager.UpdateMethod();
-        }
+        UpdateIfActive<TTSceneGraph>(theManager => theManager.UpdateMethod());
+        UpdateIfActive<TTSceneGraphAnimationManager>(theManager => theManager.UpdateMethod());
+        UpdateIfActive<TTSceneGraphViewportManager>(theManager => theManager.UpdateMethod());
+        UpdateIfActive<TTSceneGraphCameraManager>(theManager => theManager.UpdateMethod());
         TTCameraManager aCameraManagerMain = DORRATECAccessor.GetObject<TTCameraManager>();
         if (aCameraManagerMain != null && aCameraManagerMain.GetCameraGraphics() != null && aCameraManagerMain.GetCameraGraphics().isActiveAndEnabled)
         {
             // zoom follows its target, the camera stays inside the world
             aCameraManagerMain.GetCameraGraphics().UpdateMethod();
         }
-        TTDisplayManager aDisplayManager = DORRATECAccessor.GetObject<TTDisplayManager>();
-        if (aDisplayManager != null && aDisplayManager.isActiveAndEnabled)
-        {
-            aDisplayManager.UpdateMethod();
-        }
+        UpdateIfActive<TTDisplayManager>(theManager => theManager.UpdateMethod());
 
         // GUI
-        TTGUI aGUI = DORRATECAccessor.GetObject<TTGUI>();
-        if (aGUI != null && aGUI.isActiveAndEnabled)
+        UpdateIfActive<TTGUI>(theManager => theManager.UpdateMethod());
+        UpdateIfActive<TTGuiMessageSystem>(theManager => theManager.UpdateMethod());
+        UpdateIfActive<TTGuiWorkspaceSelection>(theManager => theManager.UpdateMethod());
+        UpdateIfActive<TTGuiWorkspaceCrosshair>(theManager => theManager.UpdateMethod());
+        UpdateIfActive<TTGuiBrushometer>(theManager => theManager.UpdateMethod());
+        UpdateIfActive<TTGuiInspectorAnimations>(theManager => theManager.UpdateMethod());
+        UpdateIfActive<TTGuiLayerArea>(theManager => theManager.UpdateMethod());
+    }
+
+    private static void UpdateIfActive<T>(Action<T> theUpdate) where T : Behaviour
+    {
+        T aManager = DORRATECAccessor.GetObject<T>();
+        if (aManager != null && aManager.isActiveAndEnabled)
         {
-            aGUI.UpdateMethod();
-        }
-        TTGuiMessageSystem aMessageSystem = DORRATECAccessor.GetObject<TTGuiMessageSystem>();
-        if (aMessageSystem != null && aMessageSystem.isActiveAndEnabled)
-        {
-            aMessageSystem.UpdateMethod();
-        }
-        TTGuiWorkspaceSelection aWorkspaceSelection = DORRATECAccessor.GetObject<TTGuiWorkspaceSelection>();
-        if (aWorkspaceSelection != null && aWorkspaceSelection.isActiveAndEnabled)
-        {
-            aWorkspaceSelection.UpdateMethod();
-        }
-        TTGuiWorkspaceCrosshair aWorkspaceCrosshair = DORRATECAccessor.GetObject<TTGuiWorkspaceCrosshair>();
-        if (aWorkspaceCrosshair != null && aWorkspaceCrosshair.isActiveAndEnabled)
-        {
-            aWorkspaceCrosshair.UpdateMethod();
-        }
-        TTGuiBrushometer aBrushometer = DORRATECAccessor.GetObject<TTGuiBrushometer>();
-        if (aBrushometer != null && aBrushometer.isActiveAndEnabled)
-        {
-            aBrushometer.UpdateMethod();
-        }
-        TTGuiInspectorAnimations anInspectorAnimations = DORRATECAccessor.GetObject<TTGuiInspectorAnimations>();
-        if (anInspectorAnimations != null && anInspectorAnimations.isActiveAndEnabled)
-        {
-            anInspectorAnimations.UpdateMethod();
-        }
-        TTGuiLayerArea aLayerArea = DORRATECAccessor.GetObject<TTGuiLayerArea>();
-        if (aLayerArea != null && aLayerArea.isActiveAndEnabled)
-        {
-            aLayerArea.UpdateMethod();
+            theUpdate(aManager);
         }
     }
 

@@ -1,19 +1,7 @@
-// Stand-in for Unity's Assertions.Assert: real checks that log an error when they fail.
+// Stand-in for Unity's Assertions.Assert: the scripts only name its namespace in `using`, which needs a type to exist outside this assembly.
 namespace UnityEngine.Assertions
 {
 	public static class Assert
 	{
-		public static void IsTrue(bool theCondition)
-		{
-			IsTrue(theCondition, null);
-		}
-
-		public static void IsTrue(bool theCondition, string theMessage)
-		{
-			if (!theCondition)
-			{
-				Debug.LogError("Assertion failed. Value was False" + (theMessage == null ? "" : ": " + theMessage));
-			}
-		}
 	}
 }

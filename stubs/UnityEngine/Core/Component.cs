@@ -29,11 +29,6 @@ namespace UnityEngine
 			return itsGameObject.GetComponent<T>();
 		}
 
-		public T[] GetComponents<T>()
-		{
-			return itsGameObject.GetComponents<T>();
-		}
-
 		public T GetComponentInChildren<T>()
 		{
 			return itsGameObject.GetComponentInChildren<T>(false);

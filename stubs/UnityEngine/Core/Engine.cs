@@ -61,14 +61,6 @@ namespace UnityEngine
 			Compact();
 		}
 
-		public static void RunFrames(int theCount)
-		{
-			for (int i = 0; i < theCount && !IsQuitRequested; i++)
-			{
-				RunFrame();
-			}
-		}
-
 		// Called at the start of every frame (for engine parts that Unity updates without a script, e.g. networking); kept over Reset.
 		public static void AddFrameHook(Action theHook)
 		{
@@ -145,19 +137,6 @@ namespace UnityEngine
 				RefreshComponent(aComponent);
 			}
 		}
-
-		public static void LoadScene(Action theBuild)
-		{
-			BeginSceneLoad();
-			try
-			{
-				theBuild();
-			}
-			finally
-			{
-				EndSceneLoad();
-			}
-		}
 		#endregion
 
 		#region Objects
@@ -185,25 +164,6 @@ namespace UnityEngine
 				}
 			}
 			return aResult;
-		}
-
-		// The live GameObjects without a parent, in creation order.
-		public static List<GameObject> GetRootGameObjects()
-		{
-			List<GameObject> aResult = new List<GameObject>();
-			foreach (GameObject aGameObject in itsGameObjects)
-			{
-				if (!aGameObject.itsIsDestroyed && ReferenceEquals(aGameObject.itsTransform.itsParent, null))
-				{
-					aResult.Add(aGameObject);
-				}
-			}
-			return aResult;
-		}
-
-		internal static GameObject[] GetGameObjectsSnapshot()
-		{
-			return itsGameObjects.ToArray();
 		}
 
 		internal static Component[] GetComponentsSnapshot()
@@ -409,18 +369,6 @@ namespace UnityEngine
 			}
 		}
 
-		// OnApplicationPause(bool) to every running component.
-		public static void SendApplicationPause(bool thePause)
-		{
-			foreach (Component aComponent in itsComponents.ToArray())
-			{
-				if (!aComponent.itsIsDestroyed && aComponent.itsIsEnabledCalled)
-				{
-					SendMessage(aComponent, "OnApplicationPause", thePause);
-				}
-			}
-		}
-
 		private static void Report(Exception theException)
 		{
 			Exceptions.Add(theException);
@@ -447,17 +395,6 @@ namespace UnityEngine
 			itsCoroutines.Add(aCoroutine);
 			Step(aCoroutine);
 			return aCoroutine.itsHandle;
-		}
-
-		internal static void StopCoroutine(MonoBehaviour theOwner, Coroutine theHandle)
-		{
-			foreach (EngineCoroutine aCoroutine in itsCoroutines)
-			{
-				if (ReferenceEquals(aCoroutine.itsOwner, theOwner) && ReferenceEquals(aCoroutine.itsHandle, theHandle))
-				{
-					Finish(aCoroutine);
-				}
-			}
 		}
 
 		internal static void StopCoroutines(MonoBehaviour theOwner)

@@ -14,24 +14,12 @@ namespace UnityEngine
 		public int layer { get; set; }
 
 		#region Construction
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string theName)
 		{
 			itsName = theName ?? "";
 			Engine.RegisterGameObject(this);
 			itsTransform = new Transform();
 			Engine.AttachComponent(this, itsTransform);
-		}
-
-		public GameObject(string theName, params Type[] theComponents) : this(theName)
-		{
-			foreach (Type aType in theComponents)
-			{
-				AddComponent(aType);
-			}
 		}
 		#endregion
 
@@ -204,46 +192,6 @@ namespace UnityEngine
 		public static GameObject CreatePrimitive(PrimitiveType theType)
 		{
 			return Primitives.Create(theType);
-		}
-		#endregion
-
-		#region Find
-		// Active objects by name, or by path "A/B/C" (a leading '/' asks for a root object).
-		public static GameObject Find(string theName)
-		{
-			if (string.IsNullOrEmpty(theName))
-			{
-				return null;
-			}
-			bool aFromRoot = theName.StartsWith("/");
-			string[] aParts = theName.Trim('/').Split('/');
-			foreach (GameObject aGameObject in Engine.GetGameObjectsSnapshot())
-			{
-				if (aGameObject.itsIsDestroyed || !aGameObject.activeInHierarchy || aGameObject.itsName != aParts[aParts.Length - 1])
-				{
-					continue;
-				}
-				Transform aTransform = aGameObject.itsTransform;
-				bool aMatches = true;
-				for (int i = aParts.Length - 2; i >= 0; i--)
-				{
-					aTransform = aTransform.itsParent;
-					if (ReferenceEquals(aTransform, null) || aTransform.itsGameObject.itsName != aParts[i])
-					{
-						aMatches = false;
-						break;
-					}
-				}
-				if (aMatches && aFromRoot && !ReferenceEquals(aTransform.itsParent, null))
-				{
-					aMatches = false;
-				}
-				if (aMatches)
-				{
-					return aGameObject;
-				}
-			}
-			return null;
 		}
 		#endregion
 	}

@@ -29,19 +29,9 @@ namespace UnityEngine
 			return itsKeysUp.Contains(theKey);
 		}
 
-		public static bool GetMouseButton(int theButton)
-		{
-			return theButton >= 0 && theButton < 3 && itsMouseHeld[theButton];
-		}
-
 		public static bool GetMouseButtonDown(int theButton)
 		{
 			return theButton >= 0 && theButton < 3 && itsMouseDown[theButton];
-		}
-
-		public static bool GetMouseButtonUp(int theButton)
-		{
-			return theButton >= 0 && theButton < 3 && itsMouseUp[theButton];
 		}
 
 		public static Vector3 mousePosition { get; private set; }

@@ -40,15 +40,5 @@ namespace UnityEngine
 			Debug.LogError("Coroutine '" + theMethodName + "' couldn't be started!");
 			return null;
 		}
-
-		public void StopCoroutine(Coroutine theRoutine)
-		{
-			Engine.StopCoroutine(this, theRoutine);
-		}
-
-		public void StopAllCoroutines()
-		{
-			Engine.StopCoroutines(this);
-		}
 	}
 }

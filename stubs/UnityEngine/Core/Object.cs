@@ -113,37 +113,12 @@ namespace UnityEngine
 			}
 			Engine.DestroyNow(theObject);
 		}
-
-		public static void DestroyImmediate(Object theObject, bool theAllowDestroyingAssets)
-		{
-			DestroyImmediate(theObject);
-		}
 		#endregion
 
 		#region Instantiate
 		public static T Instantiate<T>(T theOriginal) where T : Object
 		{
 			return (T)Engine.Instantiate(theOriginal, null, false, false, Vector3.zero, Quaternion.identity);
-		}
-
-		public static T Instantiate<T>(T theOriginal, Transform theParent) where T : Object
-		{
-			return (T)Engine.Instantiate(theOriginal, theParent, false, false, Vector3.zero, Quaternion.identity);
-		}
-
-		public static T Instantiate<T>(T theOriginal, Transform theParent, bool theWorldPositionStays) where T : Object
-		{
-			return (T)Engine.Instantiate(theOriginal, theParent, theWorldPositionStays, false, Vector3.zero, Quaternion.identity);
-		}
-
-		public static T Instantiate<T>(T theOriginal, Vector3 thePosition, Quaternion theRotation) where T : Object
-		{
-			return (T)Engine.Instantiate(theOriginal, null, false, true, thePosition, theRotation);
-		}
-
-		public static T Instantiate<T>(T theOriginal, Vector3 thePosition, Quaternion theRotation, Transform theParent) where T : Object
-		{
-			return (T)Engine.Instantiate(theOriginal, theParent, false, true, thePosition, theRotation);
 		}
 
 		// Assets (textures, materials, meshes): a copy of the fields, arrays and lists copied as new collections.

@@ -17,11 +17,6 @@ namespace UnityEngine
 		}
 
 		#region Access
-		public static int GetInt(string theKey)
-		{
-			return GetInt(theKey, 0);
-		}
-
 		public static int GetInt(string theKey, int theDefault)
 		{
 			object aValue;
@@ -34,28 +29,6 @@ namespace UnityEngine
 			Save();
 		}
 
-		public static float GetFloat(string theKey)
-		{
-			return GetFloat(theKey, 0f);
-		}
-
-		public static float GetFloat(string theKey, float theDefault)
-		{
-			object aValue;
-			return Values.TryGetValue(theKey, out aValue) && aValue is float aFloat ? aFloat : theDefault;
-		}
-
-		public static void SetFloat(string theKey, float theValue)
-		{
-			Values[theKey] = theValue;
-			Save();
-		}
-
-		public static string GetString(string theKey)
-		{
-			return GetString(theKey, "");
-		}
-
 		public static string GetString(string theKey, string theDefault)
 		{
 			object aValue;
@@ -66,19 +39,6 @@ namespace UnityEngine
 		{
 			Values[theKey] = theValue ?? "";
 			Save();
-		}
-
-		public static bool HasKey(string theKey)
-		{
-			return Values.ContainsKey(theKey);
-		}
-
-		public static void DeleteKey(string theKey)
-		{
-			if (Values.Remove(theKey))
-			{
-				Save();
-			}
 		}
 
 		public static void DeleteAll()

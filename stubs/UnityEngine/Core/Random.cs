@@ -9,10 +9,5 @@ namespace UnityEngine
 		{
 			return theMin + (float)itsRandom.NextDouble() * (theMax - theMin);
 		}
-
-		public static int Range(int theMin, int theMax)
-		{
-			return theMax <= theMin ? theMin : itsRandom.Next(theMin, theMax);
-		}
 	}
 }

@@ -5,7 +5,6 @@ namespace UnityEngine
 	{
 		OSXEditor = 0,
 		OSXPlayer = 1,
-		WindowsPlayer = 2,
 		IPhonePlayer = 8,
 		LinuxPlayer = 13,
 		tvOS = 31

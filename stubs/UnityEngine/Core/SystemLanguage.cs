@@ -5,7 +5,6 @@ namespace UnityEngine
 	{
 		Chinese = 6,
 		English = 10,
-		German = 15,
-		Unknown = 43
+		German = 15
 	}
 }

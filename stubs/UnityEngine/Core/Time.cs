@@ -7,14 +7,6 @@ namespace UnityEngine
 
 		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; } = kFrameTime;
-		public static float unscaledDeltaTime
-		{
-			get { return deltaTime; }
-		}
-		public static float realtimeSinceStartup
-		{
-			get { return time; }
-		}
 		public static int frameCount { get; internal set; }
 
 		internal static void Reset()

@@ -205,11 +205,6 @@ namespace UnityEngine
 			get { return ReferenceEquals(itsParent, null) ? itsLocalScale : Vector3.Scale(itsParent.lossyScale, itsLocalScale); }
 		}
 
-		public Vector3 right
-		{
-			get { return rotation * Vector3.right; }
-		}
-
 		public Vector3 up
 		{
 			get { return rotation * Vector3.up; }

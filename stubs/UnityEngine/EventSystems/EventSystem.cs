@@ -18,13 +18,6 @@ namespace UnityEngine.EventSystems
 			get { return itsCurrentSelected; }
 		}
 
-		public GameObject firstSelectedGameObject;
-
-		public bool alreadySelecting
-		{
-			get { return itsSelectionGuard; }
-		}
-
 		protected virtual void OnEnable()
 		{
 			if (itsCurrent == null)
@@ -57,16 +50,6 @@ namespace UnityEngine.EventSystems
 			itsCurrentSelected = selected;
 			ExecuteEvents.Execute(itsCurrentSelected, pointer, ExecuteEvents.selectHandler);
 			itsSelectionGuard = false;
-		}
-
-		public bool IsPointerOverGameObject()
-		{
-			return PointerInput.IsPointerOverGameObject(-1);
-		}
-
-		public bool IsPointerOverGameObject(int pointerId)
-		{
-			return PointerInput.IsPointerOverGameObject(pointerId);
 		}
 	}
 }

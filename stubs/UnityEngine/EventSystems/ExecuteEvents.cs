@@ -16,8 +16,6 @@ namespace UnityEngine.EventSystems
 		public static EventFunction<IBeginDragHandler> beginDragHandler = (h, d) => h.OnBeginDrag((PointerEventData)d);
 		public static EventFunction<IDragHandler> dragHandler = (h, d) => h.OnDrag((PointerEventData)d);
 		public static EventFunction<IEndDragHandler> endDragHandler = (h, d) => h.OnEndDrag((PointerEventData)d);
-		public static EventFunction<IDropHandler> dropHandler = (h, d) => h.OnDrop((PointerEventData)d);
-		public static EventFunction<IScrollHandler> scrollHandler = (h, d) => h.OnScroll((PointerEventData)d);
 		public static EventFunction<ISelectHandler> selectHandler = (h, d) => h.OnSelect(d);
 		public static EventFunction<IDeselectHandler> deselectHandler = (h, d) => h.OnDeselect(d);
 		public static EventFunction<ISubmitHandler> submitHandler = (h, d) => h.OnSubmit(d);

@@ -14,25 +14,6 @@ namespace UnityEngine.EventSystems
 			itsPointers.Clear();
 		}
 
-		public static PointerEventData GetPointerEventData(int thePointerId)
-		{
-			PointerEventData aData;
-			itsPointers.TryGetValue(thePointerId, out aData);
-			return aData;
-		}
-
-		public static bool IsPointerOverGameObject(int thePointerId)
-		{
-			foreach (PointerEventData aData in itsPointers.Values)
-			{
-				if ((thePointerId < 0 || aData.pointerId == thePointerId) && aData.pointerEnter != null)
-				{
-					return true;
-				}
-			}
-			return false;
-		}
-
 		public static void Down(GameObject theTarget, int thePointerId, Vector2 theScreenPos)
 		{
 			PointerEventData aData;
@@ -42,24 +23,18 @@ namespace UnityEngine.EventSystems
 				aData.pointerId = thePointerId;
 				itsPointers[thePointerId] = aData;
 			}
-			aData.Reset();
 			aData.delta = theScreenPos - aData.position;
 			aData.position = theScreenPos;
 			RaycastResult aRaycast = new RaycastResult();
 			aRaycast.gameObject = theTarget;
-			aRaycast.screenPosition = theScreenPos;
-			aRaycast.worldPosition = theTarget != null ? theTarget.transform.position : Vector3.zero;
 			aData.pointerCurrentRaycast = aRaycast;
-			aData.worldPosition = aRaycast.worldPosition;
 
 			HandlePointerExitAndEnter(aData, theTarget);
 
 			aData.eligibleForClick = true;
 			aData.delta = Vector2.zero;
 			aData.dragging = false;
-			aData.useDragThreshold = true;
 			aData.pressPosition = theScreenPos;
-			aData.pointerPressRaycast = aRaycast;
 
 			DeselectIfSelectionChanged(theTarget, aData);
 
@@ -69,19 +44,7 @@ namespace UnityEngine.EventSystems
 				aNewPressed = ExecuteEvents.GetEventHandler<IPointerClickHandler>(theTarget);
 			}
 
-			float aTime = Time.time;
-			if (aNewPressed != null && aNewPressed == aData.lastPress && aTime - aData.clickTime < 0.3f)
-			{
-				aData.clickCount++;
-			}
-			else
-			{
-				aData.clickCount = 1;
-			}
-			aData.clickTime = aTime;
-
 			aData.pointerPress = aNewPressed;
-			aData.rawPointerPress = theTarget;
 
 			aData.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(theTarget);
 			if (aData.pointerDrag != null)
@@ -97,10 +60,8 @@ namespace UnityEngine.EventSystems
 			{
 				return;
 			}
-			aData.Reset();
 			aData.delta = theScreenPos - aData.position;
 			aData.position = theScreenPos;
-			UpdateRaycast(aData, theScreenPos);
 
 			if (aData.pointerDrag == null || !aData.IsPointerMoving())
 			{
@@ -116,7 +77,6 @@ namespace UnityEngine.EventSystems
 				ExecuteEvents.Execute(aData.pointerPress, aData, ExecuteEvents.pointerUpHandler);
 				aData.eligibleForClick = false;
 				aData.pointerPress = null;
-				aData.rawPointerPress = null;
 			}
 			ExecuteEvents.Execute(aData.pointerDrag, aData, ExecuteEvents.dragHandler);
 		}
@@ -128,10 +88,8 @@ namespace UnityEngine.EventSystems
 			{
 				return;
 			}
-			aData.Reset();
 			aData.delta = theScreenPos - aData.position;
 			aData.position = theScreenPos;
-			UpdateRaycast(aData, theScreenPos);
 			GameObject aTarget = aData.pointerCurrentRaycast.gameObject;
 			bool aIsOver = aTarget != null && IsOver(aTarget, theScreenPos);
 
@@ -142,14 +100,9 @@ namespace UnityEngine.EventSystems
 			{
 				ExecuteEvents.Execute(aData.pointerPress, aData, ExecuteEvents.pointerClickHandler);
 			}
-			else if (aData.pointerDrag != null && aData.dragging && aIsOver)
-			{
-				ExecuteEvents.ExecuteHierarchy(aTarget, aData, ExecuteEvents.dropHandler);
-			}
 
 			aData.eligibleForClick = false;
 			aData.pointerPress = null;
-			aData.rawPointerPress = null;
 
 			if (aData.pointerDrag != null && aData.dragging)
 			{
@@ -221,14 +174,6 @@ namespace UnityEngine.EventSystems
 			return RectTransformUtility.RectangleContainsScreenPoint(aRectTransform, theScreenPos, GetEventCamera(theObject));
 		}
 
-		// The pointer stays over the object it went down on (no raycasting); only the position follows.
-		private static void UpdateRaycast(PointerEventData theData, Vector2 theScreenPos)
-		{
-			RaycastResult aRaycast = theData.pointerCurrentRaycast;
-			aRaycast.screenPosition = theScreenPos;
-			theData.pointerCurrentRaycast = aRaycast;
-		}
-
 		private static void DeselectIfSelectionChanged(GameObject theTarget, BaseEventData theData)
 		{
 			EventSystem aEventSystem = EventSystem.current;
@@ -259,7 +204,6 @@ namespace UnityEngine.EventSystems
 						break;
 					}
 					ExecuteEvents.Execute(aTransform.gameObject, theData, ExecuteEvents.pointerExitHandler);
-					theData.hovered.Remove(aTransform.gameObject);
 				}
 			}
 			theData.pointerEnter = theNewEnter;
@@ -272,7 +216,6 @@ namespace UnityEngine.EventSystems
 						break;
 					}
 					ExecuteEvents.Execute(aTransform.gameObject, theData, ExecuteEvents.pointerEnterHandler);
-					theData.hovered.Add(aTransform.gameObject);
 				}
 			}
 		}

@@ -7,10 +7,5 @@ namespace UnityEngine.EventSystems
 		{
 			return enabled && gameObject.activeInHierarchy;
 		}
-
-		public bool IsDestroyed()
-		{
-			return this == null;
-		}
 	}
 }

@@ -8,9 +8,6 @@ namespace UnityEngine.Events
 		private readonly List<UnityAction> itsListeners = new List<UnityAction>();
 
 		public void AddListener(UnityAction theCall) { itsListeners.Add(theCall); }
-		public void RemoveListener(UnityAction theCall) { itsListeners.Remove(theCall); }
-		public void RemoveAllListeners() { itsListeners.Clear(); }
-		public int GetListenerCount() { return itsListeners.Count; }
 
 		public void Invoke()
 		{
@@ -26,32 +23,12 @@ namespace UnityEngine.Events
 		private readonly List<UnityAction<T0>> itsListeners = new List<UnityAction<T0>>();
 
 		public void AddListener(UnityAction<T0> theCall) { itsListeners.Add(theCall); }
-		public void RemoveListener(UnityAction<T0> theCall) { itsListeners.Remove(theCall); }
-		public void RemoveAllListeners() { itsListeners.Clear(); }
-		public int GetListenerCount() { return itsListeners.Count; }
 
 		public void Invoke(T0 theArg0)
 		{
 			foreach (UnityAction<T0> aCall in itsListeners.ToArray())
 			{
 				aCall(theArg0);
-			}
-		}
-	}
-
-	public class UnityEvent<T0, T1>
-	{
-		private readonly List<UnityAction<T0, T1>> itsListeners = new List<UnityAction<T0, T1>>();
-
-		public void AddListener(UnityAction<T0, T1> theCall) { itsListeners.Add(theCall); }
-		public void RemoveListener(UnityAction<T0, T1> theCall) { itsListeners.Remove(theCall); }
-		public void RemoveAllListeners() { itsListeners.Clear(); }
-
-		public void Invoke(T0 theArg0, T1 theArg1)
-		{
-			foreach (UnityAction<T0, T1> aCall in itsListeners.ToArray())
-			{
-				aCall(theArg0, theArg1);
 			}
 		}
 	}

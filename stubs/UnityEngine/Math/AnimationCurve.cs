@@ -9,10 +9,6 @@ namespace UnityEngine
 	{
 		private List<Keyframe> itsKeys = new List<Keyframe>();
 
-		public AnimationCurve()
-		{
-		}
-
 		public AnimationCurve(params Keyframe[] keys)
 		{
 			this.keys = keys;
@@ -27,10 +23,6 @@ namespace UnityEngine
 				itsKeys.Sort((theA, theB) => theA.time.CompareTo(theB.time));
 			}
 		}
-
-		public int length { get { return itsKeys.Count; } }
-
-		public Keyframe this[int index] { get { return itsKeys[index]; } }
 
 		public float Evaluate(float time)
 		{
@@ -75,45 +67,6 @@ namespace UnityEngine
 			return aH00 * aKey0.value + aH10 * aDeltaTime * aTangent0 + aH01 * aKey1.value + aH11 * aDeltaTime * aTangent1;
 		}
 
-		public int AddKey(float time, float value)
-		{
-			return AddKey(new Keyframe(time, value));
-		}
-
-		public int AddKey(Keyframe key)
-		{
-			for (int i = 0; i < itsKeys.Count; i++)
-			{
-				if (itsKeys[i].time == key.time)
-				{
-					return -1;
-				}
-				if (itsKeys[i].time > key.time)
-				{
-					itsKeys.Insert(i, key);
-					return i;
-				}
-			}
-			itsKeys.Add(key);
-			return itsKeys.Count - 1;
-		}
-
-		public int MoveKey(int index, Keyframe key)
-		{
-			itsKeys.RemoveAt(index);
-			return AddKey(key);
-		}
-
-		public void RemoveKey(int index)
-		{
-			itsKeys.RemoveAt(index);
-		}
-
-		public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-		{
-			return Linear(timeStart, value, timeEnd, value);
-		}
-
 		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
 		{
 			if (timeStart == timeEnd)
@@ -122,15 +75,6 @@ namespace UnityEngine
 			}
 			float aTangent = (valueEnd - valueStart) / (timeEnd - timeStart);
 			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, aTangent), new Keyframe(timeEnd, valueEnd, aTangent, 0f));
-		}
-
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			if (timeStart == timeEnd)
-			{
-				return new AnimationCurve(new Keyframe(timeStart, valueStart));
-			}
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
 		}
 	}
 }

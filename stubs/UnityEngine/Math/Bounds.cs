@@ -63,17 +63,6 @@ namespace UnityEngine
 			Encapsulate(bounds.center + bounds.extents);
 		}
 
-		public void Expand(float amount)
-		{
-			amount *= 0.5f;
-			itsExtents += new Vector3(amount, amount, amount);
-		}
-
-		public void Expand(Vector3 amount)
-		{
-			itsExtents += amount * 0.5f;
-		}
-
 		public bool Intersects(Bounds bounds)
 		{
 			Vector3 aMin = min;
@@ -88,22 +77,6 @@ namespace UnityEngine
 			Vector3 aMin = min;
 			Vector3 aMax = max;
 			return point.x >= aMin.x && point.x <= aMax.x && point.y >= aMin.y && point.y <= aMax.y && point.z >= aMin.z && point.z <= aMax.z;
-		}
-
-		public float SqrDistance(Vector3 point)
-		{
-			return (ClosestPoint(point) - point).sqrMagnitude;
-		}
-
-		public Vector3 ClosestPoint(Vector3 point)
-		{
-			return Vector3.Min(Vector3.Max(point, min), max);
-		}
-
-		public bool IntersectRay(Ray ray)
-		{
-			float aDistance;
-			return IntersectRay(ray, out aDistance);
 		}
 
 		public bool IntersectRay(Ray ray, out float distance)

@@ -33,15 +33,6 @@ namespace UnityEngine
 			return aResult;
 		}
 
-		public static string LayerToName(int layer)
-		{
-			if (layer < 0 || layer >= theLayerNames.Length)
-			{
-				return "";
-			}
-			return theLayerNames[layer];
-		}
-
 		public static int NameToLayer(string layerName)
 		{
 			if (string.IsNullOrEmpty(layerName))
@@ -49,20 +40,6 @@ namespace UnityEngine
 				return -1;
 			}
 			return Array.IndexOf(theLayerNames, layerName);
-		}
-
-		public static int GetMask(params string[] layerNames)
-		{
-			int aMask = 0;
-			foreach (string aName in layerNames)
-			{
-				int aLayer = NameToLayer(aName);
-				if (aLayer != -1)
-				{
-					aMask |= 1 << aLayer;
-				}
-			}
-			return aMask;
 		}
 	}
 }

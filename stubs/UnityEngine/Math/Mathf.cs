@@ -1,4 +1,4 @@
-// Stand-in for Unity's Mathf: float math helpers with Unity's semantics (clamped Lerp, banker's Round, approximate compare).
+// Stand-in for Unity's Mathf: float math helpers with Unity's semantics (clamped Lerp, banker's Round).
 using System;
 
 namespace UnityEngine
@@ -6,107 +6,25 @@ namespace UnityEngine
 	public static class Mathf
 	{
 		public const float PI = (float)Math.PI;
-		public const float Infinity = float.PositiveInfinity;
-		public const float NegativeInfinity = float.NegativeInfinity;
 		public const float Deg2Rad = PI * 2f / 360f;
 		public const float Rad2Deg = 1f / Deg2Rad;
 		public static readonly float Epsilon = float.Epsilon;
 
 		public static float Sin(float f) { return (float)Math.Sin(f); }
 		public static float Cos(float f) { return (float)Math.Cos(f); }
-		public static float Tan(float f) { return (float)Math.Tan(f); }
-		public static float Asin(float f) { return (float)Math.Asin(f); }
-		public static float Acos(float f) { return (float)Math.Acos(f); }
-		public static float Atan(float f) { return (float)Math.Atan(f); }
-		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
 		public static float Abs(float f) { return Math.Abs(f); }
-		public static int Abs(int value) { return Math.Abs(value); }
 		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
-		public static float Exp(float power) { return (float)Math.Exp(power); }
-		public static float Log(float f, float p) { return (float)Math.Log(f, p); }
-		public static float Log(float f) { return (float)Math.Log(f); }
-		public static float Log10(float f) { return (float)Math.Log10(f); }
 		public static float Ceil(float f) { return (float)Math.Ceiling(f); }
 		public static float Floor(float f) { return (float)Math.Floor(f); }
 		public static float Round(float f) { return (float)Math.Round(f); }
 		public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
 		public static int FloorToInt(float f) { return (int)Math.Floor(f); }
 		public static int RoundToInt(float f) { return (int)Math.Round(f); }
-		public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
 
 		public static float Min(float a, float b) { return a < b ? a : b; }
-		public static int Min(int a, int b) { return a < b ? a : b; }
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }
-
-		public static float Min(params float[] values)
-		{
-			if (values.Length == 0)
-			{
-				return 0f;
-			}
-			float aResult = values[0];
-			for (int i = 1; i < values.Length; i++)
-			{
-				if (values[i] < aResult)
-				{
-					aResult = values[i];
-				}
-			}
-			return aResult;
-		}
-
-		public static int Min(params int[] values)
-		{
-			if (values.Length == 0)
-			{
-				return 0;
-			}
-			int aResult = values[0];
-			for (int i = 1; i < values.Length; i++)
-			{
-				if (values[i] < aResult)
-				{
-					aResult = values[i];
-				}
-			}
-			return aResult;
-		}
-
-		public static float Max(params float[] values)
-		{
-			if (values.Length == 0)
-			{
-				return 0f;
-			}
-			float aResult = values[0];
-			for (int i = 1; i < values.Length; i++)
-			{
-				if (values[i] > aResult)
-				{
-					aResult = values[i];
-				}
-			}
-			return aResult;
-		}
-
-		public static int Max(params int[] values)
-		{
-			if (values.Length == 0)
-			{
-				return 0;
-			}
-			int aResult = values[0];
-			for (int i = 1; i < values.Length; i++)
-			{
-				if (values[i] > aResult)
-				{
-					aResult = values[i];
-				}
-			}
-			return aResult;
-		}
 
 		public static float Clamp(float value, float min, float max)
 		{
@@ -152,21 +70,6 @@ namespace UnityEngine
 			return a + (b - a) * Clamp01(t);
 		}
 
-		public static float LerpUnclamped(float a, float b, float t)
-		{
-			return a + (b - a) * t;
-		}
-
-		public static float LerpAngle(float a, float b, float t)
-		{
-			float aDelta = Repeat(b - a, 360f);
-			if (aDelta > 180f)
-			{
-				aDelta -= 360f;
-			}
-			return a + aDelta * Clamp01(t);
-		}
-
 		public static float InverseLerp(float a, float b, float value)
 		{
 			if (a != b)
@@ -185,85 +88,9 @@ namespace UnityEngine
 			return current + Math.Sign(target - current) * maxDelta;
 		}
 
-		public static float MoveTowardsAngle(float current, float target, float maxDelta)
-		{
-			float aDelta = DeltaAngle(current, target);
-			if (-maxDelta < aDelta && aDelta < maxDelta)
-			{
-				return target;
-			}
-			target = current + aDelta;
-			return MoveTowards(current, target, maxDelta);
-		}
-
-		public static float SmoothStep(float from, float to, float t)
-		{
-			t = Clamp01(t);
-			t = -2f * t * t * t + 3f * t * t;
-			return to * t + from * (1f - t);
-		}
-
-		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-		{
-			smoothTime = Math.Max(0.0001f, smoothTime);
-			float anOmega = 2f / smoothTime;
-			float aX = anOmega * deltaTime;
-			float anExp = 1f / (1f + aX + 0.48f * aX * aX + 0.235f * aX * aX * aX);
-			float aChange = current - target;
-			float anOriginalTo = target;
-			float aMaxChange = maxSpeed * smoothTime;
-			aChange = Clamp(aChange, -aMaxChange, aMaxChange);
-			target = current - aChange;
-			float aTemp = (currentVelocity + anOmega * aChange) * deltaTime;
-			currentVelocity = (currentVelocity - anOmega * aTemp) * anExp;
-			float anOutput = target + (aChange + aTemp) * anExp;
-			if (anOriginalTo - current > 0f == anOutput > anOriginalTo)
-			{
-				anOutput = anOriginalTo;
-				currentVelocity = (anOutput - anOriginalTo) / deltaTime;
-			}
-			return anOutput;
-		}
-
 		public static float Repeat(float t, float length)
 		{
 			return Clamp(t - Floor(t / length) * length, 0f, length);
-		}
-
-		public static float PingPong(float t, float length)
-		{
-			t = Repeat(t, length * 2f);
-			return length - Math.Abs(t - length);
-		}
-
-		public static float DeltaAngle(float current, float target)
-		{
-			float aDelta = Repeat(target - current, 360f);
-			if (aDelta > 180f)
-			{
-				aDelta -= 360f;
-			}
-			return aDelta;
-		}
-
-		public static bool Approximately(float a, float b)
-		{
-			return Math.Abs(b - a) < Math.Max(0.000001f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
-		}
-
-		public static bool IsPowerOfTwo(int value)
-		{
-			return value > 0 && (value & (value - 1)) == 0;
-		}
-
-		public static int NextPowerOfTwo(int value)
-		{
-			int aResult = 1;
-			while (aResult < value)
-			{
-				aResult <<= 1;
-			}
-			return aResult;
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Matrix4x4: a column-major 4x4 transform matrix (TRS, inverse, projections, point/vector transforms).
+// Stand-in for Unity's Matrix4x4: a column-major 4x4 transform matrix (TRS, inverse, point transforms).
 using System;
 using System.Globalization;
 
@@ -23,14 +23,6 @@ namespace UnityEngine
 		public float m13;
 		public float m23;
 		public float m33;
-
-		public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
-		{
-			m00 = column0.x; m10 = column0.y; m20 = column0.z; m30 = column0.w;
-			m01 = column1.x; m11 = column1.y; m21 = column1.z; m31 = column1.w;
-			m02 = column2.x; m12 = column2.y; m22 = column2.z; m32 = column2.w;
-			m03 = column3.x; m13 = column3.y; m23 = column3.z; m33 = column3.w;
-		}
 
 		public float this[int row, int column]
 		{
@@ -90,103 +82,17 @@ namespace UnityEngine
 
 		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
 
-		public static Matrix4x4 identity
-		{
-			get
-			{
-				Matrix4x4 aResult = new Matrix4x4();
-				aResult.m00 = 1f;
-				aResult.m11 = 1f;
-				aResult.m22 = 1f;
-				aResult.m33 = 1f;
-				return aResult;
-			}
-		}
-
-		public bool isIdentity { get { return this == identity; } }
-
 		public Vector4 GetColumn(int index)
 		{
 			return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
 		}
 
-		public Vector4 GetRow(int index)
-		{
-			return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-		}
-
-		public void SetColumn(int index, Vector4 column)
-		{
-			this[0, index] = column.x;
-			this[1, index] = column.y;
-			this[2, index] = column.z;
-			this[3, index] = column.w;
-		}
-
-		public void SetRow(int index, Vector4 row)
-		{
-			this[index, 0] = row.x;
-			this[index, 1] = row.y;
-			this[index, 2] = row.z;
-			this[index, 3] = row.w;
-		}
-
-		public Vector3 GetPosition()
-		{
-			return new Vector3(m03, m13, m23);
-		}
-
-		public Quaternion rotation { get { return Quaternion.FromMatrix(this); } }
-
-		public Vector3 lossyScale
-		{
-			get
-			{
-				return new Vector3(new Vector3(m00, m10, m20).magnitude, new Vector3(m01, m11, m21).magnitude, new Vector3(m02, m12, m22).magnitude);
-			}
-		}
-
-		public Matrix4x4 transpose
-		{
-			get
-			{
-				Matrix4x4 aResult = new Matrix4x4();
-				for (int aRow = 0; aRow < 4; aRow++)
-				{
-					for (int aColumn = 0; aColumn < 4; aColumn++)
-					{
-						aResult[aRow, aColumn] = this[aColumn, aRow];
-					}
-				}
-				return aResult;
-			}
-		}
-
-		public float determinant
-		{
-			get
-			{
-				float aDeterminant;
-				Invert(this, out aDeterminant);
-				return aDeterminant;
-			}
-		}
-
 		public Matrix4x4 inverse
 		{
-			get
-			{
-				float aDeterminant;
-				return Invert(this, out aDeterminant);
-			}
+			get { return Invert(this); }
 		}
 
-		public static Matrix4x4 Inverse(Matrix4x4 m)
-		{
-			return m.inverse;
-		}
-
-		private static Matrix4x4 Invert(Matrix4x4 theMatrix, out float theDeterminant)
+		private static Matrix4x4 Invert(Matrix4x4 theMatrix)
 		{
 			float[] m = new float[16];
 			for (int i = 0; i < 16; i++)
@@ -211,12 +117,12 @@ namespace UnityEngine
 			inv[7] = m[0] * m[6] * m[11] - m[0] * m[7] * m[10] - m[4] * m[2] * m[11] + m[4] * m[3] * m[10] + m[8] * m[2] * m[7] - m[8] * m[3] * m[6];
 			inv[11] = -m[0] * m[5] * m[11] + m[0] * m[7] * m[9] + m[4] * m[1] * m[11] - m[4] * m[3] * m[9] - m[8] * m[1] * m[7] + m[8] * m[3] * m[5];
 			inv[15] = m[0] * m[5] * m[10] - m[0] * m[6] * m[9] - m[4] * m[1] * m[10] + m[4] * m[2] * m[9] + m[8] * m[1] * m[6] - m[8] * m[2] * m[5];
-			theDeterminant = m[0] * inv[0] + m[1] * inv[4] + m[2] * inv[8] + m[3] * inv[12];
-			if (theDeterminant == 0f)
+			float aDeterminant = m[0] * inv[0] + m[1] * inv[4] + m[2] * inv[8] + m[3] * inv[12];
+			if (aDeterminant == 0f)
 			{
 				return zero;
 			}
-			float anInverseDeterminant = 1f / theDeterminant;
+			float anInverseDeterminant = 1f / aDeterminant;
 			Matrix4x4 aResult = new Matrix4x4();
 			for (int aRow = 0; aRow < 4; aRow++)
 			{
@@ -225,25 +131,6 @@ namespace UnityEngine
 					aResult[aRow, aColumn] = inv[aRow * 4 + aColumn] * anInverseDeterminant;
 				}
 			}
-			return aResult;
-		}
-
-		public static Matrix4x4 Translate(Vector3 vector)
-		{
-			Matrix4x4 aResult = identity;
-			aResult.m03 = vector.x;
-			aResult.m13 = vector.y;
-			aResult.m23 = vector.z;
-			return aResult;
-		}
-
-		public static Matrix4x4 Scale(Vector3 vector)
-		{
-			Matrix4x4 aResult = new Matrix4x4();
-			aResult.m00 = vector.x;
-			aResult.m11 = vector.y;
-			aResult.m22 = vector.z;
-			aResult.m33 = 1f;
 			return aResult;
 		}
 
@@ -292,35 +179,6 @@ namespace UnityEngine
 			this = TRS(pos, q, s);
 		}
 
-		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-		{
-			Matrix4x4 aResult = identity;
-			aResult.m00 = 2f / (right - left);
-			aResult.m11 = 2f / (top - bottom);
-			aResult.m22 = -2f / (zFar - zNear);
-			aResult.m03 = -(right + left) / (right - left);
-			aResult.m13 = -(top + bottom) / (top - bottom);
-			aResult.m23 = -(zFar + zNear) / (zFar - zNear);
-			return aResult;
-		}
-
-		public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-		{
-			float aCotangent = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-			Matrix4x4 aResult = new Matrix4x4();
-			aResult.m00 = aCotangent / aspect;
-			aResult.m11 = aCotangent;
-			aResult.m22 = -(zFar + zNear) / (zFar - zNear);
-			aResult.m23 = -2f * zFar * zNear / (zFar - zNear);
-			aResult.m32 = -1f;
-			return aResult;
-		}
-
-		public static Matrix4x4 LookAt(Vector3 from, Vector3 to, Vector3 up)
-		{
-			return TRS(from, Quaternion.LookRotation(to - from, up), Vector3.one);
-		}
-
 		public Vector3 MultiplyPoint(Vector3 point)
 		{
 			Vector3 aResult;
@@ -335,24 +193,6 @@ namespace UnityEngine
 			return aResult;
 		}
 
-		public Vector3 MultiplyPoint3x4(Vector3 point)
-		{
-			Vector3 aResult;
-			aResult.x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-			aResult.y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-			aResult.z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-			return aResult;
-		}
-
-		public Vector3 MultiplyVector(Vector3 vector)
-		{
-			Vector3 aResult;
-			aResult.x = m00 * vector.x + m01 * vector.y + m02 * vector.z;
-			aResult.y = m10 * vector.x + m11 * vector.y + m12 * vector.z;
-			aResult.z = m20 * vector.x + m21 * vector.y + m22 * vector.z;
-			return aResult;
-		}
-
 		public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
 		{
 			Matrix4x4 aResult = new Matrix4x4();
@@ -364,26 +204,6 @@ namespace UnityEngine
 				}
 			}
 			return aResult;
-		}
-
-		public static Vector4 operator *(Matrix4x4 lhs, Vector4 vector)
-		{
-			Vector4 aResult;
-			aResult.x = lhs.m00 * vector.x + lhs.m01 * vector.y + lhs.m02 * vector.z + lhs.m03 * vector.w;
-			aResult.y = lhs.m10 * vector.x + lhs.m11 * vector.y + lhs.m12 * vector.z + lhs.m13 * vector.w;
-			aResult.z = lhs.m20 * vector.x + lhs.m21 * vector.y + lhs.m22 * vector.z + lhs.m23 * vector.w;
-			aResult.w = lhs.m30 * vector.x + lhs.m31 * vector.y + lhs.m32 * vector.z + lhs.m33 * vector.w;
-			return aResult;
-		}
-
-		public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-		{
-			return lhs.GetColumn(0) == rhs.GetColumn(0) && lhs.GetColumn(1) == rhs.GetColumn(1) && lhs.GetColumn(2) == rhs.GetColumn(2) && lhs.GetColumn(3) == rhs.GetColumn(3);
-		}
-
-		public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs)
-		{
-			return !(lhs == rhs);
 		}
 
 		public override bool Equals(object other)

@@ -28,11 +28,6 @@ namespace UnityEngine
 			set { itsDirection = value.normalized; }
 		}
 
-		public Vector3 GetPoint(float distance)
-		{
-			return itsOrigin + itsDirection * distance;
-		}
-
 		public override string ToString()
 		{
 			return string.Format(CultureInfo.InvariantCulture, "Origin: {0}, Dir: {1}", itsOrigin, itsDirection);

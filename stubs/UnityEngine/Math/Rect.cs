@@ -28,39 +28,15 @@ namespace UnityEngine
 			itsHeight = size.y;
 		}
 
-		public Rect(Rect source)
-		{
-			itsX = source.itsX;
-			itsY = source.itsY;
-			itsWidth = source.itsWidth;
-			itsHeight = source.itsHeight;
-		}
-
-		public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
-
 		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
 		{
 			return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-		}
-
-		public void Set(float x, float y, float width, float height)
-		{
-			itsX = x;
-			itsY = y;
-			itsWidth = width;
-			itsHeight = height;
 		}
 
 		public float x { get { return itsX; } set { itsX = value; } }
 		public float y { get { return itsY; } set { itsY = value; } }
 		public float width { get { return itsWidth; } set { itsWidth = value; } }
 		public float height { get { return itsHeight; } set { itsHeight = value; } }
-
-		public Vector2 position
-		{
-			get { return new Vector2(itsX, itsY); }
-			set { itsX = value.x; itsY = value.y; }
-		}
 
 		public Vector2 size
 		{
@@ -123,65 +99,6 @@ namespace UnityEngine
 		public bool Contains(Vector2 point)
 		{
 			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		}
-
-		public bool Contains(Vector3 point)
-		{
-			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		}
-
-		public bool Contains(Vector3 point, bool allowInverse)
-		{
-			if (!allowInverse)
-			{
-				return Contains(point);
-			}
-			bool anXAxis = (width < 0f && point.x <= xMin && point.x > xMax) || (width >= 0f && point.x >= xMin && point.x < xMax);
-			bool aYAxis = (height < 0f && point.y <= yMin && point.y > yMax) || (height >= 0f && point.y >= yMin && point.y < yMax);
-			return anXAxis && aYAxis;
-		}
-
-		private static Rect OrderMinMax(Rect theRect)
-		{
-			if (theRect.xMin > theRect.xMax)
-			{
-				float aTemp = theRect.xMin;
-				theRect.xMin = theRect.xMax;
-				theRect.xMax = aTemp;
-			}
-			if (theRect.yMin > theRect.yMax)
-			{
-				float aTemp = theRect.yMin;
-				theRect.yMin = theRect.yMax;
-				theRect.yMax = aTemp;
-			}
-			return theRect;
-		}
-
-		public bool Overlaps(Rect other)
-		{
-			return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-		}
-
-		public bool Overlaps(Rect other, bool allowInverse)
-		{
-			Rect aSelf = this;
-			if (allowInverse)
-			{
-				aSelf = OrderMinMax(aSelf);
-				other = OrderMinMax(other);
-			}
-			return aSelf.Overlaps(other);
-		}
-
-		public static Vector2 NormalizedToPoint(Rect rectangle, Vector2 normalizedRectCoordinates)
-		{
-			return new Vector2(Mathf.Lerp(rectangle.x, rectangle.xMax, normalizedRectCoordinates.x), Mathf.Lerp(rectangle.y, rectangle.yMax, normalizedRectCoordinates.y));
-		}
-
-		public static Vector2 PointToNormalized(Rect rectangle, Vector2 point)
-		{
-			return new Vector2(Mathf.InverseLerp(rectangle.x, rectangle.xMax, point.x), Mathf.InverseLerp(rectangle.y, rectangle.yMax, point.y));
 		}
 
 		public static bool operator ==(Rect lhs, Rect rhs)

@@ -8,7 +8,6 @@ namespace UnityEngine
 	public struct Vector2 : IEquatable<Vector2>
 	{
 		public const float kEpsilon = 0.00001f;
-		public const float kEpsilonNormalSqrt = 1e-15f;
 
 		public float x;
 		public float y;
@@ -43,54 +42,16 @@ namespace UnityEngine
 
 		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
 		public static Vector2 one { get { return new Vector2(1f, 1f); } }
-		public static Vector2 up { get { return new Vector2(0f, 1f); } }
-		public static Vector2 down { get { return new Vector2(0f, -1f); } }
-		public static Vector2 left { get { return new Vector2(-1f, 0f); } }
 		public static Vector2 right { get { return new Vector2(1f, 0f); } }
-		public static Vector2 positiveInfinity { get { return new Vector2(float.PositiveInfinity, float.PositiveInfinity); } }
-		public static Vector2 negativeInfinity { get { return new Vector2(float.NegativeInfinity, float.NegativeInfinity); } }
 
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
 		public float sqrMagnitude { get { return x * x + y * y; } }
 
-		public Vector2 normalized
-		{
-			get
-			{
-				Vector2 aResult = new Vector2(x, y);
-				aResult.Normalize();
-				return aResult;
-			}
-		}
-
-		public void Set(float newX, float newY)
-		{
-			x = newX;
-			y = newY;
-		}
+		public Vector2 normalized { get { return Vector3.Normalize(this); } }
 
 		public void Normalize()
 		{
-			float aMagnitude = magnitude;
-			if (aMagnitude > kEpsilon)
-			{
-				this = this / aMagnitude;
-			}
-			else
-			{
-				this = zero;
-			}
-		}
-
-		public void Scale(Vector2 scale)
-		{
-			x *= scale.x;
-			y *= scale.y;
-		}
-
-		public static Vector2 Scale(Vector2 a, Vector2 b)
-		{
-			return new Vector2(a.x * b.x, a.y * b.y);
+			this = normalized;
 		}
 
 		public static float Dot(Vector2 lhs, Vector2 rhs)
@@ -105,56 +66,18 @@ namespace UnityEngine
 
 		public static float SqrMagnitude(Vector2 a)
 		{
-			return a.x * a.x + a.y * a.y;
+			return a.sqrMagnitude;
 		}
 
 		public static float Angle(Vector2 from, Vector2 to)
 		{
-			float aDenominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-			if (aDenominator < kEpsilonNormalSqrt)
-			{
-				return 0f;
-			}
-			float aDot = Mathf.Clamp(Dot(from, to) / aDenominator, -1f, 1f);
-			return (float)Math.Acos(aDot) * Mathf.Rad2Deg;
-		}
-
-		public static float SignedAngle(Vector2 from, Vector2 to)
-		{
-			float anUnsigned = Angle(from, to);
-			float aSign = Math.Sign(from.x * to.y - from.y * to.x);
-			return anUnsigned * aSign;
+			return Vector3.Angle(from, to);
 		}
 
 		public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
 		{
 			t = Mathf.Clamp01(t);
 			return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-		}
-
-		public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t)
-		{
-			return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-		}
-
-		public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
-		{
-			Vector2 aDelta = target - current;
-			float aDistance = aDelta.magnitude;
-			if (aDistance <= maxDistanceDelta || aDistance == 0f)
-			{
-				return target;
-			}
-			return current + aDelta / aDistance * maxDistanceDelta;
-		}
-
-		public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
-		{
-			if (vector.sqrMagnitude > maxLength * maxLength)
-			{
-				return vector.normalized * maxLength;
-			}
-			return vector;
 		}
 
 		public static Vector2 Min(Vector2 lhs, Vector2 rhs)
@@ -167,21 +90,8 @@ namespace UnityEngine
 			return new Vector2(Math.Max(lhs.x, rhs.x), Math.Max(lhs.y, rhs.y));
 		}
 
-		public static Vector2 Reflect(Vector2 inDirection, Vector2 inNormal)
-		{
-			return -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
-		}
-
-		public static Vector2 Perpendicular(Vector2 inDirection)
-		{
-			return new Vector2(-inDirection.y, inDirection.x);
-		}
-
 		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		public static Vector2 operator *(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
-		public static Vector2 operator /(Vector2 a, Vector2 b) { return new Vector2(a.x / b.x, a.y / b.y); }
-		public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
 		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
 		public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
 		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }

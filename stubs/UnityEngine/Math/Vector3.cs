@@ -55,24 +55,13 @@ namespace UnityEngine
 		public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
 		public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
 		public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
-		public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
-		public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
 		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
 		public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
 		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
-		public static Vector3 positiveInfinity { get { return new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity); } }
-		public static Vector3 negativeInfinity { get { return new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity); } }
 
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public Vector3 normalized { get { return Normalize(this); } }
-
-		public void Set(float newX, float newY, float newZ)
-		{
-			x = newX;
-			y = newY;
-			z = newZ;
-		}
 
 		public void Normalize()
 		{
@@ -87,23 +76,6 @@ namespace UnityEngine
 				return value / aMagnitude;
 			}
 			return zero;
-		}
-
-		public static float Magnitude(Vector3 vector)
-		{
-			return vector.magnitude;
-		}
-
-		public static float SqrMagnitude(Vector3 vector)
-		{
-			return vector.sqrMagnitude;
-		}
-
-		public void Scale(Vector3 scale)
-		{
-			x *= scale.x;
-			y *= scale.y;
-			z *= scale.z;
 		}
 
 		public static Vector3 Scale(Vector3 a, Vector3 b)
@@ -137,14 +109,6 @@ namespace UnityEngine
 			return (float)Math.Acos(aDot) * Mathf.Rad2Deg;
 		}
 
-		public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-		{
-			float anUnsigned = Angle(from, to);
-			Vector3 aCross = Cross(from, to);
-			float aSign = Math.Sign(Dot(axis, aCross));
-			return anUnsigned * aSign;
-		}
-
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
 		{
 			t = Mathf.Clamp01(t);
@@ -154,41 +118,6 @@ namespace UnityEngine
 		public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
 		{
 			return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-		}
-
-		public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
-		{
-			return SlerpUnclamped(a, b, Mathf.Clamp01(t));
-		}
-
-		public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
-		{
-			float aMagnitudeA = a.magnitude;
-			float aMagnitudeB = b.magnitude;
-			float aMagnitude = aMagnitudeA + (aMagnitudeB - aMagnitudeA) * t;
-			if (aMagnitudeA < kEpsilon || aMagnitudeB < kEpsilon)
-			{
-				return LerpUnclamped(a, b, t);
-			}
-			Vector3 aDirection = RotateDirection(a / aMagnitudeA, b / aMagnitudeB, t);
-			return aDirection * aMagnitude;
-		}
-
-		private static Vector3 RotateDirection(Vector3 theFrom, Vector3 theTo, float theT)
-		{
-			float aDot = Mathf.Clamp(Dot(theFrom, theTo), -1f, 1f);
-			float anAngle = (float)Math.Acos(aDot);
-			if (anAngle < 1e-6f)
-			{
-				return LerpUnclamped(theFrom, theTo, theT).normalized;
-			}
-			Vector3 anAxis = Cross(theFrom, theTo);
-			if (anAxis.sqrMagnitude < 1e-12f)
-			{
-				anAxis = Cross(theFrom, Math.Abs(theFrom.x) < 0.9f ? right : up);
-			}
-			Quaternion aRotation = Quaternion.AngleAxis(anAngle * theT * Mathf.Rad2Deg, anAxis);
-			return aRotation * theFrom;
 		}
 
 		public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
@@ -209,7 +138,12 @@ namespace UnityEngine
 			}
 			else
 			{
-				aDirection = RotateDirection(aFrom, aTo, Math.Min(1f, maxRadiansDelta / anAngle));
+				Vector3 anAxis = Cross(aFrom, aTo);
+				if (anAxis.sqrMagnitude < 1e-12f)
+				{
+					anAxis = Cross(aFrom, Math.Abs(aFrom.x) < 0.9f ? right : up);
+				}
+				aDirection = Quaternion.AngleAxis(anAngle * Math.Min(1f, maxRadiansDelta / anAngle) * Mathf.Rad2Deg, anAxis) * aFrom;
 			}
 			float aMagnitude = Mathf.MoveTowards(aMagnitudeCurrent, aMagnitudeTarget, maxMagnitudeDelta);
 			return aDirection * aMagnitude;
@@ -224,30 +158,6 @@ namespace UnityEngine
 				return target;
 			}
 			return current + aDelta / aDistance * maxDistanceDelta;
-		}
-
-		public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-		{
-			if (vector.sqrMagnitude > maxLength * maxLength)
-			{
-				return vector.normalized * maxLength;
-			}
-			return vector;
-		}
-
-		public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-		{
-			float aSqrMagnitude = Dot(onNormal, onNormal);
-			if (aSqrMagnitude < Mathf.Epsilon)
-			{
-				return zero;
-			}
-			return onNormal * Dot(vector, onNormal) / aSqrMagnitude;
-		}
-
-		public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-		{
-			return vector - Project(vector, planeNormal);
 		}
 
 		public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)

@@ -134,7 +134,7 @@ namespace UnityEngine.Networking
 			NetworkMessage aMessage = new NetworkMessage();
 			aMessage.msgType = theMsgType;
 			aMessage.conn = this;
-			aMessage.reader = new NetworkReader(thePayload ?? new byte[0]);
+			aMessage.reader = new NetworkReader(thePayload);
 			aHandler(aMessage);
 		}
 
@@ -186,12 +186,6 @@ namespace UnityEngine.Networking
 				aOffset += aRead;
 			}
 			return true;
-		}
-
-		// marks the link closed without raising anything (the owner raises its disconnect)
-		internal void MarkClosed()
-		{
-			itsIsClosed = true;
 		}
 
 		// closes the link from this end; the other end learns it on its frame loop

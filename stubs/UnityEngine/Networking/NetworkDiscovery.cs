@@ -20,8 +20,6 @@ namespace UnityEngine.Networking
 
 		private string itsBroadcastData = "HELLO";
 		private bool itsIsRunning;
-		private bool itsIsServer;
-		private bool itsIsClient;
 		private Socket itsSocket;
 		private IPEndPoint itsTarget;
 		private long itsNextSendMilliseconds;
@@ -39,16 +37,6 @@ namespace UnityEngine.Networking
 		public bool running
 		{
 			get { return itsIsRunning; }
-		}
-
-		public bool isServer
-		{
-			get { return itsIsServer; }
-		}
-
-		public bool isClient
-		{
-			get { return itsIsClient; }
 		}
 
 		// setting TAGTOOL_DISCOVERY_PORT, else UNet's 47777
@@ -106,7 +94,6 @@ namespace UnityEngine.Networking
 			}
 			itsTarget = new IPEndPoint(aAddress, broadcastPort);
 			itsNextSendMilliseconds = 0;
-			itsIsServer = true;
 			itsIsRunning = true;
 			itsRunningServers.Add(this);
 			return true;
@@ -138,7 +125,6 @@ namespace UnityEngine.Networking
 				return false;
 			}
 			itsSocket = aSocket;
-			itsIsClient = true;
 			itsIsRunning = true;
 			itsRunning.Add(this);
 			Thread aThread = new Thread(() => ReceiveLoop(aSocket));
@@ -159,8 +145,6 @@ namespace UnityEngine.Networking
 			itsSocket.Close();
 			itsSocket = null;
 			itsIsRunning = false;
-			itsIsServer = false;
-			itsIsClient = false;
 		}
 
 		internal static void StopAll()

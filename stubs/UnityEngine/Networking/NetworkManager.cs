@@ -10,19 +10,7 @@ namespace UnityEngine.Networking
 		public int maxConnections = 4;
 		public NetworkClient client;
 
-		private ConnectionConfig itsConnectionConfig;
-
-		public ConnectionConfig connectionConfig
-		{
-			get
-			{
-				if (itsConnectionConfig == null)
-				{
-					itsConnectionConfig = new ConnectionConfig();
-				}
-				return itsConnectionConfig;
-			}
-		}
+		public ConnectionConfig connectionConfig { get; } = new ConnectionConfig();
 
 		// setting TAGTOOL_NETWORK_PORT, else UNet's 7777
 		private static int DefaultPort()

@@ -19,8 +19,6 @@ namespace UnityEngine
 			set { itsSharedMesh = value; }
 		}
 
-		public bool convex { get; set; }
-
 		public override Bounds bounds
 		{
 			get

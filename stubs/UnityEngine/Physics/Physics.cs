@@ -7,127 +7,25 @@ namespace UnityEngine
 {
 	public static class Physics
 	{
-		public const int DefaultRaycastLayers = -5;
-		public const int AllLayers = -1;
-
 		#region Raycast
-		public static bool Raycast(Ray theRay, out RaycastHit theHit)
-		{
-			return Raycast(theRay, out theHit, float.PositiveInfinity, DefaultRaycastLayers);
-		}
-
-		public static bool Raycast(Ray theRay, out RaycastHit theHit, float theMaxDistance)
-		{
-			return Raycast(theRay, out theHit, theMaxDistance, DefaultRaycastLayers);
-		}
-
+		// The nearest box the ray enters; like Unity, a ray that starts inside a box does not hit it.
 		public static bool Raycast(Ray theRay, out RaycastHit theHit, float theMaxDistance, int theLayerMask)
 		{
 			theHit = default(RaycastHit);
 			bool aFound = false;
-			foreach (RaycastHit aHit in RaycastAll(theRay, theMaxDistance, theLayerMask))
+			foreach (Collider aCollider in GetActiveColliders())
 			{
-				if (!aFound || aHit.distance < theHit.distance)
+				Bounds aBounds = aCollider.bounds;
+				float aDistance;
+				if ((theLayerMask & (1 << aCollider.gameObject.layer)) != 0 && !aBounds.Contains(theRay.origin)
+					&& aBounds.IntersectRay(theRay, out aDistance) && aDistance <= theMaxDistance && (!aFound || aDistance < theHit.distance))
 				{
-					theHit = aHit;
+					theHit.collider = aCollider;
+					theHit.distance = aDistance;
 					aFound = true;
 				}
 			}
 			return aFound;
-		}
-
-		public static RaycastHit[] RaycastAll(Ray theRay, float theMaxDistance = float.PositiveInfinity, int theLayerMask = DefaultRaycastLayers)
-		{
-			List<RaycastHit> aHits = new List<RaycastHit>();
-			Vector3 aOrigin = theRay.origin;
-			Vector3 aDirection = theRay.direction;
-			foreach (Collider aCollider in GetActiveColliders())
-			{
-				if ((theLayerMask & (1 << aCollider.gameObject.layer)) == 0)
-				{
-					continue;
-				}
-				Bounds aBounds = aCollider.bounds;
-				float aDistance;
-				int aAxis;
-				if (IntersectSlabs(aOrigin, aDirection, aBounds.min, aBounds.max, out aDistance, out aAxis) && aDistance <= theMaxDistance)
-				{
-					RaycastHit aHit = new RaycastHit();
-					aHit.collider = aCollider;
-					aHit.distance = aDistance;
-					aHit.point = aOrigin + aDirection * aDistance;
-					Vector3 aNormal = Vector3.zero;
-					if (aAxis == 0)
-					{
-						aNormal = new Vector3(-Math.Sign(aDirection.x), 0f, 0f);
-					}
-					if (aAxis == 1)
-					{
-						aNormal = new Vector3(0f, -Math.Sign(aDirection.y), 0f);
-					}
-					if (aAxis == 2)
-					{
-						aNormal = new Vector3(0f, 0f, -Math.Sign(aDirection.z));
-					}
-					aHit.normal = aNormal;
-					aHits.Add(aHit);
-				}
-			}
-			return aHits.ToArray();
-		}
-
-		// Slab test: the distance where the ray enters the box and the axis of the face it enters by.
-		// Like Unity, a ray that starts inside a box does not hit it.
-		private static bool IntersectSlabs(Vector3 theOrigin, Vector3 theDirection, Vector3 theMin, Vector3 theMax, out float theDistance, out int theAxis)
-		{
-			float aNear = float.NegativeInfinity;
-			float aFar = float.PositiveInfinity;
-			theAxis = -1;
-			theDistance = 0f;
-			for (int i = 0; i < 3; i++)
-			{
-				float aO = Axis(theOrigin, i);
-				float aD = Axis(theDirection, i);
-				float aMin = Axis(theMin, i);
-				float aMax = Axis(theMax, i);
-				if (aD == 0f)
-				{
-					if (aO < aMin || aO > aMax)
-					{
-						return false;
-					}
-					continue;
-				}
-				float aT1 = (aMin - aO) / aD;
-				float aT2 = (aMax - aO) / aD;
-				if (aT1 > aT2)
-				{
-					float aSwap = aT1;
-					aT1 = aT2;
-					aT2 = aSwap;
-				}
-				if (aT1 > aNear)
-				{
-					aNear = aT1;
-					theAxis = i;
-				}
-				aFar = Math.Min(aFar, aT2);
-				if (aNear > aFar)
-				{
-					return false;
-				}
-			}
-			if (theAxis < 0 || aNear < 0f || aFar < 0f)
-			{
-				return false;
-			}
-			theDistance = aNear;
-			return true;
-		}
-
-		private static float Axis(Vector3 theVector, int theAxis)
-		{
-			return theAxis == 0 ? theVector.x : (theAxis == 1 ? theVector.y : theVector.z);
 		}
 		#endregion
 
@@ -152,7 +50,7 @@ namespace UnityEngine
 				{
 					if ((aColliders[i].isTrigger || aColliders[j].isTrigger)
 						&& aColliders[i].gameObject != aColliders[j].gameObject
-						&& Overlap(aBounds[i], aBounds[j]))
+						&& aBounds[i].Intersects(aBounds[j]))
 					{
 						aOverlaps.Add(new ColliderPair(aColliders[i], aColliders[j]));
 					}
@@ -177,17 +75,6 @@ namespace UnityEngine
 			{
 				Send(aPair, "OnTriggerExit");
 			}
-		}
-
-		private static bool Overlap(Bounds theA, Bounds theB)
-		{
-			Vector3 aMinA = theA.min;
-			Vector3 aMaxA = theA.max;
-			Vector3 aMinB = theB.min;
-			Vector3 aMaxB = theB.max;
-			return aMinA.x <= aMaxB.x && aMaxA.x >= aMinB.x
-				&& aMinA.y <= aMaxB.y && aMaxA.y >= aMinB.y
-				&& aMinA.z <= aMaxB.z && aMaxA.z >= aMinB.z;
 		}
 
 		private static void Send(ColliderPair thePair, string theMessage)

@@ -44,16 +44,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int pixelWidth
-		{
-			get { return (int)Math.Round(pixelRect.width); }
-		}
-
-		public int pixelHeight
-		{
-			get { return (int)Math.Round(pixelRect.height); }
-		}
-
 		// Width over height of pixelRect unless set.
 		public float aspect
 		{
@@ -72,11 +62,6 @@ namespace UnityEngine
 				itsAspectIsSet = true;
 			}
 		}
-
-		public void ResetAspect()
-		{
-			itsAspectIsSet = false;
-		}
 		#endregion
 
 		#region Rendering
@@ -91,7 +76,7 @@ namespace UnityEngine
 				Engine.SendMessage(gameObject, "OnPreRender");
 				if (targetTexture != null && (clearFlags == CameraClearFlags.SolidColor || clearFlags == CameraClearFlags.Skybox))
 				{
-					Array.Fill(targetTexture.GetPixelData(), Texture2D.ToColor32(backgroundColor));
+					Array.Fill(targetTexture.GetPixelData(), (Color32)backgroundColor);
 				}
 				Engine.SendMessage(gameObject, "OnPostRender");
 			}

@@ -8,9 +8,6 @@ namespace UnityEngine
 		public static Display[] displays { get; } = new Display[] { main };
 		#endregion
 
-		private int itsRenderingWidth;
-		private int itsRenderingHeight;
-
 		private Display()
 		{
 		}
@@ -27,16 +24,6 @@ namespace UnityEngine
 			get { return Screen.height; }
 		}
 
-		public int renderingWidth
-		{
-			get { return itsRenderingWidth > 0 ? itsRenderingWidth : Screen.width; }
-		}
-
-		public int renderingHeight
-		{
-			get { return itsRenderingHeight > 0 ? itsRenderingHeight : Screen.height; }
-		}
-
 		public void Activate()
 		{
 			active = true;
@@ -44,8 +31,6 @@ namespace UnityEngine
 
 		public void SetRenderingResolution(int theWidth, int theHeight)
 		{
-			itsRenderingWidth = theWidth;
-			itsRenderingHeight = theHeight;
 		}
 	}
 }

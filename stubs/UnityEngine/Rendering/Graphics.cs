@@ -3,11 +3,6 @@ namespace UnityEngine
 {
 	public static class Graphics
 	{
-		public static void Blit(Texture theSource, RenderTexture theDest)
-		{
-			Blit(theSource, theDest, null);
-		}
-
 		public static void Blit(Texture theSource, RenderTexture theDest, Material theMaterial)
 		{
 			if (theSource == null || theDest == null)

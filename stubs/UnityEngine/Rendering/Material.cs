@@ -68,21 +68,9 @@ namespace UnityEngine
 			SetProperty(theName, theValue);
 		}
 
-		public float GetFloat(string theName)
-		{
-			object aValue = GetProperty(theName);
-			return aValue is float ? (float)aValue : (aValue is int ? (int)aValue : 0f);
-		}
-
 		public void SetInt(string theName, int theValue)
 		{
 			SetProperty(theName, theValue);
-		}
-
-		public int GetInt(string theName)
-		{
-			object aValue = GetProperty(theName);
-			return aValue is int ? (int)aValue : (aValue is float ? (int)(float)aValue : 0);
 		}
 
 		public void SetTexture(string theName, Texture theValue)

@@ -104,8 +104,8 @@ namespace UnityEngine
 			Vector3 aMax = itsVertices[0];
 			foreach (Vector3 aVertex in itsVertices)
 			{
-				aMin = Min(aMin, aVertex);
-				aMax = Max(aMax, aVertex);
+				aMin = Vector3.Min(aMin, aVertex);
+				aMax = Vector3.Max(aMax, aVertex);
 			}
 			bounds = new Bounds((aMin + aMax) * 0.5f, aMax - aMin);
 		}
@@ -114,16 +114,6 @@ namespace UnityEngine
 		private static T[] Copy<T>(T[] theArray)
 		{
 			return theArray == null ? new T[0] : (T[])theArray.Clone();
-		}
-
-		internal static Vector3 Min(Vector3 theA, Vector3 theB)
-		{
-			return new Vector3(System.Math.Min(theA.x, theB.x), System.Math.Min(theA.y, theB.y), System.Math.Min(theA.z, theB.z));
-		}
-
-		internal static Vector3 Max(Vector3 theA, Vector3 theB)
-		{
-			return new Vector3(System.Math.Max(theA.x, theB.x), System.Math.Max(theA.y, theB.y), System.Math.Max(theA.z, theB.z));
 		}
 	}
 }

@@ -67,8 +67,8 @@ namespace UnityEngine
 			{
 				Vector3 aCorner = new Vector3((i & 1) == 0 ? aMin.x : aMax.x, (i & 2) == 0 ? aMin.y : aMax.y, (i & 4) == 0 ? aMin.z : aMax.z);
 				Vector3 aWorld = theTransform.TransformPoint(aCorner);
-				aWorldMin = i == 0 ? aWorld : Mesh.Min(aWorldMin, aWorld);
-				aWorldMax = i == 0 ? aWorld : Mesh.Max(aWorldMax, aWorld);
+				aWorldMin = i == 0 ? aWorld : Vector3.Min(aWorldMin, aWorld);
+				aWorldMax = i == 0 ? aWorld : Vector3.Max(aWorldMax, aWorld);
 			}
 			return new Bounds((aWorldMin + aWorldMax) * 0.5f, aWorldMax - aWorldMin);
 		}

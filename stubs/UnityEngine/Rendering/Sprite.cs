@@ -8,15 +8,11 @@ namespace UnityEngine
 		}
 
 		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-		public Vector2 pivot { get; private set; }
 
 		public static Sprite Create(Texture2D theTexture, Rect theRect, Vector2 thePivot)
 		{
 			Sprite aSprite = new Sprite();
 			aSprite.texture = theTexture;
-			aSprite.rect = theRect;
-			aSprite.pivot = thePivot;
 			return aSprite;
 		}
 	}

@@ -46,7 +46,7 @@ namespace UnityEngine
 			{
 				return new Color(0f, 0f, 0f, 0f);
 			}
-			return ToColor(itsPixels[Wrap(theY, itsHeight) * itsWidth + Wrap(theX, itsWidth)]);
+			return itsPixels[Wrap(theY, itsHeight) * itsWidth + Wrap(theX, itsWidth)];
 		}
 
 		public void SetPixel(int theX, int theY, Color theColor)
@@ -55,7 +55,7 @@ namespace UnityEngine
 			{
 				return;
 			}
-			itsPixels[theY * itsWidth + theX] = ToColor32(theColor);
+			itsPixels[theY * itsWidth + theX] = theColor;
 		}
 
 		public Color[] GetPixels()
@@ -63,7 +63,7 @@ namespace UnityEngine
 			Color[] aResult = new Color[itsPixels.Length];
 			for (int i = 0; i < itsPixels.Length; i++)
 			{
-				aResult[i] = ToColor(itsPixels[i]);
+				aResult[i] = itsPixels[i];
 			}
 			return aResult;
 		}
@@ -72,18 +72,13 @@ namespace UnityEngine
 		{
 			for (int i = 0; i < itsPixels.Length && i < theColors.Length; i++)
 			{
-				itsPixels[i] = ToColor32(theColors[i]);
+				itsPixels[i] = theColors[i];
 			}
 		}
 
 		public Color32[] GetPixels32()
 		{
 			return (Color32[])itsPixels.Clone();
-		}
-
-		public void SetPixels32(Color32[] theColors)
-		{
-			Array.Copy(theColors, itsPixels, Math.Min(theColors.Length, itsPixels.Length));
 		}
 
 		public Color GetPixelBilinear(float theU, float theV)
@@ -208,21 +203,6 @@ namespace UnityEngine
 				return aValue < 0 ? aValue + theSize : aValue;
 			}
 			return Math.Max(0, Math.Min(theSize - 1, theValue));
-		}
-
-		internal static Color32 ToColor32(Color theColor)
-		{
-			return new Color32(ToByte(theColor.r), ToByte(theColor.g), ToByte(theColor.b), ToByte(theColor.a));
-		}
-
-		internal static Color ToColor(Color32 theColor)
-		{
-			return new Color(theColor.r / 255f, theColor.g / 255f, theColor.b / 255f, theColor.a / 255f);
-		}
-
-		private static byte ToByte(float theValue)
-		{
-			return (byte)Math.Round(Math.Max(0f, Math.Min(1f, theValue)) * 255f);
 		}
 		#endregion
 	}

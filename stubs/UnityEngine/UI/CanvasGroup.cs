@@ -5,7 +5,5 @@ namespace UnityEngine
 	{
 		public float alpha = 1.0f;
 		public bool interactable = true;
-		public bool blocksRaycasts = true;
-		public bool ignoreParentGroups;
 	}
 }

@@ -4,13 +4,11 @@ namespace UnityEngine
 	public sealed class CanvasRenderer : Component
 	{
 		private Color itsColor = Color.white;
-		private float itsAlpha = 1.0f;
 
 		public bool cull;
 
 		public Color GetColor() { return itsColor; }
 		public void SetColor(Color color) { itsColor = color; }
-		public float GetAlpha() { return itsAlpha; }
-		public void SetAlpha(float alpha) { itsAlpha = alpha; }
+		public void SetAlpha(float alpha) { }
 	}
 }

@@ -11,6 +11,5 @@ namespace UnityEngine
 		}
 
 		public int fontSize;
-		public bool dynamic = true;
 	}
 }

@@ -42,22 +42,5 @@ namespace UnityEngine.UI
 		{
 			get { return GetComponentInParent<Canvas>(); }
 		}
-
-		public virtual void SetAllDirty() { }
-		public virtual void SetVerticesDirty() { }
-		public virtual void SetMaterialDirty() { }
-		public virtual void SetNativeSize() { }
-
-		public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
-		{
-			color = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, color.a);
-		}
-
-		public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
-		{
-			Color aColor = color;
-			aColor.a = alpha;
-			color = aColor;
-		}
 	}
 }

@@ -14,18 +14,11 @@ namespace UnityEngine.UI
 		[Serializable]
 		public class SubmitEvent : UnityEvent<string> { }
 
-		[Serializable]
-		public class OnChangeEvent : UnityEvent<string> { }
-
 		private string itsText = "";
 		private bool itsIsFocused;
 		private SubmitEvent itsOnEndEdit = new SubmitEvent();
-		private OnChangeEvent itsOnValueChanged = new OnChangeEvent();
 
 		public Text textComponent;
-		public Graphic placeholder;
-		public int characterLimit;
-		public bool readOnly;
 
 		public OnValidateInput onValidateInput;
 
@@ -35,37 +28,16 @@ namespace UnityEngine.UI
 			set { itsOnEndEdit = value; }
 		}
 
-		public OnChangeEvent onValueChanged
-		{
-			get { return itsOnValueChanged; }
-			set { itsOnValueChanged = value; }
-		}
-
-		public bool isFocused
-		{
-			get { return itsIsFocused; }
-		}
-
 		public string text
 		{
 			get { return itsText; }
 			set
 			{
-				string aValue = value ?? "";
-				if (characterLimit > 0 && aValue.Length > characterLimit)
-				{
-					aValue = aValue.Substring(0, characterLimit);
-				}
-				if (aValue == itsText)
-				{
-					return;
-				}
-				itsText = aValue;
+				itsText = value ?? "";
 				if (textComponent != null)
 				{
 					textComponent.text = itsText;
 				}
-				itsOnValueChanged.Invoke(itsText);
 			}
 		}
 
@@ -92,10 +64,6 @@ namespace UnityEngine.UI
 		// each character going through onValidateInput like a key press.
 		public void SetTextFromPlayer(string theText)
 		{
-			if (readOnly)
-			{
-				return;
-			}
 			ActivateInputField();
 			StringBuilder aBuilder = new StringBuilder();
 			foreach (char aChar in theText ?? "")
@@ -104,10 +72,6 @@ namespace UnityEngine.UI
 				if (aValidated == '\0')
 				{
 					continue;
-				}
-				if (characterLimit > 0 && aBuilder.Length >= characterLimit)
-				{
-					break;
 				}
 				aBuilder.Append(aValidated);
 			}

@@ -5,6 +5,5 @@ namespace UnityEngine.UI
 {
 	public abstract class LayoutGroup : UIBehaviour
 	{
-		public TextAnchor childAlignment = TextAnchor.UpperLeft;
 	}
 }

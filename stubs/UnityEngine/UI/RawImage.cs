@@ -11,8 +11,6 @@ namespace UnityEngine.UI
 			set { m_Texture = value; }
 		}
 
-		public Rect uvRect = new Rect(0f, 0f, 1f, 1f);
-
 		public override Texture mainTexture
 		{
 			get { return m_Texture; }

@@ -1,41 +1,21 @@
 // Stand-in for Unity's ScrollRect: dragging moves the content on the allowed axes; normalized positions are
 // computed from the content and viewport rects (held as plain values when there is no content).
-using System;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+	public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
 	{
-		public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
-
-		[Serializable]
-		public class ScrollRectEvent : UnityEvent<Vector2> { }
-
 		public RectTransform content;
 		public RectTransform viewport;
 		public bool horizontal = true;
 		public bool vertical = true;
-		public MovementType movementType = MovementType.Elastic;
-		public bool inertia = true;
-		public float decelerationRate = 0.135f;
-		public float scrollSensitivity = 1.0f;
-		public Scrollbar horizontalScrollbar;
-		public Scrollbar verticalScrollbar;
 
-		private ScrollRectEvent itsOnValueChanged = new ScrollRectEvent();
 		private Vector2 itsVelocity;
 		private Vector2 itsHeldPosition = new Vector2(0f, 1f);
 		private bool itsDragging;
 		private Vector2 itsPointerStartLocalCursor;
 		private Vector2 itsContentStartPosition;
-
-		public ScrollRectEvent onValueChanged
-		{
-			get { return itsOnValueChanged; }
-			set { itsOnValueChanged = value; }
-		}
 
 		public Vector2 velocity
 		{
@@ -48,31 +28,10 @@ namespace UnityEngine.UI
 			get { return viewport != null ? viewport : GetComponent<RectTransform>(); }
 		}
 
-		public Vector2 normalizedPosition
-		{
-			get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
-			set
-			{
-				SetNormalizedPosition(value.x, 0);
-				SetNormalizedPosition(value.y, 1);
-			}
-		}
-
-		public float horizontalNormalizedPosition
-		{
-			get { return GetNormalizedPosition(0); }
-			set { SetNormalizedPosition(value, 0); }
-		}
-
 		public float verticalNormalizedPosition
 		{
 			get { return GetNormalizedPosition(1); }
 			set { SetNormalizedPosition(value, 1); }
-		}
-
-		public void StopMovement()
-		{
-			itsVelocity = Vector2.zero;
 		}
 
 		// The content's and the view's min corner and size, in the view's local space.
@@ -121,11 +80,7 @@ namespace UnityEngine.UI
 			Vector2 aContentMin, aContentSize, aViewMin, aViewSize;
 			if (!GetBounds(out aContentMin, out aContentSize, out aViewMin, out aViewSize))
 			{
-				if (itsHeldPosition[theAxis] != theValue)
-				{
-					itsHeldPosition[theAxis] = theValue;
-					itsOnValueChanged.Invoke(normalizedPosition);
-				}
+				itsHeldPosition[theAxis] = theValue;
 				return;
 			}
 			float aHiddenLength = aContentSize[theAxis] - aViewSize[theAxis];
@@ -136,7 +91,6 @@ namespace UnityEngine.UI
 				Vector3 aLocalPosition = content.localPosition;
 				aLocalPosition[theAxis] += aOffset;
 				content.localPosition = aLocalPosition;
-				itsOnValueChanged.Invoke(normalizedPosition);
 			}
 		}
 
@@ -184,11 +138,7 @@ namespace UnityEngine.UI
 				content.anchoredPosition = aPosition;
 				float aDeltaTime = Time.deltaTime > 0f ? Time.deltaTime : 1f / 60f;
 				itsVelocity = (aPosition - aOld) / aDeltaTime;
-				if (movementType != MovementType.Unrestricted)
-				{
-					ClampToView();
-				}
-				itsOnValueChanged.Invoke(normalizedPosition);
+				ClampToView();
 			}
 		}
 
@@ -196,10 +146,6 @@ namespace UnityEngine.UI
 		{
 			itsDragging = false;
 			itsVelocity = Vector2.zero;
-		}
-
-		public virtual void OnScroll(PointerEventData data)
-		{
 		}
 
 		// No elastic spring: the content is held inside the view at once.

@@ -7,45 +7,23 @@ namespace UnityEngine.UI
 	{
 		private bool itsInteractable = true;
 
-		public Graphic targetGraphic;
-
 		public bool interactable
 		{
 			get { return itsInteractable; }
 			set { itsInteractable = value; }
 		}
 
-		protected bool isPointerInside { get; private set; }
-		protected bool isPointerDown { get; private set; }
-		protected bool hasSelection { get; private set; }
-
 		public virtual bool IsInteractable()
 		{
 			for (Transform aTransform = transform; aTransform != null; aTransform = aTransform.parent)
 			{
 				CanvasGroup aGroup = aTransform.GetComponent<CanvasGroup>();
-				if (aGroup != null && aGroup.enabled)
+				if (aGroup != null && aGroup.enabled && !aGroup.interactable)
 				{
-					if (!aGroup.interactable)
-					{
-						return false;
-					}
-					if (aGroup.ignoreParentGroups)
-					{
-						break;
-					}
+					return false;
 				}
 			}
 			return itsInteractable;
-		}
-
-		public virtual void Select()
-		{
-			if (EventSystem.current == null || EventSystem.current.alreadySelecting)
-			{
-				return;
-			}
-			EventSystem.current.SetSelectedGameObject(gameObject);
 		}
 
 		public virtual void OnPointerDown(PointerEventData eventData)
@@ -58,36 +36,26 @@ namespace UnityEngine.UI
 			{
 				EventSystem.current.SetSelectedGameObject(gameObject, eventData);
 			}
-			isPointerDown = true;
 		}
 
 		public virtual void OnPointerUp(PointerEventData eventData)
 		{
-			if (eventData.button != PointerEventData.InputButton.Left)
-			{
-				return;
-			}
-			isPointerDown = false;
 		}
 
 		public virtual void OnPointerEnter(PointerEventData eventData)
 		{
-			isPointerInside = true;
 		}
 
 		public virtual void OnPointerExit(PointerEventData eventData)
 		{
-			isPointerInside = false;
 		}
 
 		public virtual void OnSelect(BaseEventData eventData)
 		{
-			hasSelection = true;
 		}
 
 		public virtual void OnDeselect(BaseEventData eventData)
 		{
-			hasSelection = false;
 		}
 	}
 }

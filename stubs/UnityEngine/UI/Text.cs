@@ -13,14 +13,6 @@ namespace UnityEngine.UI
 
 		public Font font;
 		public int fontSize = 14;
-		public FontStyle fontStyle = FontStyle.Normal;
 		public TextAnchor alignment = TextAnchor.UpperLeft;
-		public bool supportRichText = true;
-		public bool resizeTextForBestFit;
-		public int resizeTextMinSize = 10;
-		public int resizeTextMaxSize = 40;
-		public float lineSpacing = 1.0f;
-		public HorizontalWrapMode horizontalOverflow = HorizontalWrapMode.Wrap;
-		public VerticalWrapMode verticalOverflow = VerticalWrapMode.Truncate;
 	}
 }

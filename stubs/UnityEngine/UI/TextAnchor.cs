@@ -1,4 +1,4 @@
-// Stand-in for Unity's TextAnchor and the other text layout enums Text holds.
+// Stand-in for Unity's TextAnchor: the alignment Text holds.
 namespace UnityEngine
 {
 	public enum TextAnchor
@@ -12,25 +12,5 @@ namespace UnityEngine
 		LowerLeft = 6,
 		LowerCenter = 7,
 		LowerRight = 8
-	}
-
-	public enum FontStyle
-	{
-		Normal = 0,
-		Bold = 1,
-		Italic = 2,
-		BoldAndItalic = 3
-	}
-
-	public enum HorizontalWrapMode
-	{
-		Wrap = 0,
-		Overflow = 1
-	}
-
-	public enum VerticalWrapMode
-	{
-		Truncate = 0,
-		Overflow = 1
 	}
 }

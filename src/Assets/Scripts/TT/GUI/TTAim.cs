@@ -39,9 +39,7 @@ public class TTAim : DORRATECObject
 
 		GameObject aTrailObject = new GameObject("aimtrail_" + aKey);
 		aTrailObject.transform.SetParent(transform);
-		aTrailObject.transform.localPosition = Vector3.zero;
-		aTrailObject.transform.localRotation = Quaternion.identity;
-		aTrailObject.transform.localScale = Vector3.one;
+		aTrailObject.transform.ResetLocal();
 		aTrailObject.layer = TTSceneGraphLayerManager.itsRenderLayerMain;
 
 		MeshFilter aMeshFilter = aTrailObject.AddComponent<MeshFilter>();

@@ -33,7 +33,7 @@ public class TTGuiButtonNetwork : TTGuiButton
         {
             itsColorNetworkStatus = Color.white;
         }
-        else if ( theNetworkType == TTNetwork.eNetworkType.eHost)
+        else if ( theNetworkType == TTNetwork.eNetworkType.eOffline)
         {
             itsColorNetworkStatus = itsColorNetworkHost;
         }
