@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Builds the scene that Unity would load: one GameObject per manager, the GUI tree under TTGUI, and every
-/// serialized field filled by rule (DESIGN.md, "The player").
+/// serialized field filled by rule (README, "Start").
 /// </summary>
 public class SceneBuilder
 {

@@ -29,20 +29,11 @@ public class TTCameraCaptureGuiRect : DORRATECObject
 	/// </summary>
 	public void Capture(RectTransform theRecttransformToCapture)
 	{
-		if (itsCamera == null)
-		{
-			Init();
-		}
-
 		Rect aScreenRect = itsGui.CanvasToScreenRect(theRecttransformToCapture);
 		float aXMin = Mathf.Clamp(Mathf.Round(aScreenRect.xMin), 0, Screen.width);
 		float aYMin = Mathf.Clamp(Mathf.Round(aScreenRect.yMin), 0, Screen.height);
 		float aXMax = Mathf.Clamp(Mathf.Round(aScreenRect.xMax), 0, Screen.width);
 		float aYMax = Mathf.Clamp(Mathf.Round(aScreenRect.yMax), 0, Screen.height);
-		if (aXMax - aXMin < 1 || aYMax - aYMin < 1)
-		{
-			return;
-		}
 		itsCaptureRect = new Rect(aXMin, aYMin, aXMax - aXMin, aYMax - aYMin);
 
 		RenderTexture aRenderTexture = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);

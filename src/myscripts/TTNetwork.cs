@@ -92,7 +92,8 @@ public class TTNetwork : DORRATECObject
 		eHost,
 		eClient,
 		eNone,
-		eServer = eHost, eOffline = eHost,
+		eServer = eHost,
+		eOffline = eHost,
 	}
 
 	private TTNetworkManager	itsNetworkManager;

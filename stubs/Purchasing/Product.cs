@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP's Product, ProductDefinition, ProductMetadata, ProductCollection and PurchaseEventArgs: plain data, unpaid unless a test said otherwise.
+// Stand-in for Unity IAP's Product, ProductDefinition, ProductMetadata, ProductCollection and PurchaseEventArgs: plain data; a product is never for sale and never paid (no receipt).
 namespace UnityEngine.Purchasing
 {
 	public class ProductDefinition

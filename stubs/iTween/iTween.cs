@@ -9,11 +9,7 @@ public class iTween : MonoBehaviour
 {
 	public enum EaseType
 	{
-		easeInQuad, easeOutQuad, easeInOutQuad, easeInCubic, easeOutCubic, easeInOutCubic,
-		easeInQuart, easeOutQuart, easeInOutQuart, easeInQuint, easeOutQuint, easeInOutQuint,
-		easeInSine, easeOutSine, easeInOutSine, easeInExpo, easeOutExpo, easeInOutExpo,
-		easeInCirc, easeOutCirc, easeInOutCirc, linear, spring, easeInBounce, easeOutBounce, easeInOutBounce,
-		easeInBack, easeOutBack, easeInOutBack, easeInElastic, easeOutElastic, easeInOutElastic, punch
+		easeOutExpo, linear, easeInOutElastic, punch
 	}
 
 	private enum Kind { Value, PunchScale }
@@ -64,14 +60,6 @@ public class iTween : MonoBehaviour
 			return;
 		}
 		foreach (iTween aTween in target.GetComponents<iTween>())
-		{
-			aTween.Finish(false);
-		}
-	}
-
-	public static void Stop()
-	{
-		foreach (iTween aTween in FindObjectsOfType<iTween>())
 		{
 			aTween.Finish(false);
 		}
@@ -260,85 +248,14 @@ public class iTween : MonoBehaviour
 		{
 			case EaseType.linear:
 				return theStart + aChange * theValue;
-			case EaseType.easeInQuad:
-			case EaseType.easeInCubic:
-			case EaseType.easeInQuart:
-			case EaseType.easeInQuint:
-				return theStart + aChange * Mathf.Pow(theValue, Power(itsEaseType));
-			case EaseType.easeOutQuad:
-			case EaseType.easeOutCubic:
-			case EaseType.easeOutQuart:
-			case EaseType.easeOutQuint:
-				return theStart + aChange * (1f - Mathf.Pow(1f - theValue, Power(itsEaseType)));
-			case EaseType.easeInOutQuad:
-			case EaseType.easeInOutCubic:
-			case EaseType.easeInOutQuart:
-			case EaseType.easeInOutQuint:
-			{
-				int aPower = Power(itsEaseType);
-				float aEased = theValue < 0.5f ? Mathf.Pow(2f * theValue, aPower) / 2f : 1f - Mathf.Pow(2f - 2f * theValue, aPower) / 2f;
-				return theStart + aChange * aEased;
-			}
-			case EaseType.easeInSine:
-				return theStart + aChange * (1f - Mathf.Cos(theValue * Mathf.PI / 2f));
-			case EaseType.easeOutSine:
-				return theStart + aChange * Mathf.Sin(theValue * Mathf.PI / 2f);
-			case EaseType.easeInOutSine:
-				return theStart + aChange * (1f - Mathf.Cos(theValue * Mathf.PI)) / 2f;
-			case EaseType.easeInExpo:
-				return theStart + aChange * (theValue == 0f ? 0f : Mathf.Pow(2f, 10f * (theValue - 1f)));
-			case EaseType.easeOutExpo:
-				return theStart + aChange * (theValue == 1f ? 1f : 1f - Mathf.Pow(2f, -10f * theValue));
-			case EaseType.easeInOutExpo:
-				if (theValue == 0f || theValue == 1f)
-				{
-					return theStart + aChange * theValue;
-				}
-				return theStart + aChange * (theValue < 0.5f ? Mathf.Pow(2f, 20f * theValue - 10f) / 2f : (2f - Mathf.Pow(2f, -20f * theValue + 10f)) / 2f);
-			case EaseType.easeInCirc:
-				return theStart + aChange * (1f - Mathf.Sqrt(1f - theValue * theValue));
-			case EaseType.easeOutCirc:
-				return theStart + aChange * Mathf.Sqrt(1f - (theValue - 1f) * (theValue - 1f));
-			case EaseType.easeInOutCirc:
-				return theStart + aChange * (theValue < 0.5f ? (1f - Mathf.Sqrt(1f - 4f * theValue * theValue)) / 2f : (Mathf.Sqrt(1f - Mathf.Pow(-2f * theValue + 2f, 2f)) + 1f) / 2f);
-			case EaseType.easeInBack:
-				return theStart + aChange * (2.70158f * theValue * theValue * theValue - 1.70158f * theValue * theValue);
-			case EaseType.easeOutBack:
-			{
-				float aT = theValue - 1f;
-				return theStart + aChange * (1f + 2.70158f * aT * aT * aT + 1.70158f * aT * aT);
-			}
-			case EaseType.easeInOutBack:
-			{
-				float aC2 = 1.70158f * 1.525f;
-				float aEased = theValue < 0.5f ? Mathf.Pow(2f * theValue, 2f) * ((aC2 + 1f) * 2f * theValue - aC2) / 2f
-					: (Mathf.Pow(2f * theValue - 2f, 2f) * ((aC2 + 1f) * (theValue * 2f - 2f) + aC2) + 2f) / 2f;
-				return theStart + aChange * aEased;
-			}
-			case EaseType.easeInBounce:
-				return theStart + aChange * (1f - Bounce(1f - theValue));
-			case EaseType.easeOutBounce:
-				return theStart + aChange * Bounce(theValue);
-			case EaseType.easeInOutBounce:
-				return theStart + aChange * (theValue < 0.5f ? (1f - Bounce(1f - 2f * theValue)) / 2f : (1f + Bounce(2f * theValue - 1f)) / 2f);
-			case EaseType.easeInElastic:
-				return theStart + aChange * ElasticIn(theValue);
-			case EaseType.easeOutElastic:
-				return theStart + aChange * (1f - ElasticIn(1f - theValue));
 			case EaseType.easeInOutElastic:
 				return theStart + aChange * (theValue < 0.5f ? ElasticIn(2f * theValue) / 2f : 1f - ElasticIn(2f - 2f * theValue) / 2f);
 			case EaseType.punch:
 				return theStart + Punch(aChange, theValue);
 			default:
-				// spring and anything else: a smooth ease out.
-				return theStart + aChange * (1f - Mathf.Pow(1f - theValue, 3));
+				// easeOutExpo, the default
+				return theStart + aChange * (theValue == 1f ? 1f : 1f - Mathf.Pow(2f, -10f * theValue));
 		}
-	}
-
-	private static int Power(EaseType theType)
-	{
-		string aName = theType.ToString();
-		return aName.EndsWith("Quad") ? 2 : aName.EndsWith("Cubic") ? 3 : aName.EndsWith("Quart") ? 4 : 5;
 	}
 
 	private static float ElasticIn(float theValue)
@@ -348,26 +265,6 @@ public class iTween : MonoBehaviour
 			return Mathf.Clamp01(theValue);
 		}
 		return -Mathf.Pow(2f, 10f * theValue - 10f) * Mathf.Sin((theValue * 10f - 10.75f) * (2f * Mathf.PI / 3f));
-	}
-
-	private static float Bounce(float theValue)
-	{
-		if (theValue < 1f / 2.75f)
-		{
-			return 7.5625f * theValue * theValue;
-		}
-		if (theValue < 2f / 2.75f)
-		{
-			theValue -= 1.5f / 2.75f;
-			return 7.5625f * theValue * theValue + 0.75f;
-		}
-		if (theValue < 2.5f / 2.75f)
-		{
-			theValue -= 2.25f / 2.75f;
-			return 7.5625f * theValue * theValue + 0.9375f;
-		}
-		theValue -= 2.625f / 2.75f;
-		return 7.5625f * theValue * theValue + 0.984375f;
 	}
 
 	#endregion

@@ -8,7 +8,7 @@ namespace DORRATEC.Network
 
 	/// <summary>
 	/// Finds the other hosts on the network by UDP datagrams on one port: every interval each host sends its status message to the address
-	/// from the setting TAGTOOL_DISCOVERY_ADDRESS (default 127.0.0.1; a multicast address is joined on the loopback) and to every host it knows.
+	/// from the setting TAGTOOL_DISCOVERY_ADDRESS (default 127.0.0.1) and to every host it knows.
 	/// All hosts listen on the port with SO_REUSEADDR. Where a unicast datagram reaches only one of them (several instances on one machine),
 	/// that one answers the sender and passes the datagram on to the hosts it knows, so that all hear each other.
 	/// A datagram is: int token of the instance, the sender's IPv4 address, int port of its own socket, string status (NetworkDataConverter).
@@ -87,7 +87,6 @@ namespace DORRATEC.Network
 			{
 				aTarget = IPAddress.Loopback;
 			}
-			bool anIsMulticast = aTarget.GetAddressBytes()[0] >= 224 && aTarget.GetAddressBytes()[0] <= 239;
 			Socket aSocketOwn = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 			Socket aSocketShared = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 			lock (itsHosts)
@@ -99,10 +98,6 @@ namespace DORRATEC.Network
 				try
 				{
 					aSocketOwn.Bind(new IPEndPoint(itsLocalAddress, 0));
-					if (anIsMulticast)
-					{
-						aSocketOwn.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
-					}
 					SetReuseAddress(aSocketShared);
 				}
 				catch (SocketException e)
@@ -123,10 +118,6 @@ namespace DORRATEC.Network
 			try
 			{
 				aSocketShared.Bind(new IPEndPoint(IPAddress.Any, itsPort));
-				if (anIsMulticast)
-				{
-					aSocketShared.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(aTarget, IPAddress.Loopback));
-				}
 			}
 			catch (SocketException e)
 			{

@@ -1261,7 +1261,7 @@ public class TTDataStore
 
         Guid aNodeID = Guid.NewGuid();
         TTDrawCommandNodeCreateImage aCreateCommand = new TTDrawCommandNodeCreateImage();
-        aCreateCommand.Init(aFileIDEncoded, aRecordingNodeID, aAnimationsNodeID, aNodeID, false, Vector3.zero, 1, UnityEngine.Quaternion.identity, 0, 1, 1, aFileID);
+        aCreateCommand.Init(aFileIDEncoded, aRecordingNodeID, aAnimationsNodeID, aNodeID, false, Vector3.zero, 1, UnityEngine.Quaternion.identity, 0, 0, 1, aFileID);
         AddDrawCommand(aCreateCommand);
 
         //deselect other layers

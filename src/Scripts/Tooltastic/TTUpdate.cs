@@ -7,12 +7,13 @@ using UnityEngine;
 /// </summary>
 public class TTUpdate : DORRATECObject
 {
-    #region PUBLIC
-
+    #region member
     // true while the frame's own Update() runs: a call from inside it (TTDataStore after loading) skips the input,
     // which would handle the same key press again (D duplicates, whose Update() would duplicate again, ...)
     private bool itsIsUpdating;
+    #endregion
 
+    #region monobehaviour events
     public void Update()
     {
         bool aIsNested = itsIsUpdating;

@@ -37,10 +37,5 @@ namespace UnityEngine.UI
 		{
 			get { return GetComponent<RectTransform>(); }
 		}
-
-		public Canvas canvas
-		{
-			get { return GetComponentInParent<Canvas>(); }
-		}
 	}
 }

@@ -15,14 +15,6 @@ namespace UnityEngine.UI
 
 		public virtual bool IsInteractable()
 		{
-			for (Transform aTransform = transform; aTransform != null; aTransform = aTransform.parent)
-			{
-				CanvasGroup aGroup = aTransform.GetComponent<CanvasGroup>();
-				if (aGroup != null && aGroup.enabled && !aGroup.interactable)
-				{
-					return false;
-				}
-			}
 			return itsInteractable;
 		}
 
