@@ -44,6 +44,9 @@ public class TTGuiInspectorAnimations : TTGuiButton {
 		itsButtonRecordAnimation.EventReleased += HandleEventButtonAnimateReleased;
 		itsButtonPlayPause.EventTap += HandleButtonPlayPauseTapped;
 		itsButtonDeleteAnimation.EventTap += HandleEventButtonDelteAnimationTap;
+		TTSceneGraphAnimationManager aSceneGraphAnimationManager = DORRATECAccessor.GetObject<TTSceneGraphAnimationManager>();
+		aSceneGraphAnimationManager.EventAnimationAdded += HandleEventAnimationAddedOrDeleted;
+		aSceneGraphAnimationManager.EventAnimationDeleted += HandleEventAnimationAddedOrDeleted;
     }
 
     protected override void OnEnable () {
@@ -384,6 +387,10 @@ public class TTGuiInspectorAnimations : TTGuiButton {
 	}
 
 	private void HandleEventFinishDeletingNode() {
+		UpdateButtonStates ();
+	}
+
+	private void HandleEventAnimationAddedOrDeleted(System.Guid theNodeID) {
 		UpdateButtonStates ();
 	}
 

@@ -249,6 +249,23 @@ public class AnimationsTests
 		}
 	}
 
+	// issue 16: the inspector hears the clip an R-key recording adds (play/pause and delete work) and the last one deleted
+	[Fact]
+	public void AfterAnRKeyRecordingTheInspectorsPlayPauseAndDeleteWork()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsLayerInAnimationMode);
+			aScene.Run("keydown R", "frames 1", "drag itsPanelWorkspace 1024 768 1324 768 30", "keyup R", "frames 1");
+			Assert.Contains("itsButtonDeleteAnimation: TTGuiButton, button,", aScene.Run("show TTGuiInspectorAnimations"));
+			aScene.Run("tap itsButtonPlayPause", "frames 1");
+			Assert.True(Clips(aScene).Single().GetIsPaused());
+			aScene.Run("tap itsButtonDeleteAnimation", "frames 1");
+			Assert.Empty(Clips(aScene));
+			Assert.Contains("itsButtonPlayPause: TTGuiButton, button disabled", aScene.Run("show TTGuiInspectorAnimations"));
+		}
+	}
+
 	[Fact]
 	public void AGroupAnimationMovesItsLayerAndALayerAreaDragRecordsDepth()
 	{

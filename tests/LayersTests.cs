@@ -212,6 +212,21 @@ public class LayersTests
 		}
 	}
 
+	// the inspector's flip button (issue 16: it was never subscribed) mirrors the selected layer as F does
+	[Fact]
+	public void TheInspectorsFlipButtonMirrorsTheSelectedLayer()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsTwoCrossingLayers);
+			TTSceneGraphLayer aLayer = (TTSceneGraphLayer)Selected(aScene).Single();
+			aScene.Run("tap itsButtonFlipNode", "frames 2");
+			Assert.True(aLayer.GetIsFlipped());
+			aScene.Run("tap itsButtonFlipNode", "frames 2");
+			Assert.False(aLayer.GetIsFlipped());
+		}
+	}
+
 	private static void BoxSelectBoth(TestScene theScene)
 	{
 		theScene.Run("keydown S", "down itsPanelWorkspace 0 700 600", "move 0 1300 1000", "wait 1.2", "up 0 1300 1000", "keyup S", "frames 3");

@@ -99,6 +99,7 @@ public class TTGuiInspectorActions : TTGuiControl
 		itsButtonUngroupNodes.EventTap += HandleEventButtonAM_UnGroupLayersReleased;
 		itsButtonDeleteNodeSimpleMode.EventTap += HandleEventButtonAM_DeleteLayerReleased;
 		itsButtonDuplicateNode.EventTap += HandleEventButtonAM_DuplicateLayerReleased;
+		itsButtonFlipNode.EventTap += HandleEventButtonFlip;
         itsButtonFavouriteTrue.EventTap += HandleEventButtonAnimationFavoriteTrue;
         itsButtonFavouriteFalse.EventTap += HandleEventButtonAnimationFavoriteFalse;
 
