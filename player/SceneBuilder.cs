@@ -123,7 +123,7 @@ public class SceneBuilder
 		{ "TTGuiMenuSettingsPlayer.itsButtonSyphon", "itsIsToggle=true" },
 		{ "TTGuiMenuPanels.itsButtonMeta", "itsIsToggle=true" },
 		{ "TTGuiMenuPanels.itsButtonDeck", "itsIsToggle=true" },
-		{ "TTGuiDeckItems.itsDeckItemTemplate", "itsIsActiveOnStart=false" },
+		{ "TTGuiDeckItems.itsDeckItemTemplate", "itsIsActiveOnStart=false;itsIsToggle=true" },
 		{ "TTGuiMenuPanels.itsButtonAnimations", "itsIsToggle=true" },
 		{ "TTGuiInspectorAnimations.itsButtonPlayPause", "itsIsToggle=true" },
 		{ "TTGuiMenuDebug.itsButtonShowDebugInfo", "itsIsToggle=true" },

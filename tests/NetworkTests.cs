@@ -343,6 +343,43 @@ public class NetworkTests
 		}
 	}
 
+	// issue 16: a card tapped again with S held is deselected, not listed twice (the scene's card template is a toggle): each item goes once
+	[Fact]
+	public void DeckItemsSelectedWithSHeldAreEachSentOnce()
+	{
+		UseFreePorts();
+		using (TestScene aScene = new TestScene())
+		using (OtherPlayer aHost = StartHostB(aScene))
+		{
+			aScene.Run("tap itsButtonVersion", "tap itsButtonVersion", "tap itsButtonVersion", "tap itsButtonEnableConnectByIP");
+			aScene.Run(itsDebugMenuPlayerModeOff.Skip(3).ToArray());
+			aScene.Run("tap itsButtonOK", "tap itsButtonNetwork", "tap itsButtonFindSessions", "tap itsButtonEnterIP", "type 127.0.0.1");
+			Assert.True(RunUntil(aScene, () => aScene.Get<TTNetwork>().GetIsClientConnected(), 5));
+			aScene.Run("tap itsPanelLayerArea/itsButtonPaint", "frames 2", "drag itsPanelWorkspace 300 300 600 500", "tap itsButtonOK", "wait 0.3", "tap itsButtonAddItem", "frames 30", "tap itsButtonAddItem", "frames 30");
+			string[] aCards = aScene.Get<TTGuiDeckItems>().GetComponentsInChildren<TTGuiDeckItem>().Where(c => c.GetDeckItem() != null).Select(c =>
+			{
+				Vector3[] aCorners = new Vector3[4];
+				c.GetRectTransform().GetWorldCorners(aCorners);
+				Vector2 aPoint = RectTransformUtility.WorldToScreenPoint(aScene.Get<TTGUI>().GetCamera(), (aCorners[0] + aCorners[2]) / 2f);
+				return FormattableString.Invariant($"{aPoint.x} {aPoint.y}");
+			}).ToArray();
+			Action aShare = () =>
+			{
+				aScene.Run("tap itsButtonShare");
+				Assert.True(RunUntil(aScene, () => aScene.Run("show itsPanelMenuNetworkUsers/itsContainer").Contains("itsButtonTemplate(Clone)"), 5));
+				aScene.Run("tap itsPanelMenuNetworkUsers/itsContainer/itsButtonTemplate(Clone)");
+			};
+			aScene.Run("down itsDeckItems 0 " + aCards[0], "up 0 " + aCards[0]);
+			aShare();
+			aScene.Run("keydown S", "down itsDeckItems 0 " + aCards[1], "up 0 " + aCards[1], "down itsDeckItems 0 " + aCards[0], "up 0 " + aCards[0], "keyup S");
+			aShare();
+			Func<int> aReceived = () => aHost.Output.Split("Decode deckitem").Length - 1;
+			Assert.True(RunUntil(aScene, () => aReceived() == 2, 5));
+			RunUntil(aScene, () => false, 1);
+			Assert.Equal(2, aReceived());
+		}
+	}
+
 	// rule of job 4: a scene bigger than one 5 kB chunk goes to the newcomer in several chunks and arrives whole
 	[Fact]
 	public void BigSceneArrivesWholeInChunks()
