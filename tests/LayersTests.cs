@@ -157,6 +157,21 @@ public class LayersTests
 	}
 
 	[Fact]
+	public void ATapBesideTheDiagonalStrokesInsideTheirBoxesSelectsNothingAndATapOnThemSelects()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsTwoCrossingLayers);
+			RunTap(aScene, 300, 300);
+			// 80 px above where both strokes cross: the selection tests the strokes' triangles, not the boxes around them
+			RunTap(aScene, 1000, 880);
+			Assert.Empty(Selected(aScene));
+			RunTap(aScene, 1000, 800);
+			Assert.Single(Selected(aScene));
+		}
+	}
+
+	[Fact]
 	public void HoldingSelectWhileDraggingABoxSelectsEveryLayerInIt()
 	{
 		using (TestScene aScene = new TestScene())

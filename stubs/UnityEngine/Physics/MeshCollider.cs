@@ -1,4 +1,5 @@
-// Stand-in for Unity's MeshCollider: the box around its mesh (by default the mesh of the MeshFilter beside it).
+// Stand-in for Unity's MeshCollider: the box around its mesh (by default the mesh of the MeshFilter beside it); the trigger check
+// tests its mesh's triangles.
 namespace UnityEngine
 {
 	public class MeshCollider : Collider

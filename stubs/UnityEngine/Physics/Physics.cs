@@ -1,4 +1,5 @@
-// Stand-in for Unity's Physics: raycasts against the boxes of enabled colliders on active objects, and the trigger check the frame loop runs.
+// Stand-in for Unity's Physics: raycasts against the boxes of enabled colliders on active objects, and the trigger check the frame loop runs
+// (a MeshCollider by its mesh's triangles, other colliders by their boxes).
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -32,7 +33,7 @@ namespace UnityEngine
 		#region Triggers
 		private static HashSet<ColliderPair> itsOverlaps = new HashSet<ColliderPair>();
 
-		// Compares the overlaps of collider boxes (at least one of the two a trigger) with the last call and sends
+		// Compares the overlaps of colliders (at least one of the two a trigger) with the last call and sends
 		// OnTriggerEnter / OnTriggerStay / OnTriggerExit(Collider) to the components of both objects (through Engine.SendMessage).
 		// Like Unity, a pair that ends because a collider was disabled or destroyed gets no OnTriggerExit.
 		public static void SimulateTriggers()
@@ -50,7 +51,7 @@ namespace UnityEngine
 				{
 					if ((aColliders[i].isTrigger || aColliders[j].isTrigger)
 						&& aColliders[i].gameObject != aColliders[j].gameObject
-						&& aBounds[i].Intersects(aBounds[j]))
+						&& aBounds[i].Intersects(aBounds[j]) && Touches(aColliders[i], aBounds[j]) && Touches(aColliders[j], aBounds[i]))
 					{
 						aOverlaps.Add(new ColliderPair(aColliders[i], aColliders[j]));
 					}
@@ -75,6 +76,57 @@ namespace UnityEngine
 			{
 				Send(aPair, "OnTriggerExit");
 			}
+		}
+
+		// Unity tests a (not convex) MeshCollider by its triangles: true when theCollider is no MeshCollider or one of its mesh's
+		// triangles, in world space, touches theBox.
+		private static bool Touches(Collider theCollider, Bounds theBox)
+		{
+			Mesh aMesh = theCollider is MeshCollider aMeshCollider ? aMeshCollider.sharedMesh : null;
+			if (aMesh == null)
+			{
+				return true;
+			}
+			Vector3[] aVertices = aMesh.vertices;
+			for (int i = 0; i < aVertices.Length; i++)
+			{
+				aVertices[i] = theCollider.transform.TransformPoint(aVertices[i]) - theBox.center;
+			}
+			int[] aTriangles = aMesh.triangles;
+			for (int i = 0; i + 2 < aTriangles.Length; i += 3)
+			{
+				if (TriangleTouchesBox(aVertices[aTriangles[i]], aVertices[aTriangles[i + 1]], aVertices[aTriangles[i + 2]], theBox.extents))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		// Separating axes (corners relative to the box's centre): the box's axes, the triangle's normal and the crosses of its
+		// edges with the box's axes; the two touch when none of them separates them.
+		private static bool TriangleTouchesBox(Vector3 theA, Vector3 theB, Vector3 theC, Vector3 theExtents)
+		{
+			Vector3[] aBoxAxes = { Vector3.right, Vector3.up, Vector3.forward };
+			List<Vector3> aAxes = new List<Vector3>(aBoxAxes) { Vector3.Cross(theB - theA, theC - theB) };
+			foreach (Vector3 aBoxAxis in aBoxAxes)
+			{
+				aAxes.Add(Vector3.Cross(theB - theA, aBoxAxis));
+				aAxes.Add(Vector3.Cross(theC - theB, aBoxAxis));
+				aAxes.Add(Vector3.Cross(theA - theC, aBoxAxis));
+			}
+			foreach (Vector3 aAxis in aAxes)
+			{
+				float aRadius = theExtents.x * Mathf.Abs(aAxis.x) + theExtents.y * Mathf.Abs(aAxis.y) + theExtents.z * Mathf.Abs(aAxis.z);
+				float aA = Vector3.Dot(theA, aAxis);
+				float aB = Vector3.Dot(theB, aAxis);
+				float aC = Vector3.Dot(theC, aAxis);
+				if (Mathf.Min(aA, Mathf.Min(aB, aC)) > aRadius || Mathf.Max(aA, Mathf.Max(aB, aC)) < -aRadius)
+				{
+					return false;
+				}
+			}
+			return true;
 		}
 
 		private static void Send(ColliderPair thePair, string theMessage)
