@@ -22,7 +22,7 @@ public class PlayerSession
 
 	public const string itsHelp =
 		"commands: tap NAME | press NAME [ID] | release NAME [ID] | drag NAME X1 Y1 X2 Y2 [STEPS] | down NAME ID X Y | move ID X Y | up ID X Y |\n" +
-		"          key KEYCODE | keydown KEYCODE | keyup KEYCODE | type TEXT | wait SECONDS | frames N | show [NAME] | quit";
+		"          key KEYCODE | keydown KEYCODE | keyup KEYCODE | type TEXT | wait SECONDS | frames N | display W H | display off N | show [NAME] | quit";
 
 	/// <summary>Builds the scene and runs the first frames (0.67 s): the shipped data is read and the GUI started.</summary>
 	public void Start()
@@ -179,6 +179,8 @@ public class PlayerSession
 				case "frames":
 					RunFrames(int.Parse(aParts[1]));
 					return "ran " + aParts[1] + " frames";
+				case "display":
+					return PlugDisplay(aParts);
 				case "show":
 					return aParts.Length > 1 ? Describe(FindObject(aRest), 0) : Show();
 				case "quit":
@@ -202,6 +204,25 @@ public class PlayerSession
 		{
 			return theException.Message;
 		}
+	}
+
+	// An external display plugged in (display WIDTH HEIGHT) or unplugged (display off N), as its cable would.
+	private string PlugDisplay(string[] theParts)
+	{
+		if (theParts[1] != "off")
+		{
+			Display.Connect(int.Parse(theParts[1]), int.Parse(theParts[2]));
+			RunFrames(2);
+			return "connected display " + (Display.displays.Length - 1) + ": " + theParts[1] + "x" + theParts[2];
+		}
+		int aIndex = int.Parse(theParts[2]);
+		if (aIndex < 1 || aIndex >= Display.displays.Length)
+		{
+			throw new ArgumentException("no external display " + aIndex);
+		}
+		Display.Disconnect(Display.displays[aIndex]);
+		RunFrames(2);
+		return "disconnected display " + aIndex;
 	}
 
 	private static float ParseFloat(string theText)
@@ -322,10 +343,11 @@ public class PlayerSession
 		return aPath;
 	}
 
-	/// <summary>Prints the active hierarchy: what the screen would show.</summary>
+	/// <summary>Prints the displays and the active hierarchy: what the screens would show.</summary>
 	public string Show()
 	{
-		StringBuilder aBuilder = new StringBuilder();
+		StringBuilder aBuilder = new StringBuilder("displays: ");
+		aBuilder.AppendLine(string.Join(", ", Display.displays.Select((d, i) => i + " " + d.systemWidth + "x" + d.systemHeight + " rendering " + d.renderingWidth + "x" + d.renderingHeight)));
 		foreach (GameObject aRoot in Engine.GetAllGameObjects().Where(g => g != null && g.transform.parent == null && g.activeInHierarchy))
 		{
 			aBuilder.Append(Describe(aRoot, 0));
@@ -415,7 +437,7 @@ public class PlayerSession
 		return aBuilder.ToString();
 	}
 
-	// A camera: off when disabled, its rect when not the whole screen, the size of the texture it renders into.
+	// A camera: off when disabled, its rect when not the whole screen, the display or the size of the texture it renders into.
 	private static string DescribeCamera(Camera theCamera)
 	{
 		string aText = theCamera.enabled ? "" : " off";
@@ -423,6 +445,10 @@ public class PlayerSession
 		if (aRect != new Rect(0f, 0f, 1f, 1f))
 		{
 			aText += string.Format(CultureInfo.InvariantCulture, " rect ({0:0.##}, {1:0.##}, {2:0.##}, {3:0.##})", aRect.x, aRect.y, aRect.width, aRect.height);
+		}
+		if (theCamera.targetDisplay != 0)
+		{
+			aText += " display " + theCamera.targetDisplay;
 		}
 		if (theCamera.targetTexture != null)
 		{

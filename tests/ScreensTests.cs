@@ -162,6 +162,37 @@ public class ScreensTests
 		}
 	}
 
+	// a 1920x1080 display plugged in gets a viewport of its size, its camera on that display, in place of the main one; unplugged, it goes
+	[Fact]
+	public void AConnectedDisplayGetsAViewportOfItsSizeAndDisconnectingRemovesIt()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run("display 1920 1080");
+			TTSceneGraphViewport aViewport = Assert.Single(GetViewports(aScene));
+			Assert.Same(Display.displays[1], aViewport.GetDisplay());
+			Assert.Equal(1, GetCamera(aScene, aViewport).GetCamera().targetDisplay);
+			Assert.Equal(1920f / 1080f, GetCamera(aScene, aViewport).GetCamera().aspect, 3);
+			aScene.Run("display off 1");
+			Assert.Equal(TTDisplayManager.itsDisplayIDNone, Assert.Single(GetViewports(aScene)).GetDisplayID());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// the Tablet menu's full-resolution switch: off, the main display renders at half its size; on again, at its full size
+	[Fact]
+	public void FullResolutionSwitchHalvesTheMainDisplaysRenderingSizeAndBringsItBack()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run("tap itsButtonOK", "tap itsButtonMainMenu", "tap itsPanelMenuMain/itsButtonGraphics", "tap itsPanelMenuSettings/itsButtonAdvanced",
+				"tap itsPanelMenuSettingsAdvanced/itsButtonTablet", "tap itsPanelMenuAntialiasing/itsButtonHighResolution", "wait 1");
+			Assert.Equal((Screen.width / 2, Screen.height / 2), (Display.main.renderingWidth, Display.main.renderingHeight));
+			aScene.Run("tap itsPanelMenuAntialiasing/itsButtonHighResolution", "wait 1");
+			Assert.Equal((Screen.width, Screen.height), (Display.main.renderingWidth, Display.main.renderingHeight));
+		}
+	}
+
 	// job 4: the meta bar's record button renders the main viewport into a texture of the recording size; stop needs 3 s, 5 s ends it
 	[Fact]
 	public void RecordingRendersIntoItsTextureAndStopsAfterItsDuration()

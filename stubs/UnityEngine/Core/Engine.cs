@@ -104,6 +104,7 @@ namespace UnityEngine
 			UnityEngine.EventSystems.PointerInput.Reset();
 			UnityEngine.Networking.NetworkTransportPump.Reset();
 			Screen.Reset();
+			Display.Reset();
 			PlayerPrefs.Reset();
 		}
 		#endregion
