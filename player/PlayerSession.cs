@@ -18,6 +18,8 @@ public class PlayerSession
 	private readonly Dictionary<int, GameObject> itsPressed = new Dictionary<int, GameObject>();
 	private readonly Dictionary<int, Vector2> itsPointerPositions = new Dictionary<int, Vector2>();
 	private const int itsMousePointer = 0;
+	// Set by the program: wait runs its frames at the loop's pace for that many seconds on the clock (unset, as in tests: at once).
+	public Action<float> itsWaitOnClock;
 	#endregion
 
 	public const string itsHelp =
@@ -174,6 +176,11 @@ public class PlayerSession
 				case "type":
 					return TypeText(aRest);
 				case "wait":
+					if (itsWaitOnClock != null)
+					{
+						itsWaitOnClock(ParseFloat(aParts[1]));
+						return "waited " + aParts[1];
+					}
 					RunFrames(Mathf.Max(1, Mathf.RoundToInt(ParseFloat(aParts[1]) * 60f)));
 					return "waited " + aParts[1];
 				case "frames":

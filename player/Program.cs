@@ -30,6 +30,26 @@ public static class Program
 
 		Stopwatch aClock = Stopwatch.StartNew();
 		long aFrames = 0;
+		// one frame, then a sleep to keep the pace of about 60 a second
+		Action aRunFrame = () =>
+		{
+			aSession.RunFrames(1);
+			aFrames++;
+			long aAhead = aFrames * 1000 / 60 - aClock.ElapsedMilliseconds;
+			if (aAhead > 0)
+			{
+				Thread.Sleep((int)aAhead);
+			}
+		};
+		// wait SECONDS: the loop's frames until that many seconds have passed on the clock, as Unity's time follows it
+		aSession.itsWaitOnClock = theSeconds =>
+		{
+			long aEnd = aClock.ElapsedMilliseconds + (long)(theSeconds * 1000f);
+			while (aClock.ElapsedMilliseconds < aEnd && !aSession.IsQuitRequested())
+			{
+				aRunFrame();
+			}
+		};
 		while (!aSession.IsQuitRequested())
 		{
 			if (aLines.TryTake(out string aCommand))
@@ -45,13 +65,7 @@ public static class Program
 			{
 				break;
 			}
-			aSession.RunFrames(1);
-			aFrames++;
-			long aAhead = aFrames * 1000 / 60 - aClock.ElapsedMilliseconds;
-			if (aAhead > 0)
-			{
-				Thread.Sleep((int)aAhead);
-			}
+			aRunFrame();
 		}
 		return 0;
 	}
