@@ -10,11 +10,9 @@ namespace UnityEngine
 		public static Display main { get; } = new Display(0, 0);
 		public static Display[] displays { get; private set; } = new Display[] { main };
 
-		public static Display Connect(int theWidth, int theHeight)
+		public static void Connect(int theWidth, int theHeight)
 		{
-			Display aDisplay = new Display(theWidth, theHeight);
-			displays = displays.Append(aDisplay).ToArray();
-			return aDisplay;
+			displays = displays.Append(new Display(theWidth, theHeight)).ToArray();
 		}
 
 		public static void Disconnect(Display theDisplay)
