@@ -164,6 +164,7 @@ public class SceneBuilder
 		{ "TTGuiPanelMeta.itsButtonFullscreen", "itsLegende=Fullscreen" },
 		{ "TTGuiPanelMeta.itsButtonCaptureScreenshot", "itsLegende=Screenshot" },
 		{ "TTGuiPanelMeta.itsButtonBackground", "itsLegende=Background" },
+		{ "TTGuiLearningModeManager.itsLearningModeEntryDefault", "itsTitle=Learning mode;itsDescription=Touch a control to learn what it does." },
 	};
 
 	// Learning-mode entries the scene held beside controls ("Type.field" of the control: title|description).
