@@ -193,6 +193,10 @@ public class SceneBuilder
 		{ "itsPanelDeckDropArea", Rect.MinMaxRect(0f, 0f, 0.8f, 1f) },
 		// the workspace's cursor is anchored at its bottom centre (TTGuiWorkspace.CalculateCursorPosition adds half the height)
 		{ "itsCursor", Rect.MinMaxRect(0.5f, 0f, 0.5f, 0f) },
+		// so are the HUD's pointer markers (TTGuiHUD.CalculatePointerMarkerPosition adds half the height too)
+		{ "itsPointerMarkerTemplatePick", Rect.MinMaxRect(0.5f, 0f, 0.5f, 0f) },
+		{ "itsPointerMarkerTemplateAim", Rect.MinMaxRect(0.5f, 0f, 0.5f, 0f) },
+		{ "itsPointerMarkerTemplateDemoMode", Rect.MinMaxRect(0.5f, 0f, 0.5f, 0f) },
 		// the deck panel: the right-hand column in animation mode, its list and the list's content filling it
 		{ "TTGuiPanelDecks", Rect.MinMaxRect(0.8f, 0f, 1f, 1f) },
 		{ "itsDeckItems", Rect.MinMaxRect(0f, 0f, 1f, 1f) },
