@@ -204,6 +204,15 @@ public class SceneBuilder
 		// the previews of the two simulated external displays (4:3 and 16:9) at the bottom of the workspace
 		{ "itsRectTransformSimulatedDisplay1", Rect.MinMaxRect(0.38f, 0.02f, 0.58f, 0.22f) },
 		{ "itsRectTransformSimulatedDisplay2", Rect.MinMaxRect(0.59f, 0.02f, 0.79f, 0.17f) },
+		// the layer area (animation mode) beside the workspace, in the right-hand column's left half: its cards are cubes 0.7 of its
+		// width, which stay under 200 deep, so the layer cards' camera (100 in front of them) is not inside one
+		{ "itsPanelLayerArea", Rect.MinMaxRect(0.8f, 0f, 0.9f, 1f) },
+	};
+
+	// Pivots the scene set other than the centre: the layer area's at its bottom (its selection and card depths count 0..1 from there).
+	private static readonly Dictionary<string, Vector2> itsPivots = new Dictionary<string, Vector2>
+	{
+		{ "itsPanelLayerArea", new Vector2(0.5f, 0f) },
 	};
 
 	// Fields that name a child the object already has (by its name): the colour palette's containers are its scroll view's.
@@ -415,6 +424,10 @@ public class SceneBuilder
 			aChild.GetComponent<RectTransform>().anchorMin = aAnchors.min;
 			aChild.GetComponent<RectTransform>().anchorMax = aAnchors.max;
 			aChild.GetComponent<RectTransform>().sizeDelta = Vector2.zero;
+		}
+		if (theUi && itsPivots.TryGetValue(theName, out Vector2 aPivot))
+		{
+			aChild.GetComponent<RectTransform>().pivot = aPivot;
 		}
 		if (theParent != null)
 		{

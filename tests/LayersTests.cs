@@ -247,6 +247,28 @@ public class LayersTests
 		theScene.Run("keydown S", "down itsPanelWorkspace 0 700 600", "move 0 1300 1000", "wait 1.2", "up 0 1300 1000", "keyup S", "frames 3");
 	}
 
+	// select held, a drag on the layer area: its y counts 0..1 from its bottom (its pivot there), as UpdateSelection expects
+	private static void DragWithSelect(TestScene theScene, float theX, float theY1, float theY2)
+	{
+		theScene.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "keydown S|down itsPanelLayerArea 0 {0} {1}|move 0 {0} {2}|up 0 {0} {2}|keyup S|frames 3", theX, theY1, theY2).Split('|'));
+	}
+
+	[Fact]
+	public void HoldingSelectWhileDraggingOnTheLayerAreaSelectsTheLayersOfTheCardsInTheBox()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsTwoCrossingLayers);
+			TTGuiLayerArea anArea = aScene.Get<TTGuiLayerArea>();
+			Vector3 aCard = CardPosition(aScene, Lowest(aScene));
+			DragWithSelect(aScene, aCard.x, anArea.ConvertToControlDepth(0f) + 1f, anArea.ConvertToControlDepth(1f) - 1f);
+			Assert.Equal(2, Selected(aScene).Count);
+			// over the lower card only (its upper edge is a twelfth of the area above its position)
+			DragWithSelect(aScene, aCard.x, aCard.y, aCard.y + anArea.GetHeightWorld() / 6f);
+			Assert.Equal(new[] { Lowest(aScene) }, Selected(aScene));
+		}
+	}
+
 	[Fact]
 	public void InspectorGroupsUngroupsAndDeletesTheSelectedLayers()
 	{

@@ -49,6 +49,12 @@ namespace UnityEngine
 			set { itsSizeDelta = value; }
 		}
 
+		public Vector2 pivot
+		{
+			get { return itsPivot; }
+			set { itsPivot = value; }
+		}
+
 		private RectTransform ParentRectTransform
 		{
 			get { return itsParent as RectTransform; }
