@@ -248,10 +248,10 @@ public class SceneBuilder
 		{ "TTGuiInspectorAnimations.itsButtonRecordAnimation", "" },
 		{ "TTGuiInspectorAnimations.itsButtonDeleteAnimation", "" },
 		{ "TTGuiInspectorAnimations.itsButtonPlayPause", "" },
-		// the action inspector's slider panels are objects of their own (they were the inspector itself: hiding the rewind slider hid it)
-		{ "TTGuiInspectorActions.itsSliderTransparencyRectTransform", "" },
-		{ "TTGuiInspectorActions.itsSliderTransparencyMultiRectTransform", "" },
-		{ "TTGuiInspectorActions.itsSliderRewindRectTransform", "" },
+		// the action inspector's slider panels are the sliders' own objects (ActivateControl hides and shows the sliders through them)
+		{ "TTGuiInspectorActions.itsSliderTransparencyRectTransform", "TTGuiInspectorActions.itsSliderTransparency" },
+		{ "TTGuiInspectorActions.itsSliderTransparencyMultiRectTransform", "TTGuiInspectorActions.itsSliderTransparencyMulti" },
+		{ "TTGuiInspectorActions.itsSliderRewindRectTransform", "TTGuiInspectorActions.itsSliderRewind" },
 		// the favourite area selects in the favourites panel; the favourite list keeps its controls usable while select is held
 		{ "TTGuiSelectionFavouriteArea.itsPanelFavourites", "TTGUI.itsPanelFavourites" },
 		{ "TTGuiFavouriteList.itsButtonSelect", "TTGUI.itsButtonSelect" },

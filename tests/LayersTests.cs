@@ -331,6 +331,25 @@ public class LayersTests
 	}
 
 	[Fact]
+	public void TheInspectorShowsTheTransparencySliderForOneSelectedLayerTheMultiSliderForTwoAndNoneForNone()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsTwoCrossingLayers);
+			TTGuiInspectorActions anInspector = aScene.Get<TTGuiInspectorActions>();
+			Assert.True(anInspector.itsSliderTransparency.gameObject.activeInHierarchy);
+			RunTap(aScene, 300, 300);
+			Assert.False(anInspector.itsSliderTransparency.gameObject.activeInHierarchy);
+			Assert.False(anInspector.itsSliderTransparencyMulti.gameObject.activeInHierarchy);
+			aScene.Run("drag itsSliderTransparency 1070 768 1024 768 5", "frames 2");
+			BoxSelectBoth(aScene);
+			Assert.True(anInspector.itsSliderTransparencyMulti.gameObject.activeInHierarchy);
+			Assert.False(anInspector.itsSliderTransparency.gameObject.activeInHierarchy);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void ZoomButtonHeldPansAndPinchesZWithArrowsZoomsAndADoubleTapResetsTheView()
 	{
 		using (TestScene aScene = new TestScene())
