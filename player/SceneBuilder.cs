@@ -261,6 +261,9 @@ public class SceneBuilder
 	// coordinates (TTGuiLayerArea places them by world corners) and are switched on and off with the layer area.
 	private static readonly HashSet<string> itsSceneRootFields = new HashSet<string> { "itsLayerCardRoot" };
 
+	// Objects of fields ("Type.field") the scene held inactive: a layer card's group mark, which TTGuiLayerArea shows on a group's card only.
+	private static readonly HashSet<string> itsInactiveFields = new HashSet<string> { "TTGuiLayerCard.itsLine2" };
+
 	// Buttons the scene held whose onClick (a persistent listener) called a public method with a bool, as nothing in the
 	// code opens that menu: "Type.field/button" (the button under the object of a manager's field) -> "Method(true)".
 	private static readonly Dictionary<string, string> itsSceneClicks = new Dictionary<string, string>
@@ -594,6 +597,10 @@ public class SceneBuilder
 		}
 		ApplySceneValues(aValue as Component, theOwner.GetType().Name + "." + theField.Name);
 		GameObject anObject = aValue is GameObject aGameObject ? aGameObject : (aValue as Component)?.gameObject;
+		if (anObject != null && itsInactiveFields.Contains(theOwner.GetType().Name + "." + theField.Name))
+		{
+			anObject.SetActive(false);
+		}
 		if (anObject != null && itsNamedChildren.TryGetValue(theField.Name, out string[] aChildren))
 		{
 			AddNamedChildren(anObject, aChildren);
