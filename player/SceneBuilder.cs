@@ -252,6 +252,10 @@ public class SceneBuilder
 		{ "TTGuiInspectorActions.itsSliderTransparencyRectTransform", "TTGuiInspectorActions.itsSliderTransparency" },
 		{ "TTGuiInspectorActions.itsSliderTransparencyMultiRectTransform", "TTGuiInspectorActions.itsSliderTransparencyMulti" },
 		{ "TTGuiInspectorActions.itsSliderRewindRectTransform", "TTGuiInspectorActions.itsSliderRewind" },
+		// a deck menu entry's more, trash and rename buttons are its children
+		{ "TTGuiButtonDeckMenuEntry.itsButtonMore", "" },
+		{ "TTGuiButtonDeckMenuEntry.itsButtonTrash", "" },
+		{ "TTGuiButtonDeckMenuEntry.itsButtonRename", "" },
 		// the favourite area selects in the favourites panel; the favourite list keeps its controls usable while select is held
 		{ "TTGuiSelectionFavouriteArea.itsPanelFavourites", "TTGUI.itsPanelFavourites" },
 		{ "TTGuiFavouriteList.itsButtonSelect", "TTGUI.itsButtonSelect" },
