@@ -309,6 +309,8 @@ public class SceneBuilder
 		"TTCameraMain", "TTSceneGraphMeshManager", "TTSceneGraphLineManager", "TTGuiPanelMeta", "TTGuiInspectorActions",
 		"TTGuiInspectorAnimations", "TTGuiInspectorDecks", "TTGuiPanelCapture", "TTGuiPMPanelBrush", "TTGuiMask", "TTGuiBackground",
 		"TTGuiAnimationScrollview", "TTGuiLearningModePanel",
+		// one deck menu: the menu manager's panel, which the deck panel listens to
+		"TTGuiMenuDecks",
 	};
 
 	// Workspace gesture handlers share the workspace panel, which receives the pointer events.

@@ -230,9 +230,36 @@ public class DecksTests
 
 			Assert.Equal(10, MyDeck(aScene).GetDeckItems().Count);
 			Assert.Equal(itsProLimitMessage, MessageText(aScene));
-			aScene.Run("tap itsButtonNo", "wait 0.5", "tap itsButtonAddDeck", "wait 0.5");
+			// the deck menu as the decks toggle opens it (the toggle shows paid only; the menu's add button checks the purchase itself)
+			aScene.Run("tap itsButtonNo", "wait 0.5");
+			aScene.Get<TTGuiMenuManager>().OpenMenuDecks(true);
+			aScene.Run("tap itsButtonAddDeck", "wait 0.5");
 			Assert.Equal("Get <color=#ffffff>Tagtool Pro</color> to create more decks!", MessageText(aScene));
 			Assert.Single(aScene.Get<TTDeckList>().GetDecks());
+		}
+	}
+
+	// the decks toggle opens the menu manager's deck menu, the one the deck panel listens to; unpaid it stays closed
+	[Fact]
+	public void TheDeckMenuIsOneMenuClosedUnpaidWhoseEntryRenamesAndDeletesADeck()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			PaintAndOpenDeck(aScene);
+			TTDeck aDeck = aScene.Get<TTDeckList>().CreateDeck("Tour");
+			TTGuiMenuManager aMenus = aScene.Get<TTGuiMenuManager>();
+			Assert.Same(aMenus.itsPanelMenuDecks.GetComponent<TTGuiMenuDecks>(), aScene.Get<TTGuiPanelDecks>().itsMenuDecks);
+			Assert.False(aMenus.itsPanelMenuDecks.activeInHierarchy);
+			Assert.False(aScene.Get<TTGuiPanelDecks>().itsToggleDecks.gameObject.activeInHierarchy);
+			aMenus.OpenMenuDecks(true);
+			aScene.Run("frames 2", "tap itsButtonMore", "tap itsButtonRename", "type Show", "frames 2");
+			Assert.Equal("Show", aDeck.GetName());
+			Assert.Contains("text \"Show\"", aScene.Run("show itsPanelMenuDecks"));
+			aScene.Run("tap itsButtonMore", "tap itsButtonTrash", "tap itsPanelMenuYesNo/itsButtonYes", "frames 2");
+			Assert.Single(aScene.Get<TTDeckList>().GetDecks());
+			aMenus.OpenMenuDecks(true);
+			Assert.DoesNotContain("text \"Show\"", aScene.Run("frames 2", "show itsPanelMenuDecks"));
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
