@@ -84,6 +84,12 @@ public class SceneBuilder
 		{ "itsPanelFavourites", new[] { "TTGuiFavouriteArea" } },
 	};
 
+	// Fields ("Type.field") whose object the scene gave a subclass of the field's type: the Player menu's name button writes the name into its label.
+	private static readonly Dictionary<string, string> itsFieldTypes = new Dictionary<string, string>
+	{
+		{ "TTGuiMenuPlayer.itsButtonSessionName", "TTGuiButtonSessionName" },
+	};
+
 	// Arrays that callers index without a check: the scene holds that many elements.
 	private static readonly Dictionary<string, int> itsArraySizes = new Dictionary<string, int>
 	{
@@ -627,7 +633,7 @@ public class SceneBuilder
 
 	private object MakeFieldValue(Component theOwner, FieldInfo theField, object theValue)
 	{
-		Type aType = theField.FieldType;
+		Type aType = itsFieldTypes.TryGetValue(theOwner.GetType().Name + "." + theField.Name, out string aTypeName) ? FindType(aTypeName) : theField.FieldType;
 		if (aType == typeof(string))
 		{
 			return theValue == null ? "" : null;
