@@ -262,6 +262,8 @@ public class SceneBuilder
 		{ "TTGuiButtonDeckMenuEntry.itsButtonMore", "" },
 		{ "TTGuiButtonDeckMenuEntry.itsButtonTrash", "" },
 		{ "TTGuiButtonDeckMenuEntry.itsButtonRename", "" },
+		// the background menu has a colour chooser of its own (the scene's one is the paint panel's, for the brush)
+		{ "TTGuiMenuBackground.itsColorChooser", "" },
 		// the favourite area selects in the favourites panel; the favourite list keeps its controls usable while select is held
 		{ "TTGuiSelectionFavouriteArea.itsPanelFavourites", "TTGUI.itsPanelFavourites" },
 		{ "TTGuiFavouriteList.itsButtonSelect", "TTGUI.itsButtonSelect" },
@@ -723,7 +725,8 @@ public class SceneBuilder
 		}
 		if (typeof(Component).IsAssignableFrom(aType))
 		{
-			if (itsSingletons.TryGetValue(aType, out Component aSingleton))
+			// the scene's one instance, unless the field holds another object (itsOtherObjectFields)
+			if (itsSingletons.TryGetValue(aType, out Component aSingleton) && !itsOtherObjectFields.ContainsKey(theOwner.GetType().Name + "." + theField.Name))
 			{
 				return aSingleton;
 			}
