@@ -241,7 +241,7 @@ public class SceneBuilder
 	// Colliders the scene set as triggers, by a component beside them: the workspace's selection cube (OnTriggerEnter/Exit/Stay).
 	private static readonly string[] itsTriggerColliders = { "TTSceneGraphSelectionCube" };
 
-	// Fields ("Type.field") that hold another object than their owner or its panel: the object of another
+	// Fields ("Type.field") that hold another object than their owner, its panel or the scene's one instance of their type: the object of another
 	// component's field ("Type.field"), or "" for an object of their own (the layer area's OK and paint buttons).
 	private static readonly Dictionary<string, string> itsOtherObjectFields = new Dictionary<string, string>
 	{
