@@ -283,7 +283,7 @@ public class SceneBuilder
 		{ "TTGuiMenuManager.itsRectTransformMenuAdd/itsButtonImport", "OpenMenuImport" },
 	};
 
-	// Cameras that look at the GUI's world, which is screen pixels here (the canvas has no camera): the layer cards' camera and the GUI camera (controls convert pointer positions with it).
+	// Cameras that look at the GUI's world as the canvas's camera does: the layer cards' camera and the GUI camera (controls convert pointer positions with it).
 	private static readonly HashSet<string> itsGuiPixelCameras = new HashSet<string> { "itsCameraLayercards", "itsCameraGui" };
 
 	// The GUI's camera (TTGUI, TTGuiMask: screen points of rects, the client rect): it sees the canvas, whose root is at the
@@ -597,7 +597,7 @@ public class SceneBuilder
 		{
 			aGuiCamera.orthographic = true;
 			aGuiCamera.orthographicSize = Screen.height / 2f;
-			aGuiCamera.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, -100f);
+			aGuiCamera.transform.position = itsGuiRoot.transform.position + new Vector3(0f, 0f, -100f);
 		}
 		if (aValue is Component aPlaced && itsLocalPositions.TryGetValue(theOwner.GetType().Name + "." + theField.Name, out Vector3 aLocalPosition))
 		{

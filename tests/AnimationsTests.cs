@@ -319,7 +319,7 @@ public class AnimationsTests
 		using (TestScene aScene = new TestScene())
 		{
 			aScene.Run(itsTwoPaintedLayersInAnimationMode);
-			aScene.Run("keydown S", "drag itsPanelLayerArea 0 760 0 -760 20", "keyup S", "frames 3");
+			aScene.Run("keydown S", "drag itsPanelLayerArea 0 1535 0 1 20", "keyup S", "frames 3");
 			List<TTSceneGraphNode> aRoots = aScene.Get<TTSceneGraph>().GetSceneGraphRootNodesSelected();
 			Assert.Equal(2, aRoots.Count);
 			aScene.Run("keydown R", "frames 1", "drag itsPanelWorkspace 650 750 950 750 30", "keyup R", "frames 1");

@@ -14,10 +14,11 @@ public class LayersTests
 		return theScene.Get<TTSceneGraph>().GetSceneGraphRootNodes().Where(n => n is TTSceneGraphLayer || n is TTSceneGraphEmpty).ToList();
 	}
 
-	// taps the layer area on the lower part of a node's card (world = screen pixels; a card overlaps the next higher one)
+	// a node's card on the screen, as the layer cards' camera shows it (taps go on its lower part: a card overlaps the next higher one)
 	private static Vector3 CardPosition(TestScene theScene, TTSceneGraphNode theNode)
 	{
-		return theScene.Get<TTGuiLayerArea>().itsLayerCardRoot.GetComponentsInChildren<TTGuiLayerCardCollider>().Single(c => c.itsLayerID == theNode.GetID()).transform.position;
+		TTGuiLayerArea anArea = theScene.Get<TTGuiLayerArea>();
+		return anArea.itsCameraLayercards.WorldToScreenPoint(anArea.itsLayerCardRoot.GetComponentsInChildren<TTGuiLayerCardCollider>().Single(c => c.itsLayerID == theNode.GetID()).transform.position);
 	}
 
 	private static string TapCard(TestScene theScene, TTSceneGraphNode theNode)
@@ -261,7 +262,7 @@ public class LayersTests
 			aScene.Run(itsTwoCrossingLayers);
 			TTGuiLayerArea anArea = aScene.Get<TTGuiLayerArea>();
 			Vector3 aCard = CardPosition(aScene, Lowest(aScene));
-			DragWithSelect(aScene, aCard.x, anArea.ConvertToControlDepth(0f) + 1f, anArea.ConvertToControlDepth(1f) - 1f);
+			DragWithSelect(aScene, aCard.x, 1f, Screen.height - 1f);
 			Assert.Equal(2, Selected(aScene).Count);
 			// over the lower card only (its upper edge is a twelfth of the area above its position)
 			DragWithSelect(aScene, aCard.x, aCard.y, aCard.y + anArea.GetHeightWorld() / 6f);
