@@ -262,6 +262,8 @@ public class LayersTests
 			aScene.Run(itsTwoCrossingLayers);
 			TTGuiLayerArea anArea = aScene.Get<TTGuiLayerArea>();
 			Vector3 aCard = CardPosition(aScene, Lowest(aScene));
+			// the cards' camera shows them on the layer area, the column beside the workspace
+			Assert.InRange(aCard.x, 0.8f * Screen.width, 0.9f * Screen.width);
 			DragWithSelect(aScene, aCard.x, 1f, Screen.height - 1f);
 			Assert.Equal(2, Selected(aScene).Count);
 			// over the lower card only (its upper edge is a twelfth of the area above its position)
