@@ -593,17 +593,11 @@ public class SceneBuilder
 	private object MakeValue(Component theOwner, FieldInfo theField, object theValue)
 	{
 		object aValue = MakeFieldValue(theOwner, theField, theValue);
-		if (aValue is Camera aGuiCamera && itsGuiPixelCameras.Contains(theField.Name))
-		{
-			aGuiCamera.orthographic = true;
-			aGuiCamera.orthographicSize = Screen.height / 2f;
-			aGuiCamera.transform.position = itsGuiRoot.transform.position + new Vector3(0f, 0f, -100f);
-		}
 		if (aValue is Component aPlaced && itsLocalPositions.TryGetValue(theOwner.GetType().Name + "." + theField.Name, out Vector3 aLocalPosition))
 		{
 			aPlaced.transform.localPosition = aLocalPosition;
 		}
-		if (aValue is Camera aCanvasCamera && itsGuiCanvasCameras.Contains(theField.Name) && IsUi(theOwner.gameObject))
+		if (aValue is Camera aCanvasCamera && (itsGuiPixelCameras.Contains(theField.Name) || itsGuiCanvasCameras.Contains(theField.Name) && IsUi(theOwner.gameObject)))
 		{
 			aCanvasCamera.orthographic = true;
 			aCanvasCamera.orthographicSize = Screen.height / 2f;
