@@ -197,6 +197,8 @@ public class SceneBuilder
 	{
 		{ "itsPanelWorkspace", Rect.MinMaxRect(0f, 0f, 0.8f, 1f) },
 		{ "itsPanelDeckDropArea", Rect.MinMaxRect(0f, 0f, 0.8f, 1f) },
+		// the HUD lies over the workspace (TTGuiWorkspace hands it the workspace's pointer events)
+		{ "TTGuiHUD", Rect.MinMaxRect(0f, 0f, 0.8f, 1f) },
 		// the workspace's cursor is anchored at its bottom centre (TTGuiWorkspace.CalculateCursorPosition adds half the height)
 		{ "itsCursor", Rect.MinMaxRect(0.5f, 0f, 0.5f, 0f) },
 		// so are the HUD's pointer markers (TTGuiHUD.CalculatePointerMarkerPosition adds half the height too)
@@ -321,11 +323,15 @@ public class SceneBuilder
 		"TTGuiMenuDecks",
 	};
 
+	// The project's Script Execution Order: the empty manager (it deletes an ungrouped group's node) is made, and so starts, after the
+	// GUI's managers, so the layer area reads the group's depth first (both listen to TTDataStore.EventGroupUngroup).
+	private const string itsStartedAfterGui = "TTSceneGraphEmptyManager";
+
 	// Workspace gesture handlers share the workspace panel, which receives the pointer events.
 	private static readonly string[] itsWorkspaceHandlers =
 	{
 		"TTGuiWorkspace", "TTGuiWorkspaceDraw", "TTGuiWorkspaceTransform", "TTGuiWorkspaceSelection", "TTGuiWorkspaceCrosshair",
-		"TTGuiWorkspaceZoom", "TTGuiHUD",
+		"TTGuiWorkspaceZoom",
 	};
 
 	/// <summary>Builds the whole scene; Awake/OnEnable run at the end as when Unity loads a scene.</summary>
@@ -389,7 +395,7 @@ public class SceneBuilder
 				continue;
 			}
 			bool aIsGui = IsGuiType(aType);
-			if (aIsGui == theGui)
+			if ((aIsGui || aName == itsStartedAfterGui) == theGui)
 			{
 				GameObject aObject = aIsGui ? NewChild(itsGuiRoot, aName, true) : new GameObject(aName);
 				AddWithCompanions(aObject, aType);

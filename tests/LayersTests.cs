@@ -73,7 +73,8 @@ public class LayersTests
 		using (TestScene aScene = new TestScene())
 		{
 			aScene.Run(itsThreeLayers);
-			TTSceneGraphNode aLayer = Lowest(aScene);
+			List<TTSceneGraphNode> aOrder = Roots(aScene).OrderBy(n => n.GetDepth()).ToList();
+			TTSceneGraphNode aLayer = aOrder[1];
 			TapCard(aScene, aLayer);
 			aScene.Run("key G", "frames 3");
 			TTSceneGraph aGraph = aScene.Get<TTSceneGraph>();
@@ -86,7 +87,8 @@ public class LayersTests
 			Assert.Same(aLayer, aGraph.GetRootNode(aLayer));
 			Assert.Null(aGraph.GetSceneGraphNode(aGroup.GetID()));
 			Assert.Null(aScene.Get<TTDataStore>().GetNode(aLayer.GetID()).GetParent());
-			Assert.Equal(3, Roots(aScene).Count);
+			// the freed layer takes the group's place in the depth order
+			Assert.Equal(aOrder, Roots(aScene).OrderBy(n => n.GetDepth()));
 		}
 	}
 

@@ -328,7 +328,7 @@ public class NetworkTests
 			Assert.True(RunUntil(aScene, () => aScene.Get<TTAim>().transform.childCount == 0, 5));
 			// and this side aims (it has the host's viewport from the scene data): the trail, with its mesh, appears on the host and goes
 			aScene.Run("keydown A", "down itsPanelWorkspace 0 700 700", "move 0 750 720", "frames 2", "move 0 800 740", "frames 2");
-			Assert.True(RunUntil(aScene, () => ShowOther(aScene, aHost, "TTAim").Contains("_0: mesh 10 vertices"), 5));
+			Assert.True(RunUntil(aScene, () => ShowOther(aScene, aHost, "TTAim").Contains("_0: mesh 6 vertices"), 5));
 			aScene.Run("up 0 800 740", "keyup A", "frames 2");
 			Assert.True(RunUntil(aScene, () => !ShowOther(aScene, aHost, "TTAim").Contains("aimtrail_"), 5));
 

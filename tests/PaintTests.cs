@@ -132,13 +132,16 @@ public class PaintTests
 		using (TestScene aScene = new TestScene())
 		{
 			aScene.Run(itsSettle, "press itsPanelPaint/itsButtonAim 5", "down itsPanelWorkspace 1 800 900", "move 1 900 950");
-			Assert.Contains("itsPointerMarkerTemplateAim(Clone)", aScene.Run("show itsPanelWorkspace"));
+			Assert.Contains("itsPointerMarkerTemplateAim(Clone)", aScene.Run("show TTGuiHUD"));
 			Assert.Contains("aimtrail_", aScene.Run("show TTAim"));
 			aScene.Run("up 1 900 950", "release itsButtonAim 5");
 			Assert.DoesNotContain("aimtrail_", aScene.Run("show TTAim"));
 
-			aScene.Run("keydown A", "down itsPanelWorkspace 1 800 900", "move 1 900 950");
-			Assert.Contains("aimtrail_", aScene.Run("show TTAim"));
+			aScene.Run("keydown A", "down itsPanelWorkspace 1 800 900", "move 1 900 950", "move 1 1000 1000");
+			// each point once (down and two moves), the head as wide as the brush
+			Vector3[] aTrail = aScene.Get<TTAim>().transform.GetChild(0).GetComponent<MeshFilter>().mesh.vertices;
+			Assert.Equal(6, aTrail.Length);
+			Assert.Equal(aScene.Get<TTData>().GetBrushSize() * aScene.Get<TTCameraManager>().GetOrthographicSize() / 2f, Vector3.Distance(aTrail[4], aTrail[5]), 3);
 			aScene.Run("up 1 900 950", "keyup A");
 			Assert.False(aScene.Get<TTData>().GetAimingActive());
 			Assert.Empty(Lines(aScene));
@@ -159,7 +162,7 @@ public class PaintTests
 
 			// the stand-in renderer clears to black: black is picked and the next line is black
 			aScene.Run("keydown P", "down itsPanelWorkspace 1 800 900", "move 1 900 950");
-			Assert.Contains("PointerMarkerPickSolid: image rgba(0, 0, 0, 1)", aScene.Run("show itsPanelWorkspace"));
+			Assert.Contains("PointerMarkerPickSolid: image rgba(0, 0, 0, 1)", aScene.Run("show TTGuiHUD"));
 			aScene.Run("up 1 900 950", "keyup P", itsStroke);
 			// the touch while the pick button was held drew a line of the old colour
 			Assert.Equal(2, Lines(aScene).Count);
