@@ -3,16 +3,12 @@ namespace UnityEngine.Purchasing
 {
 	public class ProductDefinition
 	{
-		public ProductDefinition(string id, string storeSpecificId, ProductType type)
+		public ProductDefinition(string id)
 		{
 			this.id = id;
-			this.storeSpecificId = storeSpecificId;
-			this.type = type;
 		}
 
 		public string id { get; private set; }
-		public string storeSpecificId { get; private set; }
-		public ProductType type { get; private set; }
 	}
 
 	public class ProductMetadata

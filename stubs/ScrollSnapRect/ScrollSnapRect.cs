@@ -6,8 +6,6 @@ using UnityEngine.UI;
 
 public class ScrollSnapRect : MonoBehaviour
 {
-	public int startingPage = 0;
-
 	private ScrollRect itsScrollRect;
 	private RectTransform itsContainer;
 	private bool itsHorizontal = true;
@@ -16,7 +14,7 @@ public class ScrollSnapRect : MonoBehaviour
 
 	void Start()
 	{
-		SetPage(startingPage);
+		SetPage(0);
 	}
 
 	private void Init()

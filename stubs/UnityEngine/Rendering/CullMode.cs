@@ -3,8 +3,6 @@ namespace UnityEngine.Rendering
 {
 	public enum CullMode
 	{
-		Off = 0,
-		Front = 1,
-		Back = 2
+		Off = 0
 	}
 }

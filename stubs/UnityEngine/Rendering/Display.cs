@@ -40,8 +40,6 @@ namespace UnityEngine
 			itsHeight = theHeight;
 		}
 
-		public bool active { get; private set; } = true;
-
 		public int systemWidth
 		{
 			get { return itsWidth > 0 ? itsWidth : Screen.width; }
@@ -64,7 +62,6 @@ namespace UnityEngine
 
 		public void Activate()
 		{
-			active = true;
 		}
 
 		public void SetRenderingResolution(int theWidth, int theHeight)

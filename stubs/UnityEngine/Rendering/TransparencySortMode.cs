@@ -3,9 +3,6 @@ namespace UnityEngine
 {
 	public enum TransparencySortMode
 	{
-		Default = 0,
-		Perspective = 1,
-		Orthographic = 2,
-		CustomAxis = 3
+		Orthographic = 2
 	}
 }

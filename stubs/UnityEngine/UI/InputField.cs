@@ -18,8 +18,6 @@ namespace UnityEngine.UI
 		private bool itsIsFocused;
 		private SubmitEvent itsOnEndEdit = new SubmitEvent();
 
-		public Text textComponent;
-
 		public OnValidateInput onValidateInput;
 
 		public SubmitEvent onEndEdit
@@ -31,14 +29,7 @@ namespace UnityEngine.UI
 		public string text
 		{
 			get { return itsText; }
-			set
-			{
-				itsText = value ?? "";
-				if (textComponent != null)
-				{
-					textComponent.text = itsText;
-				}
-			}
+			set { itsText = value ?? ""; }
 		}
 
 		public void ActivateInputField()
