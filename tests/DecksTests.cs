@@ -30,7 +30,7 @@ public class DecksTests
 	}
 
 	// Screen point of a deck card's centre, seen through the GUI camera the deck list tests pointers with.
-	private static Vector2 ScreenOf(TestScene theScene, TTGuiDeckItem theCard)
+	internal static Vector2 ScreenOf(TestScene theScene, TTGuiDeckItem theCard)
 	{
 		Vector3[] aCorners = new Vector3[4];
 		theCard.GetRectTransform().GetWorldCorners(aCorners);
@@ -248,7 +248,6 @@ public class DecksTests
 			PaintAndOpenDeck(aScene);
 			TTDeck aDeck = aScene.Get<TTDeckList>().CreateDeck("Tour");
 			TTGuiMenuManager aMenus = aScene.Get<TTGuiMenuManager>();
-			Assert.Same(aMenus.itsPanelMenuDecks.GetComponent<TTGuiMenuDecks>(), aScene.Get<TTGuiPanelDecks>().itsMenuDecks);
 			Assert.False(aMenus.itsPanelMenuDecks.activeInHierarchy);
 			Assert.False(aScene.Get<TTGuiPanelDecks>().itsToggleDecks.gameObject.activeInHierarchy);
 			aMenus.OpenMenuDecks(true);

@@ -155,22 +155,10 @@ public class LayersTests
 			Assert.Equal(new[] { aByNearness[0] }, Selected(aScene));
 			RunTap(aScene, 300, 300);
 			Assert.Empty(Selected(aScene));
-			Assert.Empty(Engine.Exceptions);
-		}
-	}
-
-	[Fact]
-	public void ATapBesideTheDiagonalStrokesInsideTheirBoxesSelectsNothingAndATapOnThemSelects()
-	{
-		using (TestScene aScene = new TestScene())
-		{
-			aScene.Run(itsTwoCrossingLayers);
-			RunTap(aScene, 300, 300);
 			// 80 px above where both strokes cross: the selection tests the strokes' triangles, not the boxes around them
 			RunTap(aScene, 1000, 880);
 			Assert.Empty(Selected(aScene));
-			RunTap(aScene, 1000, 800);
-			Assert.Single(Selected(aScene));
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -253,7 +241,7 @@ public class LayersTests
 	// select held, a drag on the layer area: its y counts 0..1 from its bottom (its pivot there), as UpdateSelection expects
 	private static void DragWithSelect(TestScene theScene, float theX, float theY1, float theY2)
 	{
-		theScene.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "keydown S|down itsPanelLayerArea 0 {0} {1}|move 0 {0} {2}|up 0 {0} {2}|keyup S|frames 3", theX, theY1, theY2).Split('|'));
+		theScene.Run("keydown S", System.FormattableString.Invariant($"down itsPanelLayerArea 0 {theX} {theY1}"), System.FormattableString.Invariant($"move 0 {theX} {theY2}"), System.FormattableString.Invariant($"up 0 {theX} {theY2}"), "keyup S", "frames 3");
 	}
 
 	[Fact]

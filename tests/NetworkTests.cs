@@ -190,9 +190,7 @@ public class NetworkTests
 			// job 6: the selected deck item goes to the user the Users menu lists; the host saves it in its deck
 			aScene.Run("tap itsButtonOK", "wait 0.3", "tap itsButtonAddItem");
 			TTGuiDeckItem aCard = aScene.Get<TTGuiDeckItems>().GetComponentsInChildren<TTGuiDeckItem>().First(c => c.GetDeckItem() != null && c.gameObject.activeInHierarchy);
-			Vector3[] aCorners = new Vector3[4];
-			aCard.GetRectTransform().GetWorldCorners(aCorners);
-			Vector2 aPoint = RectTransformUtility.WorldToScreenPoint(aScene.Get<TTGUI>().GetCamera(), (aCorners[0] + aCorners[2]) / 2f);
+			Vector2 aPoint = DecksTests.ScreenOf(aScene, aCard);
 			aScene.Run(FormattableString.Invariant($"down itsDeckItems 0 {aPoint.x} {aPoint.y}"), FormattableString.Invariant($"up 0 {aPoint.x} {aPoint.y}"), "tap itsButtonShare");
 			Assert.True(RunUntil(aScene, () => aScene.Run("show itsPanelMenuNetworkUsers/itsContainer").Contains("itsButtonTemplate(Clone)"), 5));
 			Assert.Single(aScene.Get<TTGuiMenuManager>().itsPanelMenuNetworkUsers.GetComponentsInChildren<TTGuiButton>().Where(b => b.name == "itsButtonTemplate(Clone)"));
@@ -356,13 +354,7 @@ public class NetworkTests
 			aScene.Run("tap itsButtonOK", "tap itsButtonNetwork", "tap itsButtonFindSessions", "tap itsButtonEnterIP", "type 127.0.0.1");
 			Assert.True(RunUntil(aScene, () => aScene.Get<TTNetwork>().GetIsClientConnected(), 5));
 			aScene.Run("tap itsPanelLayerArea/itsButtonPaint", "frames 2", "drag itsPanelWorkspace 300 300 600 500", "tap itsButtonOK", "wait 0.3", "tap itsButtonAddItem", "frames 30", "tap itsButtonAddItem", "frames 30");
-			string[] aCards = aScene.Get<TTGuiDeckItems>().GetComponentsInChildren<TTGuiDeckItem>().Where(c => c.GetDeckItem() != null).Select(c =>
-			{
-				Vector3[] aCorners = new Vector3[4];
-				c.GetRectTransform().GetWorldCorners(aCorners);
-				Vector2 aPoint = RectTransformUtility.WorldToScreenPoint(aScene.Get<TTGUI>().GetCamera(), (aCorners[0] + aCorners[2]) / 2f);
-				return FormattableString.Invariant($"{aPoint.x} {aPoint.y}");
-			}).ToArray();
+			string[] aCards = aScene.Get<TTGuiDeckItems>().GetComponentsInChildren<TTGuiDeckItem>().Where(c => c.GetDeckItem() != null).Select(c => DecksTests.ScreenOf(aScene, c)).Select(p => FormattableString.Invariant($"{p.x} {p.y}")).ToArray();
 			Action aShare = () =>
 			{
 				aScene.Run("tap itsButtonShare");
