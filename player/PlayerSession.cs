@@ -257,7 +257,6 @@ public class PlayerSession
 		itsPressed[theId] = theTarget;
 		itsPointerPositions[theId] = thePosition;
 		SetTouches(theId, TouchPhase.Began);
-		Input.SetMousePosition(new Vector3(thePosition.x, thePosition.y, 0));
 		Input.SetMouseButton(0, true);
 		PointerInput.Down(theTarget, theId, thePosition);
 	}
@@ -266,7 +265,6 @@ public class PlayerSession
 	{
 		itsPointerPositions[theId] = thePosition;
 		SetTouches(theId, TouchPhase.Moved);
-		Input.SetMousePosition(new Vector3(thePosition.x, thePosition.y, 0));
 		PointerInput.Move(theId, thePosition);
 	}
 
@@ -277,7 +275,6 @@ public class PlayerSession
 		PointerInput.Up(theId, thePosition);
 		itsPressed.Remove(theId);
 		itsPointerPositions.Remove(theId);
-		Input.SetMousePosition(new Vector3(thePosition.x, thePosition.y, 0));
 		Input.SetMouseButton(0, itsPressed.Count > 0);
 	}
 
@@ -305,9 +302,7 @@ public class PlayerSession
 		}
 		if (aField == null)
 		{
-			Input.SetInputString(theText);
 			RunFrames(1);
-			Input.SetInputString("");
 			return "typed (no input field)";
 		}
 		aField.SetTextFromPlayer(theText);

@@ -5,10 +5,6 @@ namespace UnityEngine.Purchasing.Security
 {
 	public class IAPSecurityException : Exception
 	{
-		public IAPSecurityException()
-		{
-		}
-
 		public IAPSecurityException(string message) : base(message)
 		{
 		}
@@ -34,10 +30,6 @@ namespace UnityEngine.Purchasing.Security
 
 	public class CrossPlatformValidator
 	{
-		public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId)
-		{
-		}
-
 		public IPurchaseReceipt[] Validate(string unityIAPReceipt)
 		{
 			throw new IAPSecurityException("Stand-in store: no receipt is valid.");

@@ -3,11 +3,6 @@ namespace UnityEngine.Purchasing
 {
 	public class ProductDefinition
 	{
-		public ProductDefinition(string id)
-		{
-			this.id = id;
-		}
-
 		public string id { get; private set; }
 	}
 
@@ -22,12 +17,6 @@ namespace UnityEngine.Purchasing
 
 	public class Product
 	{
-		public Product(ProductDefinition theDefinition)
-		{
-			definition = theDefinition;
-			metadata = new ProductMetadata();
-		}
-
 		public ProductDefinition definition { get; private set; }
 		public ProductMetadata metadata { get; private set; }
 
@@ -42,23 +31,13 @@ namespace UnityEngine.Purchasing
 
 	public class ProductCollection
 	{
-		private Product[] itsProducts;
-
-		public ProductCollection(Product[] theProducts)
-		{
-			itsProducts = theProducts ?? new Product[0];
-		}
+		private Product[] itsProducts = new Product[0];
 
 		public Product[] all { get { return itsProducts; } }
 	}
 
 	public class PurchaseEventArgs
 	{
-		public PurchaseEventArgs(Product thePurchasedProduct)
-		{
-			purchasedProduct = thePurchasedProduct;
-		}
-
 		public Product purchasedProduct { get; private set; }
 	}
 }

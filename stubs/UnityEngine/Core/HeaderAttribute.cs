@@ -6,11 +6,8 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public class HeaderAttribute : Attribute
 	{
-		public readonly string header;
-
 		public HeaderAttribute(string theHeader)
 		{
-			header = theHeader;
 		}
 	}
 }

@@ -34,10 +34,6 @@ namespace UnityEngine
 			return theButton >= 0 && theButton < 3 && itsMouseDown[theButton];
 		}
 
-		public static Vector3 mousePosition { get; private set; }
-
-		public static string inputString { get; private set; } = "";
-
 		public static Touch[] touches
 		{
 			get { return (Touch[])itsTouches.Clone(); }
@@ -75,11 +71,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void SetMousePosition(Vector3 thePosition)
-		{
-			mousePosition = thePosition;
-		}
-
 		public static void SetMouseButton(int theButton, bool theDown)
 		{
 			if (itsMouseHeld[theButton] == theDown)
@@ -100,11 +91,6 @@ namespace UnityEngine
 		public static void SetTouches(params Touch[] theTouches)
 		{
 			itsTouches = theTouches == null ? new Touch[0] : (Touch[])theTouches.Clone();
-		}
-
-		public static void SetInputString(string theText)
-		{
-			inputString = theText ?? "";
 		}
 		#endregion
 
@@ -128,11 +114,9 @@ namespace UnityEngine
 				}
 				Touch aNext = aTouch;
 				aNext.phase = TouchPhase.Stationary;
-				aNext.deltaPosition = Vector2.zero;
 				aTouches.Add(aNext);
 			}
 			itsTouches = aTouches.ToArray();
-			inputString = "";
 		}
 
 		internal static void Reset()
@@ -147,8 +131,6 @@ namespace UnityEngine
 				itsMouseUp[i] = false;
 			}
 			itsTouches = new Touch[0];
-			mousePosition = Vector3.zero;
-			inputString = "";
 		}
 		#endregion
 	}

@@ -7,7 +7,6 @@ namespace UnityEngine
 		{
 			fingerId = theFingerId;
 			position = thePosition;
-			deltaPosition = Vector2.zero;
 			phase = thePhase;
 			pressure = 1f;
 			maximumPossiblePressure = 1f;
@@ -15,7 +14,6 @@ namespace UnityEngine
 
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
 		public float pressure { get; set; }
 		public float maximumPossiblePressure { get; set; }

@@ -132,7 +132,6 @@ namespace UnityEngine.Networking
 				return;
 			}
 			NetworkMessage aMessage = new NetworkMessage();
-			aMessage.msgType = theMsgType;
 			aMessage.conn = this;
 			aMessage.reader = new NetworkReader(thePayload);
 			aHandler(aMessage);

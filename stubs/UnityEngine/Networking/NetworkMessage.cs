@@ -3,7 +3,6 @@ namespace UnityEngine.Networking
 {
 	public class NetworkMessage
 	{
-		public short msgType;
 		public NetworkConnection conn;
 		public NetworkReader reader;
 

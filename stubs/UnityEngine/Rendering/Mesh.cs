@@ -81,18 +81,6 @@ namespace UnityEngine
 		{
 		}
 
-		public void Clear()
-		{
-			itsVertices = new Vector3[0];
-			itsNormals = new Vector3[0];
-			itsColors = new Color[0];
-			itsUv = new Vector2[0];
-			itsUv2 = new Vector2[0];
-			itsUv3 = new Vector2[0];
-			itsTriangles = new int[0];
-			RecalculateBounds();
-		}
-
 		public void RecalculateBounds()
 		{
 			if (itsVertices.Length == 0)

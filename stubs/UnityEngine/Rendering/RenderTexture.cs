@@ -20,7 +20,6 @@ namespace UnityEngine
 		{
 			itsWidth = Math.Max(0, theWidth);
 			itsHeight = Math.Max(0, theHeight);
-			depth = theDepth;
 			format = theFormat;
 		}
 		#endregion
@@ -36,7 +35,6 @@ namespace UnityEngine
 			get { return itsHeight; }
 		}
 
-		public int depth { get; set; }
 		public RenderTextureFormat format { get; set; }
 		public int antiAliasing { get; set; } = 1;
 		public bool autoGenerateMips { get; set; } = true;

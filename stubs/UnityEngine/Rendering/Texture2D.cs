@@ -17,7 +17,6 @@ namespace UnityEngine
 
 		public Texture2D(int theWidth, int theHeight, TextureFormat theFormat, bool theMipChain)
 		{
-			format = theFormat;
 			Resize(theWidth, theHeight);
 		}
 		#endregion
@@ -31,8 +30,6 @@ namespace UnityEngine
 		{
 			get { return itsHeight; }
 		}
-
-		public TextureFormat format { get; private set; }
 
 		internal override Color32[] GetPixelData()
 		{

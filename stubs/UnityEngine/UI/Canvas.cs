@@ -5,6 +5,5 @@ namespace UnityEngine
 	{
 		public Camera worldCamera;
 		public float planeDistance = 100.0f;
-		public float scaleFactor = 1.0f;
 	}
 }

@@ -28,11 +28,6 @@ namespace UnityEngine.UI
 			set { itsRaycastTarget = value; }
 		}
 
-		public virtual Texture mainTexture
-		{
-			get { return null; }
-		}
-
 		public RectTransform rectTransform
 		{
 			get { return GetComponent<RectTransform>(); }

@@ -10,10 +10,5 @@ namespace UnityEngine.UI
 			get { return m_Sprite; }
 			set { m_Sprite = value; }
 		}
-
-		public override Texture mainTexture
-		{
-			get { return m_Sprite != null ? m_Sprite.texture : null; }
-		}
 	}
 }

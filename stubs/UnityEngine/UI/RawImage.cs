@@ -10,10 +10,5 @@ namespace UnityEngine.UI
 			get { return m_Texture; }
 			set { m_Texture = value; }
 		}
-
-		public override Texture mainTexture
-		{
-			get { return m_Texture; }
-		}
 	}
 }
