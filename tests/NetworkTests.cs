@@ -355,10 +355,13 @@ public class NetworkTests
 			Assert.True(RunUntil(aScene, () => aScene.Get<TTNetwork>().GetIsClientConnected(), 5));
 			aScene.Run("tap itsPanelLayerArea/itsButtonPaint", "frames 2", "drag itsPanelWorkspace 300 300 600 500", "tap itsButtonOK", "wait 0.3", "tap itsButtonAddItem", "frames 30", "tap itsButtonAddItem", "frames 30");
 			string[] aCards = aScene.Get<TTGuiDeckItems>().GetComponentsInChildren<TTGuiDeckItem>().Where(c => c.GetDeckItem() != null).Select(c => DecksTests.ScreenOf(aScene, c)).Select(p => FormattableString.Invariant($"{p.x} {p.y}")).ToArray();
+			Func<Transform> aUserButton = () => aScene.Get<TTGuiMenuManager>().itsPanelMenuNetworkUsers.GetComponent<TTGuiMenuNetworkUsers>().itsContainer.Find("itsButtonTemplate(Clone)");
 			Action aShare = () =>
 			{
+				// the menu asks the host for the users again: wait for the new list, the last one's button goes
+				Transform aOld = aUserButton();
 				aScene.Run("tap itsButtonShare");
-				Assert.True(RunUntil(aScene, () => aScene.Run("show itsPanelMenuNetworkUsers/itsContainer").Contains("itsButtonTemplate(Clone)"), 5));
+				Assert.True(RunUntil(aScene, () => aUserButton() != null && aUserButton() != aOld, 5));
 				aScene.Run("tap itsPanelMenuNetworkUsers/itsContainer/itsButtonTemplate(Clone)");
 			};
 			aScene.Run("down itsDeckItems 0 " + aCards[0], "up 0 " + aCards[0]);
