@@ -571,6 +571,7 @@ public class TTSceneGraph : DORRATECObject
     private void HandleEventReceivedClientDisconnected(string theNetworkID)
     {
         RemoveLocksForNetworkID(theNetworkID);
+        RemoveLocksActiveForNetworkID(theNetworkID);
         
         if(EventLockingChanged != null)
         {
@@ -614,6 +615,7 @@ public class TTSceneGraph : DORRATECObject
     private void RemoveLocks()
     {
         itsSceneGraphNodesLocked.Clear();
+        itsSceneGraphNodesLockedActive.Clear();
     }
     
 	private void RemoveLocksActiveForNetworkID(string theNetworkID)
@@ -648,6 +650,7 @@ public class TTSceneGraph : DORRATECObject
 			if(aRootNode == null)
 			{
 				UnityEngine.Debug.LogError("theRootIsNull: " + aRootNodeID);
+				continue;
 			}
 			GetNodeTree(aRootNode, ref aListOfNodesInTree);
 			
@@ -681,6 +684,10 @@ public class TTSceneGraph : DORRATECObject
 			TTSceneGraphNode aRootNode = GetSceneGraphNode(aRootNodeID);
 			
 			List<TTSceneGraphNode> aListOfNodesInTree = new List<TTSceneGraphNode>();
+			if(aRootNode == null)
+			{
+				continue;
+			}
 			GetNodeTree(aRootNode, ref aListOfNodesInTree);
 			
 			foreach(TTSceneGraphNode aNode in aListOfNodesInTree)
