@@ -63,7 +63,7 @@ public class Node
             Node aParent = itsDataStore.GetNode((Guid)itsParentID);
             if(aParent != null)
             {
-                return aParent.GetIsDeleted();
+                return itsDeleted || aParent.GetIsDeleted();
             }
             else
             {
