@@ -34,6 +34,25 @@ public class MenusTests
 	}
 
 	[Fact]
+	public void StartReadsTheSettingsInACommaCulture()
+	{
+		System.Globalization.CultureInfo aCulture = System.Globalization.CultureInfo.CurrentCulture;
+		typeof(TTGlobals).GetField("itsSettingsFileRed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+		try
+		{
+			using (TestScene aScene = new TestScene())
+			{
+				Assert.Empty(Engine.Exceptions);
+			}
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = aCulture;
+		}
+	}
+
+	[Fact]
 	public void MenusOpenFromTheMetaBarAndTheirBackButtonsReturn()
 	{
 		using (TestScene aScene = new TestScene())

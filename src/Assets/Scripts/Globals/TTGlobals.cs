@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 public static class TTGlobals
 {
@@ -193,23 +194,23 @@ public static class TTGlobals
       });
         if (setting_keyAndValue[0].Equals("linefilter"))
         {
-          itsSettingLineFilter = float.Parse(setting_keyAndValue[1]);
+          itsSettingLineFilter = float.Parse(setting_keyAndValue[1], CultureInfo.InvariantCulture);
         }
         if (setting_keyAndValue[0].Equals("movefilter"))
         {
-          itsSettingAnimationFilter = float.Parse(setting_keyAndValue[1]);
+          itsSettingAnimationFilter = float.Parse(setting_keyAndValue[1], CultureInfo.InvariantCulture);
         }
         if (setting_keyAndValue[0].Equals("scalefilter"))
         {
-          itsSettingsScaleFilter = float.Parse(setting_keyAndValue[1]);
+          itsSettingsScaleFilter = float.Parse(setting_keyAndValue[1], CultureInfo.InvariantCulture);
         }
         if (setting_keyAndValue[0].Equals("animationframerate"))
         {
-          itsSettingAnimationFrameRate = int.Parse(setting_keyAndValue[1]);
+          itsSettingAnimationFrameRate = int.Parse(setting_keyAndValue[1], CultureInfo.InvariantCulture);
         }
         if (setting_keyAndValue[0].Equals("touchfilter"))
         {
-          itsSettingTouchFilter = float.Parse(setting_keyAndValue[1]);
+          itsSettingTouchFilter = float.Parse(setting_keyAndValue[1], CultureInfo.InvariantCulture);
         }
       }
       itsSettingsFileRed = true;
