@@ -93,6 +93,21 @@ public class LayersTests
 	}
 
 	[Fact]
+	public void GroupKeyWithNothingSelectedMakesAnEmptyGroupThatUngroupRemoves()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			aScene.Run(itsThreeLayers);
+			RunTap(aScene, 300, 300);
+			aScene.Run("key G", "frames 3");
+			Assert.DoesNotContain("NaN", aScene.Run("show TTSceneGraph"));
+			aScene.Run("key U", "frames 3");
+			Assert.Equal(3, Roots(aScene).Count);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void DeleteKeyRemovesTheSelectedLayerFromSceneStoreAndCards()
 	{
 		using (TestScene aScene = new TestScene())

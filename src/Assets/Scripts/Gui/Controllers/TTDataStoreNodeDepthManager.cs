@@ -440,6 +440,10 @@ public class TTDataStoreNodeDepthManager : DORRATECObject
         // now push out the children
         Guid[] aGroupChildren = itsDataStore.GetChildren(theGroupID);
         List<Guid> aGroupChildrenList = new List<Guid>(aGroupChildren);
+        if (aGroupChildrenList.Count == 0)
+        {
+            return;
+        }
         aGroupChildrenList.Sort(CompareNodesByDepth); // get fresh depth
 
         float aLowestChildDepth = GetNodeDepth(aGroupChildrenList[0]);

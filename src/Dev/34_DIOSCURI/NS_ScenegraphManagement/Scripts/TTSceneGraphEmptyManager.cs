@@ -85,7 +85,10 @@ public class TTSceneGraphEmptyManager : DORRATECObject
             center += node.GetBoundsCenter();
         }
 
-        center /= sceneGraphNodes.Count;
+        if (sceneGraphNodes.Count != 0)
+        {
+            center /= sceneGraphNodes.Count;
+        }
         thePosition = center;
     }
 
