@@ -162,10 +162,14 @@ public class TTColorPicker : DORRATECObject {
 		itsInstanceAlphaMask.SetTexture("_AlphaMask", itsRenderTextureStep1);
 		// Render alpha mask with the layer
 		Graphics.Blit(itsRenderTextureStep2, itsRenderTextureStep3, itsInstanceAlphaMask);
+		Destroy(itsInstanceAlphaMask);
 
 		// Rectangle for the full screen
 		Rect itsRect = new Rect(0f, 0f, itsRenderTextureStep3.width, itsRenderTextureStep3.height);
 		// Create a texture according to the aspect ratio
+		if(itsFinalTexture != null) {
+			Destroy(itsFinalTexture);
+		}
 		itsFinalTexture = new Texture2D(itsRenderTextureStep3.width, itsRenderTextureStep3.height, TextureFormat.ARGB32, false);
 		itsFinalTexture.wrapMode = TextureWrapMode.Clamp;
 		// Bind rendertexture temporarily
