@@ -167,7 +167,10 @@ public class TTSceneGraphAnimationManager : DORRATECObject
 		foreach(KeyValuePair<string, bool> aPair in theMessage.itsPlayPauseValues)
 		{
 			var aSceneGraphAnimations = itsSceneGraph.GetSceneGraphAnimationsNode(new System.Guid(aPair.Key));
-			aSceneGraphAnimations.SetPaused(!aPair.Value);
+			if (aSceneGraphAnimations != null)
+			{
+				aSceneGraphAnimations.SetPaused(!aPair.Value);
+			}
 		}	
 	}
 	
@@ -176,7 +179,10 @@ public class TTSceneGraphAnimationManager : DORRATECObject
 		foreach(KeyValuePair<string, float> aPair in theMessage.itsOffsets)
 		{
 			var aSceneGraphAnimations = itsSceneGraph.GetSceneGraphAnimationsNode(new System.Guid(aPair.Key));
-			aSceneGraphAnimations.SetAnimationOffset(aPair.Value);
+			if (aSceneGraphAnimations != null)
+			{
+				aSceneGraphAnimations.SetAnimationOffset(aPair.Value);
+			}
 		}	
 	}
 	
@@ -185,7 +191,10 @@ public class TTSceneGraphAnimationManager : DORRATECObject
 		foreach(KeyValuePair<string, bool> aPair in theMessage.itsManualControls)
 		{
 			var aSceneGraphAnimations = itsSceneGraph.GetSceneGraphAnimationsNode(new System.Guid(aPair.Key));
-			aSceneGraphAnimations.SetManualControlEnabled(aPair.Value);
+			if (aSceneGraphAnimations != null)
+			{
+				aSceneGraphAnimations.SetManualControlEnabled(aPair.Value);
+			}
 		}	
 	}
 	

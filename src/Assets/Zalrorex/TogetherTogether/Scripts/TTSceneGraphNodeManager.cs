@@ -42,6 +42,8 @@ public class TTSceneGraphNodeManager : DORRATECObject
 	{
 		Guid theNodeID = new Guid (theMessage.itsNodeID);
 		TTSceneGraphNode theNode = itsSceneGraph.GetSceneGraphNode (theNodeID);
+		if (theNode == null)
+			return;
 		Vector3 thePosition = theNode.GetPositionLocal ();
 		Vector3 thePositionNew = new Vector3 (theMessage.itsPositionX, theMessage.itsPositionY, thePosition.z);
 		theNode.SetPositionLocal (thePositionNew);
@@ -54,6 +56,8 @@ public class TTSceneGraphNodeManager : DORRATECObject
 	{
 		Guid theNodeID = new Guid (theMessage.itsNodeID);
 		TTSceneGraphNode theNode = itsSceneGraph.GetSceneGraphNode (theNodeID);
+		if (theNode == null)
+			return;
 		theNode.SetAlphaLocal (theMessage.itsAlpha);
 	}
 
@@ -61,6 +65,8 @@ public class TTSceneGraphNodeManager : DORRATECObject
 	{
 		Guid theNodeID = new Guid (theMessage.itsNodeID);
 		TTSceneGraphNode theNode = itsSceneGraph.GetSceneGraphNode (theNodeID);
+		if (theNode == null)
+			return;
 		theNode.SetDepth(theMessage.itsDepth, false);
 	}
 
@@ -68,6 +74,8 @@ public class TTSceneGraphNodeManager : DORRATECObject
 	{
 		Guid theNodeID = new Guid (theMessage.itsNodeID);
 		TTSceneGraphNode theNode = itsSceneGraph.GetSceneGraphNode (theNodeID);
+		if (theNode == null)
+			return;
 		theNode.SetAnimationSpeedLocal (theMessage.itsAnimationSpeed);
 	}
 
@@ -75,6 +83,8 @@ public class TTSceneGraphNodeManager : DORRATECObject
 	{
 		Guid theNodeID = new Guid (theMessage.itsAnimationNodeID);
 		TTSceneGraphAnimations theAnimations = itsSceneGraph.GetSceneGraphAnimationsNode (theNodeID);
+		if (theAnimations == null)
+			return;
 		theAnimations.SetLinearAnimationStrength(theMessage.itsStrength);
 	}
 
