@@ -289,7 +289,11 @@ public class LayersTests
 			TTSceneGraphNode aGroup = Roots(aScene).Single();
 			Assert.IsType<TTSceneGraphEmpty>(aGroup);
 			Assert.All(aLayers, l => Assert.Equal(aGroup.GetID(), aScene.Get<TTDataStore>().GetNode(l.GetID()).GetParent()));
+			// the group faded to half: ungrouped, the layers' meshes are shown whole again, as the layers
+			aScene.Run("drag itsSliderTransparency 1070 768 1024 768 5", "frames 2");
+			Assert.InRange(aGroup.GetAlphaLocal(), 0.45f, 0.55f);
 			aScene.Run("tap itsButtonUngroupNodes", "frames 3");
+			Assert.All(aLayers.SelectMany(l => ((TTSceneGraphLayer)l).GetMeshes().Values), m => Assert.Equal(1f, m.GetAlphaGlobal()));
 			Assert.Equal(aLayers.Select(l => l.GetID()).OrderBy(i => i), Roots(aScene).Select(l => l.GetID()).OrderBy(i => i));
 			Assert.All(aLayers, l => Assert.Null(aScene.Get<TTDataStore>().GetNode(l.GetID()).GetParent()));
 			// both stay selected: one tap deletes both (the player hung here while destroying them)

@@ -144,6 +144,7 @@ public class TTSceneGraphNode
     public static void SortChildrenByDepth(TTSceneGraphNode theParent)
     {
         List<TTSceneGraphNode> aChildren = theParent.GetChildNodes();
+        aChildren.Sort(CompareDepth);
         foreach (TTSceneGraphNode aChild in aChildren)
         {
             SortChildrenByDepth(aChild);
@@ -177,6 +178,7 @@ public class TTSceneGraphNode
         itsTransform.parent = itsParentNode.GetTransform();
 
         SetAlphaGlobalOfParent(itsParentNode.GetAlphaGlobal());
+        AdaptAlphaChildren();
         SetAnimationSpeedTotalParent(itsParentNode.GetAnimationSpeedTotal());
 
         if (EventChangeRootStatus != null)
@@ -205,6 +207,7 @@ public class TTSceneGraphNode
 
         itsTransform.parent = theParentTransform;
         SetAlphaGlobalOfParent(1f);
+        AdaptAlphaChildren();
         SetAnimationSpeedTotalParent(1f);
 
         float anAnimationSpeedLocal = GetAnimationSpeedLocal();
