@@ -504,13 +504,14 @@ public class TTGuiSlider : TTGuiControl
 		{
 		case eWrapStyle.eClamp: itsCurrentPositionX = Mathf.Clamp(itsCurrentPositionX, 0, 1);break;
 		case eWrapStyle.eRepeat: 
+			itsCurrentPositionX %= 1;
 			if(itsCurrentPositionX < 0)
 			{
-				itsCurrentPositionX = 8 + itsCurrentPositionX;
+				itsCurrentPositionX = 1 + itsCurrentPositionX;
 			}
-			else if(itsCurrentPositionX > 8)
+			else if(itsCurrentPositionX > 1)
 			{
-				itsCurrentPositionX = itsCurrentPositionX - 8;
+				itsCurrentPositionX = itsCurrentPositionX - 1;
 			}
 			break;
 		case eWrapStyle.eInfinite: break;
