@@ -68,6 +68,7 @@ public class SessionServer {
 
 	private byte[] itsDataStore;
 	private int itsDataStoreIndex;
+	private readonly object itsDataStoreLock = new object();
 
 	private string itsUserName;
 	private string itsSessionName;
@@ -196,9 +197,11 @@ public class SessionServer {
 				itsSessionParticipants[anID] = theRemoteIP;
 			}
 
-			foreach(IPAddress anIP in itsSessionParticipants.Values) {
-				if(!GetIsLocalIP(anIP)) {
-					itsCS.SendPaket(anIP,SessionServerPaket.CreateSessionInfo(itsSessionName,itsSessionParticipants, GetSessionTimeTicks()));
+			lock(itsSessionParticipants) {
+				foreach(IPAddress anIP in itsSessionParticipants.Values) {
+					if(!GetIsLocalIP(anIP)) {
+						itsCS.SendPaket(anIP,SessionServerPaket.CreateSessionInfo(itsSessionName,itsSessionParticipants, GetSessionTimeTicks()));
+					}
 				}
 			}
 			if(EventClientConnect != null) {
@@ -225,7 +228,7 @@ public class SessionServer {
 
 				itsSessionStartTime = DateTime.Now - new TimeSpan(thePaket.SessionTime);
 
-				itsSessionParticipants = thePaket.Hosts;
+				ReplaceSessionParticipants(thePaket.Hosts);
 				UpdateMyParticipantID();
 			
 				UpdateUserSessionLists(false);
@@ -242,7 +245,7 @@ public class SessionServer {
 		}else {
 			if(itsSessionParticipants.Count > 0 && thePaket.SessionName == itsSessionName) {
 				if(itsWaitingForSessionInfoPaketOnSession == null) {
-					itsSessionParticipants = thePaket.Hosts;
+					ReplaceSessionParticipants(thePaket.Hosts);
 					UpdateMyParticipantID();
 				}
 			}
@@ -420,7 +423,7 @@ public class SessionServer {
 
 	#region data
 	private void ClearDataStore() {
-		lock(itsDataStore) {
+		lock(itsDataStoreLock) {
 			itsDataStoreIndex = 0;
 		}
 	}
@@ -432,7 +435,7 @@ public class SessionServer {
 		if(theDataDiff.Length == 0) {
 			return;
 		}
-		lock(itsDataStore) {
+		lock(itsDataStoreLock) {
 			if(itsDataStoreIndex + theDataDiff.Length > itsDataStore.Length) {
 				int aNewDataSize = (itsDataStore.Length + theDataDiff.Length) * 2;
 				Debug.Log("RESIZE datastore from " + itsDataStore.Length+ "B to " + aNewDataSize+ "B because of additional data request of " + theDataDiff.Length+ "B");
@@ -446,20 +449,22 @@ public class SessionServer {
 	private void DistributeData(byte[] theDataDiff,params IPAddress[] theIgnoreIP) {
 		SessionServerPaket aPaket = SessionServerPaket.CreateData(true,theDataDiff);
 		if(GetIsSessionOwner()) {
-			foreach(IPAddress anIP in itsSessionParticipants.Values) {
-				bool aDidIgnore = false;
-				foreach(IPAddress anIgnoreIP in theIgnoreIP) {
-					if(anIgnoreIP.ToString() == anIP.ToString()) {
-						aDidIgnore = true;
-						break;
+			lock(itsSessionParticipants) {
+				foreach(IPAddress anIP in itsSessionParticipants.Values) {
+					bool aDidIgnore = false;
+					foreach(IPAddress anIgnoreIP in theIgnoreIP) {
+						if(anIgnoreIP.ToString() == anIP.ToString()) {
+							aDidIgnore = true;
+							break;
+						}
 					}
-				}
-				if(aDidIgnore) {
-					continue;
-				}
+					if(aDidIgnore) {
+						continue;
+					}
 
-				if(!GetIsLocalIP(anIP)) {
-					itsCS.SendPaket(anIP,aPaket);
+					if(!GetIsLocalIP(anIP)) {
+						itsCS.SendPaket(anIP,aPaket);
+					}
 				}
 			}
 		}else {
@@ -473,11 +478,22 @@ public class SessionServer {
 		return itsIPsLocal.Contains(theAddress.ToString());
 	}
 
+	private void ReplaceSessionParticipants(Dictionary<byte, IPAddress> theHosts) {
+		lock(itsSessionParticipants) {
+			itsSessionParticipants.Clear();
+			foreach(KeyValuePair<byte, IPAddress> anEntry in theHosts) {
+				itsSessionParticipants[anEntry.Key] = anEntry.Value;
+			}
+		}
+	}
+
 	private void UpdateMyParticipantID() {
-		foreach(byte anID in itsSessionParticipants.Keys) {
-			if(GetIsLocalIP(itsSessionParticipants[anID])) {
-				itsSessionParticipantID = anID;
-				UpdateStatusMessage();
+		lock(itsSessionParticipants) {
+			foreach(byte anID in itsSessionParticipants.Keys) {
+				if(GetIsLocalIP(itsSessionParticipants[anID])) {
+					itsSessionParticipantID = anID;
+					UpdateStatusMessage();
+				}
 			}
 		}
 	}
@@ -589,7 +605,9 @@ public class SessionServer {
 			EventSessionTimeUpdated(this);
 		}
 		ClearDataStore();
-		itsSessionParticipants.Clear();
+		lock(itsSessionParticipants) {
+			itsSessionParticipants.Clear();
+		}
 		itsSessionParticipantID = 0;
 		UpdateStatusMessage();
 		UpdateUserSessionLists(false);
@@ -695,9 +713,11 @@ public class SessionServer {
 			return;
 		}
 
-		foreach(IPAddress aHostIP in itsSessionParticipants.Values) {
-			if(GetIsLocalIP(aHostIP)==false) {
-				itsCS.SendPaket(aHostIP,SessionServerPaket.CreateUser(theData));
+		lock(itsSessionParticipants) {
+			foreach(IPAddress aHostIP in itsSessionParticipants.Values) {
+				if(GetIsLocalIP(aHostIP)==false) {
+					itsCS.SendPaket(aHostIP,SessionServerPaket.CreateUser(theData));
+				}
 			}
 		}
 	}
@@ -712,7 +732,7 @@ public class SessionServer {
 
 	public byte[] GetCurrentData() {
 		byte[] aData = null;
-		lock(itsDataStore) {
+		lock(itsDataStoreLock) {
 			aData = new byte[itsDataStoreIndex];
 			Buffer.BlockCopy(itsDataStore,0,aData,0,itsDataStoreIndex);
 		}
