@@ -471,7 +471,7 @@ public class TTGuiColorChooser : TTGuiButton
         itsHue = theHue;
         itsSaturation = theSaturation;
         itsBrightness = theBrightness;
-        itsColorHSLA = new Color(itsHue, itsSaturation, itsBrightness, itsColorHSLA.a);
+        itsColorHSLA = new Color(itsHue, itsSaturation, itsBrightness, itsAlpha);
 
         float wrappedHue = itsHue % 1;
         itsMaterial.SetFloat("_Hue", wrappedHue);
