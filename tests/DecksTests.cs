@@ -282,6 +282,19 @@ public class DecksTests
 			Assert.Equal(aRoots, aScene.Get<TTSceneGraph>().GetSceneGraphRootNodes().Count);
 		}
 	}
+
+	[Fact]
+	public void ADeckWhoseDataFileIsDamagedIsSkippedAtStart()
+	{
+		using (TestScene aScene = new TestScene())
+		{
+			TTDeck aDeck = aScene.Get<TTDeckList>().CreateDeck("Tour");
+			File.WriteAllBytes(Path.Combine(aScene.itsDataPath, "decks", "Tour_" + aDeck.itsID, "data.dat"), new byte[0]);
+			aScene.itsSession.Start();
+			aScene.Run("wait 0.2");
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
 	#endregion
 
 	#region rules

@@ -363,6 +363,11 @@ public class TTDeckList : DORRATECObject
         Debug.LogError("could not load deck from file:" + aPath + "/" + e.ToString());
       }
 
+      if (aDeck == null)
+      {
+        continue;
+      }
+
       string[] aDeckItemNames = Directory.GetDirectories(aDeckNames[i]);
       for (int j = 0; j < aDeckItemNames.Length; j++)
       {
