@@ -294,7 +294,7 @@ public class TTGuiBrushometer : TTGuiButtonLongEvent
                 theValue *= -1;
             }
 
-            ChangeBrushSize(theDifference, true);
+            ChangeBrushSize(theValue, true);
             
             itsDistanceOld = itsDistanceCurrent;
         }
