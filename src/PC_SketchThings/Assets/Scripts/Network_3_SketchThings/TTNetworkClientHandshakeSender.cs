@@ -39,6 +39,7 @@ public class TTNetworkClientHandshakeSender : DORRATECObject
 		itsQueueMessageType.Clear();
 		itsQueueLog.Clear();
 		itsQueueLogCategory.Clear();
+		itsCurrentChunk = null;
 	}
 	
 	// add a message to the queue (or send it immediately)
