@@ -36,6 +36,7 @@ public class TTSceneGraphCameraManager : DORRATECObject
         itsDisplayManager = DORRATECAccessor.GetObject<TTDisplayManager>();
         // ============================
 
+        itsCameraLayers.Clear();
         itsCameraLayers.Add(TTSceneGraphLayerManager.itsRenderLayerCamera0, null);
         itsCameraLayers.Add(TTSceneGraphLayerManager.itsRenderLayerCamera1, null);
         itsCameraLayers.Add(TTSceneGraphLayerManager.itsRenderLayerCamera2, null);
