@@ -339,6 +339,9 @@ public class LayersTests
 			Assert.Equal(aLayer.GetID(), aScene.Get<TTData>().GetCurrentLayerID());
 			aScene.Run("drag itsSliderRewind 1070 768 1010 768 5", "frames 2");
 			Assert.Contains("line 10 points 32 vertices showing 4", aScene.Run("show " + aLayer.GetTransform().name));
+			// rewound to nothing, the mode change removes the line; rewinding again skips its points
+			aScene.Run("drag itsSliderRewind 1010 768 960 768 5", "tap itsButtonOK", "frames 3", "tap itsButtonEditLayer", "frames 3", "drag itsSliderRewind 960 768 1070 768 5");
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 

@@ -430,6 +430,7 @@ public class TTSceneGraphLayer : TTSceneGraphNode, TTIFlipable
 
     protected override void DestroyStuff()
     {
+        TTGlobals.EventSettingsChanged -= HandleEventSettingsChanged;
         foreach (Material theMaterial in itsListOfCreatedMaterials)
         {
             UnityEngine.Object.Destroy(theMaterial);
@@ -487,7 +488,10 @@ public class TTSceneGraphLayer : TTSceneGraphNode, TTIFlipable
         for (int i = 0; i < itsNumberOfVisiblePoints; i++)
         {
             Guid theID = itsPointCommands[i].GetNodeID();
-            theNumberOfVisiblePointsInLines[theID]++;
+            if (theNumberOfVisiblePointsInLines.ContainsKey(theID))
+            {
+                theNumberOfVisiblePointsInLines[theID]++;
+            }
         }
 
         foreach (TTSceneGraphLine theLine in itsLines.Values)
