@@ -93,6 +93,10 @@ public class AnimationsTests
 			Assert.Equal(Mathf.Repeat(aTime + 3 / 60f * aClip.GetLinearAnimationStrength(), aClip.GetAnimationLength()), aClip.GetAnimationTimeCurrent(), 3);
 			Assert.Equal(aPosition.y, aClip.GetPositionLocal().y, 3);
 			Assert.NotEqual(aPosition.x, aClip.GetPositionLocal().x);
+			// a vertical drag: the borders are the view's bottom and top edges
+			aScene.Run("keydown Space", "keydown R", "frames 1", "drag itsPanelWorkspace 1024 768 1024 1068 20", "keyup R", "keyup Space", "frames 1");
+			TTAnimationKeyFrame[] aVertical = KeyFrames(aLayer.GetNodeAnimations().GetAnimations().Last());
+			Assert.Equal(2 * aScene.Get<TTCameraManager>().GetOrthographicSize(), aVertical[2].itsPosition.y - aVertical[1].itsPosition.y, 1);
 
 			// two fingers turning record a rotation about the first finger
 			aScene.Run("keydown Space", "keydown R", "down itsPanelWorkspace 0 900 768", "down itsPanelWorkspace 1 1100 768");

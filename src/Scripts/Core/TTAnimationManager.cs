@@ -130,6 +130,7 @@ public class TTAnimationManager : DORRATECObject
         {
 
             float UniverseBorder = universe.WorldSize.y / 2.0f;
+            cameraUnits = mainCamera.GetOrthographicSize();
 
             float cameraUp = cameraPosition.y + cameraUnits;
             if (cameraUp > UniverseBorder)
