@@ -204,9 +204,7 @@ public class TTGuiFavouriteList : TTGuiControl
 
 	private void HandleEventSnapshotFinished(Texture2D theSnapshotColorsReal, Texture2D theSnapshotColorsGrayscale, Guid theNodeID)
 	{
-		TTSceneGraphNode aTTSceneGraphNode = this.itsSceneGraph.GetSceneGraphNode(theNodeID);
-
-		Guid aID = aTTSceneGraphNode.GetNodeAnimations().GetID();
+		Guid aID = theNodeID;
 
 		if (this.itsFavouriteControls.ContainsKey(aID))
 		{
