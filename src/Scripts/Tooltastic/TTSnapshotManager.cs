@@ -57,6 +57,15 @@ public class TTSnapshotManager : DORRATECObject
 		Texture2D aColorsReal = RenderToTexture(aCamera, itsSnapshotSize, itsSnapshotSize, true);
 		Texture2D aColorsGrayscale = CreateGrayscale(aColorsReal);
 
+		Texture2D anOldTexture;
+		if (itsSnapshotsColorsReal.TryGetValue(theNodeID, out anOldTexture) && anOldTexture != null)
+		{
+			Destroy(anOldTexture);
+		}
+		if (itsSnapshotsColorsGrayscale.TryGetValue(theNodeID, out anOldTexture) && anOldTexture != null)
+		{
+			Destroy(anOldTexture);
+		}
 		itsSnapshotsColorsReal[theNodeID] = aColorsReal;
 		itsSnapshotsColorsGrayscale[theNodeID] = aColorsGrayscale;
 
