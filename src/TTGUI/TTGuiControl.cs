@@ -141,7 +141,7 @@ public class TTGuiControl: TTGuiGestureHandler, IKGFGetText {
   }
 
   public Rect GetRectWorld() {
-    Rect aRect = new Rect(itsBottomRightWorld.x, itsBottomRightWorld.y, itsWidthWorld, itsHeightWorld);
+    Rect aRect = new Rect(Mathf.Min(itsBottomLeftWorld.x, itsBottomRightWorld.x), itsBottomLeftWorld.y, itsWidthWorld, itsHeightWorld);
     return aRect;
   }
   public float GetWidthWorld() {
