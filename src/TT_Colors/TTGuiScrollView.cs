@@ -211,7 +211,7 @@ public class TTGuiScrollView : TTGuiControl
         base.OnDrag(theData);
         SetMode(eMode.eDrag);
         CalculateNormalizedValue(theData.position);
-        itsDragPosition = theData.position.y;
+        itsDragPosition = itsIsVertical ? theData.position.y : theData.position.x;
     }
 
     private void CalculateNormalizedValue(Vector2 thePosition)
