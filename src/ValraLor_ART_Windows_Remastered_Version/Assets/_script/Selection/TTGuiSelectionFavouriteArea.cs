@@ -75,7 +75,8 @@ public class TTGuiSelectionFavouriteArea : TTGuiSelection
 			
 			// check if depth in selection edges
 			if ((higherSelectionEdge > controlDepthBegin && lowerSelectionEdge < controlDepthBegin) ||		// check if begin of control was hit
-			    (higherSelectionEdge > controlDepthEnd && lowerSelectionEdge < controlDepthEnd))				// check if end of control was hit
+			    (higherSelectionEdge > controlDepthEnd && lowerSelectionEdge < controlDepthEnd) ||				// check if end of control was hit
+			    (lowerSelectionEdge >= controlDepthBegin && higherSelectionEdge <= controlDepthEnd))			// check if selection lies within control
 			{
 				control.Select(true);
 			}
