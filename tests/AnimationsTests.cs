@@ -5,7 +5,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Issue 9: animations recorded, played, paused, sped up, offset and deleted through the player's scene.
+// Animations recorded, played, paused, sped up, offset and deleted through the player's scene.
 public class AnimationsTests
 {
 	private static readonly string[] itsLayerInAnimationMode = { "key N", "frames 2", "tap itsButtonOK", "frames 2" };
@@ -253,7 +253,7 @@ public class AnimationsTests
 		}
 	}
 
-	// issue 16: the inspector hears the clip an R-key recording adds (play/pause and delete work) and the last one deleted
+	// the inspector hears the clip an R-key recording adds (play/pause and delete work) and the last one deleted
 	[Fact]
 	public void AfterAnRKeyRecordingTheInspectorsPlayPauseAndDeleteWork()
 	{

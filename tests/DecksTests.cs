@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Decks: save, load, restart, preinstalled items, reorder, delete, decks and their rules (issue 10).
+// Decks: save, load, restart, preinstalled items, reorder, delete, decks and their rules.
 public class DecksTests
 {
 	private const string itsProLimitMessage = "Get <color=#ffffff>Tagtool Pro</color> to add more than 10 items to your deck!";

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Layers (issue 8): layer cards, selection on the cards, depth, group/ungroup, delete and duplicate through the player.
+// Layers: layer cards, selection on the cards, depth, group/ungroup, delete and duplicate through the player.
 public class LayersTests
 {
 	// the data store clears itself 0.5 s after start; three layers, then animation mode shows the layer area
@@ -233,7 +233,7 @@ public class LayersTests
 		}
 	}
 
-	// the inspector's flip button (issue 16: it was never subscribed) mirrors the selected layer as F does
+	// the inspector's flip button mirrors the selected layer as F does
 	[Fact]
 	public void TheInspectorsFlipButtonMirrorsTheSelectedLayer()
 	{

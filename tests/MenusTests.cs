@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Issue 6: start-up, menus, settings, learning mode, message banner, Pro gates and the Escape key, through the player's scene.
+// Start-up, menus, settings, learning mode, message banner, Pro gates and the Escape key, through the player's scene.
 public class MenusTests
 {
 	private static readonly string[] itsToMainMenu = { "tap itsButtonOK", "tap itsButtonMainMenu" };

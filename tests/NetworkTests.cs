@@ -341,7 +341,7 @@ public class NetworkTests
 		}
 	}
 
-	// issue 16: a card tapped again with S held is deselected, not listed twice (the scene's card template is a toggle): each item goes once
+	// a card tapped again with S held is deselected, not listed twice (the scene's card template is a toggle): each item goes once
 	[Fact]
 	public void DeckItemsSelectedWithSHeldAreEachSentOnce()
 	{

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
-// Painting from the start (issue 7): lines, layers, brush colour and size, eraser, aim, picking, background, simulation.
+// Painting from the start: lines, layers, brush colour and size, eraser, aim, picking, background, simulation.
 public class PaintTests
 {
 	// TTDataStore clears its database 0.5 s after start: a user paints later than that

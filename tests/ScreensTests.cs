@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 12: screenshots, fullscreen, external displays and viewports, recording, Syphon, GUI capture, image import.
+// Screenshots, fullscreen, external displays and viewports, recording, Syphon, GUI capture, image import.
 public class ScreensTests
 {
 	#region helpers
