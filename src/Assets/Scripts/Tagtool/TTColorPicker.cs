@@ -88,7 +88,7 @@ public class TTColorPicker : DORRATECObject {
             }
 		}
 		if(itsValidCount != 0) {
-			itsAverageColor /= (float)itsValidCount;
+			itsAverageColor /= itsValidCount;
         }
 		if(!(itsAverageColor.a < 0.01f && itsAverageColor.r < 0.01f && itsAverageColor.g < 0.01f && itsAverageColor.b < 0.01f)) {
 			itsData.SetBrushColorHSLA(DORRATECUtility.RGB_to_HSL(itsAverageColor));

@@ -30,12 +30,12 @@ public class TTGuiMessage
 
   public float GetLerpedNormalizedProgress()
   {
-    return (float)itsProgressBarProgressCurrent / itsProgressBarProgressMax;
+    return itsProgressBarProgressCurrent / itsProgressBarProgressMax;
   }
 
   public float GetNormalizedProgress()
   {
-    return (float)itsProgressBarProgressTarget/ itsProgressBarProgressMax;
+    return itsProgressBarProgressTarget/ itsProgressBarProgressMax;
   }
 
   public string GetProgressString()

@@ -149,7 +149,7 @@ public class TTGuiHUD : TTGuiGestureHandler
 				itsPointerMarkerTemplate = itsPointerMarkerTemplatePick;
 			}
 
-			var theMarker = (RectTransform)Instantiate(itsPointerMarkerTemplate);
+			var theMarker = Instantiate(itsPointerMarkerTemplate);
 			theMarker.SetParent(transform);
 			theMarker.localPosition = Vector3.zero;
 			theMarker.localRotation = Quaternion.identity;
@@ -239,7 +239,7 @@ public class TTGuiHUD : TTGuiGestureHandler
 		{
 			RectTransform theTemplate = itsPointerMarkerTemplateDemoMode;
 
-			var theMarker = (RectTransform)Instantiate(theTemplate);
+			var theMarker = Instantiate(theTemplate);
 			theMarker.SetParent(transform);
 			theMarker.localPosition = Vector3.zero;
 			theMarker.localRotation = Quaternion.identity;

@@ -296,24 +296,24 @@ public class TTGUI : TTGuiControl {
 	public override void StartInternal() {
 	
 		// References
-		itsSceneGraph = DORRATECAccessor.GetObject<TTSceneGraph>() as TTSceneGraph;		
+		itsSceneGraph = DORRATECAccessor.GetObject<TTSceneGraph>();		
 
-		itsLayerArea = DORRATECAccessor.GetObject<TTGuiLayerArea>() as TTGuiLayerArea;
+		itsLayerArea = DORRATECAccessor.GetObject<TTGuiLayerArea>();
 		
-		itsMenuManager = DORRATECAccessor.GetObject<TTGuiMenuManager>() as TTGuiMenuManager;
+		itsMenuManager = DORRATECAccessor.GetObject<TTGuiMenuManager>();
 
-		itsMessageSystem = DORRATECAccessor.GetObject<TTGuiMessageSystem>() as TTGuiMessageSystem;
+		itsMessageSystem = DORRATECAccessor.GetObject<TTGuiMessageSystem>();
 
-		itsSpriteManager = DORRATECAccessor.GetObject<TTGuiSpriteManager>() as TTGuiSpriteManager;
+		itsSpriteManager = DORRATECAccessor.GetObject<TTGuiSpriteManager>();
 
-		itsSnapshotManager = DORRATECAccessor.GetObject<TTSnapshotManager>() as TTSnapshotManager;
+		itsSnapshotManager = DORRATECAccessor.GetObject<TTSnapshotManager>();
 
-		itsLayerManager = DORRATECAccessor.GetObject<TTSceneGraphLayerManager>() as TTSceneGraphLayerManager;
+		itsLayerManager = DORRATECAccessor.GetObject<TTSceneGraphLayerManager>();
 		
-		itsNetworkServer = DORRATECAccessor.GetObject<TTNetworkServer>() as TTNetworkServer;
+		itsNetworkServer = DORRATECAccessor.GetObject<TTNetworkServer>();
 		itsNetworkServer.EventReceivedClientConnect += HandleEventClientConnect;
 
-		itsNetwork = DORRATECAccessor.GetObject<TTNetwork>() as TTNetwork;
+		itsNetwork = DORRATECAccessor.GetObject<TTNetwork>();
 		
 		// Events
 		itsSceneGraph.EventSelectionChanged += HandleEventCountOfSelectedNodesChanged;
@@ -536,7 +536,7 @@ public class TTGUI : TTGuiControl {
 
 			ActivatePanelLockControls(false);
 
-			TTGuiMenuManager aMenuManager = DORRATECAccessor.GetObject<TTGuiMenuManager>() as TTGuiMenuManager;
+			TTGuiMenuManager aMenuManager = DORRATECAccessor.GetObject<TTGuiMenuManager>();
 			aMenuManager.CloseAll();
 
 			if (TTGlobals.GetSetting(TTSetting.PlayerMode, 0)) {
@@ -586,7 +586,7 @@ public class TTGUI : TTGuiControl {
 
 		AdaptMessagePosition(true);
 		
-		TTGuiMessageSystem aMessageSystem = DORRATECAccessor.GetObject<TTGuiMessageSystem>() as TTGuiMessageSystem;
+		TTGuiMessageSystem aMessageSystem = DORRATECAccessor.GetObject<TTGuiMessageSystem>();
 
 		TTGuiMessage message = new TTGuiMessage();
 		message.itsTexture = itsSpriteManager.GetSpriteWlan().texture;

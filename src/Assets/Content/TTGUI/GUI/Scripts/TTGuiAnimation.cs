@@ -66,7 +66,7 @@ public class TTGuiAnimation : TTGuiControl {
 		// TimeSlots
 		for (int i = 0; i < aCount; i++) {
 
-			RectTransform aTimeSlot = UnityEngine.Object.Instantiate(itsTimeSlotTemplate) as RectTransform;
+			RectTransform aTimeSlot = UnityEngine.Object.Instantiate(itsTimeSlotTemplate);
 			aTimeSlot.gameObject.SetActive(true);
 
 			if (aTimeSlotParent == null) {

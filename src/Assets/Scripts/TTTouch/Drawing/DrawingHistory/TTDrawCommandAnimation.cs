@@ -216,7 +216,7 @@ public class TTDrawCommandAnimationAdd : TTDrawCommandBase
         for (int i = 0; i < keyFramesLenth; i++)
         {
             Vector2 aPosition = new Vector2(reader.ReadSingle(), reader.ReadSingle());
-            float aTime = (float)reader.ReadSingle();
+            float aTime = reader.ReadSingle();
             float aScale = reader.ReadSingle();
             float x = reader.ReadSingle();
             float y = reader.ReadSingle();
@@ -259,7 +259,7 @@ public class TTDrawCommandAnimationAdd : TTDrawCommandBase
         for (int i = 0; i < keyFramesLenth; i++)
         {
             Vector2 aPosition = new Vector2(converter.ReadFloat(), converter.ReadFloat());
-            float aTime = (float)converter.ReadFloat();
+            float aTime = converter.ReadFloat();
             float aScale = converter.ReadFloat();
             float x = converter.ReadFloat();
             float y = converter.ReadFloat();

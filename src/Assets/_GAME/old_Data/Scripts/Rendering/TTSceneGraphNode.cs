@@ -368,7 +368,7 @@ public class TTSceneGraphNode
 
     public virtual Vector2 GetPositionGlobal()
     {
-        return (Vector2)itsTransform.position;
+        return itsTransform.position;
     }
 
     public virtual void SetPositionLocal(Vector2 thePosition, bool theUseRestriction = true)
@@ -390,7 +390,7 @@ public class TTSceneGraphNode
 
     public Vector2 GetPositionLocal()
     {
-        return (Vector2)itsTransform.localPosition;
+        return itsTransform.localPosition;
     }
 
     protected virtual Vector3 RestrictObjectPosition(Vector3 theBoundingBoxCenter)
@@ -495,7 +495,7 @@ public class TTSceneGraphNode
         }
 
         aNode.GetTransform().Rotate(theFlipAxis, 180f, Space.World);
-        Vector3 aPosition = (Vector3)aNode.GetPositionGlobal();
+        Vector3 aPosition = aNode.GetPositionGlobal();
         
         Vector3 p = aPosition - theFlipPivot;
         Vector3 rP = Vector3.Reflect(-p, theFlipAxis);
