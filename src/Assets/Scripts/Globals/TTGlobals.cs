@@ -134,8 +134,7 @@ public static class TTGlobals
     {
       Debug.LogError("settings not initialized yet!");
     }
-    float aValue = Mathf.Lerp(0.66f, 0.02f, itsSettingLineFilter);
-    return aValue;
+    return Mathf.Lerp(0.66f, 0.02f, itsSettingLineFilter);
   }
 
   public static float GetSettingsMoveFilter()
@@ -144,8 +143,7 @@ public static class TTGlobals
     {
       Debug.LogError("settings not initialized yet!");
     }
-    float aValue = Mathf.Lerp(0.66f, 0.02f, itsSettingAnimationFilter);
-    return aValue;
+    return Mathf.Lerp(0.66f, 0.02f, itsSettingAnimationFilter);
   }
 
   public static float GetSettingsScaleFilter()
@@ -154,8 +152,7 @@ public static class TTGlobals
     {
       Debug.LogError("settings not initialized yet!");
     }
-    float aValue = Mathf.Lerp(0.66f, 0.02f, itsSettingsScaleFilter);
-    return aValue;
+    return Mathf.Lerp(0.66f, 0.02f, itsSettingsScaleFilter);
   }
 
   public static int GetSettingsAnimationFrameRate()

@@ -37,8 +37,7 @@ public class TTInputPressure : DORRATECObject
     {
         if (itsFingerPreassure.ContainsKey(theFingerID))
         {
-            float aPreassurePct = itsCurve.Evaluate(itsFingerPreassure[theFingerID]);
-            return aPreassurePct;
+            return itsCurve.Evaluate(itsFingerPreassure[theFingerID]);
         }
 
         return 1.0f;

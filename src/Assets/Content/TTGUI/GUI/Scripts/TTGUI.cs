@@ -429,9 +429,7 @@ public class TTGUI : TTGuiControl {
 		float aWidth = theRect.width / Screen.width;
 		float aHeight = theRect.height / Screen.height;
 	
-		Rect aRect = new Rect(aX, aY, aWidth, aHeight);
-
-		return aRect;
+		return new Rect(aX, aY, aWidth, aHeight);
 	}
 	
 	// -----------------------------------------------------------------

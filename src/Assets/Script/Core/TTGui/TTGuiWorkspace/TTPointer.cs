@@ -30,8 +30,7 @@ public class TTPointer
 
 	public Vector2 GetSpeed()
 	{
-		Vector2 aSpeed = itsPositionCurrent - itsPositionOld;
-		return aSpeed;
+		return itsPositionCurrent - itsPositionOld;
 	}
 
 

@@ -116,8 +116,7 @@ public class TTSceneGraphNode
 
     public virtual Color GetGizmoColor()
     {
-        Color aColorP = Color.gray;
-        return aColorP;
+        return Color.gray;
     }
 
     public virtual void DrawGizmos()
