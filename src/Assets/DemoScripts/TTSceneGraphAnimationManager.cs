@@ -30,8 +30,8 @@ public class TTSceneGraphAnimationManager : DORRATECObject
 		itsNetworkClient = DORRATECAccessor.GetObject<TTNetworkClient>();
 		itsNetworkClient.EventReceivedMessageAnimationsTimeSync += new Action<TTNetworkMessageAnimationsSyncTime>(HandleEventReceivedAnimationsTimeSync);
 		itsNetworkClient.EventReceivedMessageAnimationsPlayPause += new Action<TTNetworkMessageAnimationsPlayPause>(HandleEventReceivedAnimationsPlayPause);
-		itsNetworkClient.EventReceivedMessageAnimationsOffset += EventReceivedMessageAnimationsOffset;
-		itsNetworkClient.EventReceivedMessageAnimationManualControl += EventReceivedMessageAnimationManualControl;
+		itsNetworkClient.EventReceivedMessageAnimationsOffset += HandleEventReceivedAnimationsOffset;
+		itsNetworkClient.EventReceivedMessageAnimationManualControl += HandleEventReceivedAnimationManualControl;
 	}
 	
 	public static int GetNextAnimationID()
@@ -174,7 +174,7 @@ public class TTSceneGraphAnimationManager : DORRATECObject
 		}	
 	}
 	
-	void EventReceivedMessageAnimationsOffset(TTNetworkMessageAnimationsOffset theMessage)
+	void HandleEventReceivedAnimationsOffset(TTNetworkMessageAnimationsOffset theMessage)
 	{
 		foreach(KeyValuePair<string, float> aPair in theMessage.itsOffsets)
 		{
@@ -186,7 +186,7 @@ public class TTSceneGraphAnimationManager : DORRATECObject
 		}	
 	}
 	
-	void EventReceivedMessageAnimationManualControl(TTNetworkMessageAnimationsManualControl theMessage)
+	void HandleEventReceivedAnimationManualControl(TTNetworkMessageAnimationsManualControl theMessage)
 	{
 		foreach(KeyValuePair<string, bool> aPair in theMessage.itsManualControls)
 		{
