@@ -200,20 +200,20 @@ public class TTSceneGraphAnimationManager : DORRATECObject
 	
 	void HandleEventAnimationPause(Guid theNodeID)
 	{
-		TTSceneGraphNode theNode = itsSceneGraph.GetSceneGraphNode(theNodeID);
-		if (theNode != null)
+		TTSceneGraphNode aNode = itsSceneGraph.GetSceneGraphNode(theNodeID);
+		if (aNode != null)
 		{
-			TTSceneGraphAnimations aAnimations = theNode.GetNodeAnimations();
+			TTSceneGraphAnimations aAnimations = aNode.GetNodeAnimations();
 			aAnimations.SetPaused(true);
 		}
 	}
 	
 	void HandleEventAnimationContinue(Guid theNodeID)
 	{
-		TTSceneGraphNode theNode = itsSceneGraph.GetSceneGraphNode(theNodeID);
-		if (theNode != null)
+		TTSceneGraphNode aNode = itsSceneGraph.GetSceneGraphNode(theNodeID);
+		if (aNode != null)
 		{
-			TTSceneGraphAnimations aAnimations = theNode.GetNodeAnimations();
+			TTSceneGraphAnimations aAnimations = aNode.GetNodeAnimations();
 			aAnimations.SetPaused(false);
 		}
 	}
