@@ -51,7 +51,7 @@ public class TTGuiPanelDecks : TTGuiControl
         itsData.EventGuiModeChanged += HandleEventGuiModeChanged;
 
         itsSceneGraph = DORRATECAccessor.GetObject<TTSceneGraph>();
-        itsSceneGraph.EventSelectionChanged += HanldeEventSelectionChanged;
+        itsSceneGraph.EventSelectionChanged += HandleEventSelectionChanged;
 
         itsMenuManager = DORRATECAccessor.GetObject<TTGuiMenuManager>();
 
@@ -103,7 +103,7 @@ public class TTGuiPanelDecks : TTGuiControl
         }
     }
     
-    void HanldeEventSelectionChanged(int theInt)
+    void HandleEventSelectionChanged(int theCount)
     {
         AdaptButtonState();
     }
