@@ -179,8 +179,8 @@ public class TTGuiPanelDecks : TTGuiControl
 			itsLineBeneathToggleDecks.SetActive(false);
         }
 
-        float aScrollview = aPanelSize - aTopSize - aButtonDecksSize;
-        itsPanelScrollview.GetComponent<RectTransform>().SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, aTopSize, aScrollview);
+        float aScrollviewSize = aPanelSize - aTopSize - aButtonDecksSize;
+        itsPanelScrollview.GetComponent<RectTransform>().SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, aTopSize, aScrollviewSize);
 
         List<TTSceneGraphNode> aNodeList = itsSceneGraph.GetSceneGraphRootNodesSelected();
 
