@@ -120,9 +120,9 @@ public class TTGUI : TTGuiControl {
 		itsButtonTools.EventPressed += HandleEventButtonToolsPressed;
 		itsButtonTools.EventReleased += HandleEventButtonToolsReleased;
 
-		itsButtonClickAnywhere.EventReleased += HanleEventButtonClickAnywhereReleased;
+		itsButtonClickAnywhere.EventReleased += HandleEventButtonClickAnywhereReleased;
 
-		itsButtonServerMode.EventReleased += HanleEventButtonServerModeReleased;
+		itsButtonServerMode.EventReleased += HandleEventButtonServerModeReleased;
 		
 		// Check if left handed
 		if(TTGlobals.GetSettingLeftHanded()) {
@@ -212,7 +212,7 @@ public class TTGUI : TTGuiControl {
 		if (Input.GetKeyDown(KeyCode.Escape)) {
 			if (itsData.GetFullScreen()) {
 				// aButton.EventReleased gets triggered here! Important! 
-				HanleEventButtonClickAnywhereReleased(null, null);
+				HandleEventButtonClickAnywhereReleased(null, null);
 
 				if (TTGlobals.GetSetting(TTSetting.PlayerMode, 0)) {
 					itsNetworkServer.StopSession();
@@ -512,7 +512,7 @@ public class TTGUI : TTGuiControl {
 	}
 	
 	// -----------------------------------------------------------------
-	private void HanleEventButtonClickAnywhereReleased(TTGuiButton theButton, PointerEventData theData) {
+	private void HandleEventButtonClickAnywhereReleased(TTGuiButton theButton, PointerEventData theData) {
 	
 		itsPanelGui.SetActive(true);
 
@@ -562,7 +562,7 @@ public class TTGUI : TTGuiControl {
 	}
 
 	// -----------------------------------------------------------------
-	private void HanleEventButtonServerModeReleased(TTGuiButton theButton, PointerEventData theData) {
+	private void HandleEventButtonServerModeReleased(TTGuiButton theButton, PointerEventData theData) {
 
 		itsPanelGui.SetActive(true);
 		itsButtonServerMode.gameObject.SetActive(false);
