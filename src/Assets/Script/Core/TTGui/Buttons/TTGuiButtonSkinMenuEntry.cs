@@ -11,7 +11,7 @@ public class TTGuiButtonSkinMenuEntry : TTGuiButton
     public TTGuiButton itsButtonRename;
 
     TTGuiSkin itsSkin;
-    TTGuiPanelInput itsPanelDeckRename;
+    TTGuiPanelInput itsPanelSkinRename;
 
     public override void StartInternal()
     {
@@ -31,11 +31,11 @@ public class TTGuiButtonSkinMenuEntry : TTGuiButton
         }
     }
 
-    void HandleEventPanelDeckRenameFinishedInput(string theText)
+    void HandleEventPanelSkinRenameFinishedInput(string theText)
     {
         itsSkin.SetName(theText);
         
-        itsPanelDeckRename.EventFinishedInput -= this.HandleEventPanelDeckRenameFinishedInput;
+        itsPanelSkinRename.EventFinishedInput -= this.HandleEventPanelSkinRenameFinishedInput;
 
         this.SetText(theText);
     }
@@ -61,9 +61,9 @@ public class TTGuiButtonSkinMenuEntry : TTGuiButton
 
     public void HandleButtonRenameReleased(TTGuiButton theButton, UnityEngine.EventSystems.PointerEventData theData)
     {
-        itsPanelDeckRename = DORRATECAccessor.GetObject<TTGuiPanelInput>();
-        itsPanelDeckRename.EventFinishedInput += this.HandleEventPanelDeckRenameFinishedInput;
-        itsPanelDeckRename.Open(null, itsSkin.GetName(), "Please enter the skin name", false);
+        itsPanelSkinRename = DORRATECAccessor.GetObject<TTGuiPanelInput>();
+        itsPanelSkinRename.EventFinishedInput += this.HandleEventPanelSkinRenameFinishedInput;
+        itsPanelSkinRename.Open(null, itsSkin.GetName(), "Please enter the skin name", false);
     }
     
     public void ExpandSubButtons(bool theExpand)
