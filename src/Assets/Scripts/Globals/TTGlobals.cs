@@ -181,33 +181,33 @@ public static class TTGlobals
       string aSettingsContent = theFileContent;
       aSettingsContent = aSettingsContent.Replace("\n", string.Empty);
       aSettingsContent = aSettingsContent.Replace("\r", string.Empty);
-      string[] setting_stringValues = aSettingsContent.Split(new char[] {
+      string[] aSettings = aSettingsContent.Split(new char[] {
       ';'
     });
-      for (int i = 0; i < setting_stringValues.Length; i++)
+      for (int i = 0; i < aSettings.Length; i++)
       {
-        string[] setting_keyAndValue = setting_stringValues[i].Split(new char[] {
+        string[] aKeyAndValue = aSettings[i].Split(new char[] {
         ':'
       });
-        if (setting_keyAndValue[0].Equals("linefilter"))
+        if (aKeyAndValue[0].Equals("linefilter"))
         {
-          itsSettingLineFilter = float.Parse(setting_keyAndValue[1], CultureInfo.InvariantCulture);
+          itsSettingLineFilter = float.Parse(aKeyAndValue[1], CultureInfo.InvariantCulture);
         }
-        if (setting_keyAndValue[0].Equals("movefilter"))
+        if (aKeyAndValue[0].Equals("movefilter"))
         {
-          itsSettingAnimationFilter = float.Parse(setting_keyAndValue[1], CultureInfo.InvariantCulture);
+          itsSettingAnimationFilter = float.Parse(aKeyAndValue[1], CultureInfo.InvariantCulture);
         }
-        if (setting_keyAndValue[0].Equals("scalefilter"))
+        if (aKeyAndValue[0].Equals("scalefilter"))
         {
-          itsSettingsScaleFilter = float.Parse(setting_keyAndValue[1], CultureInfo.InvariantCulture);
+          itsSettingsScaleFilter = float.Parse(aKeyAndValue[1], CultureInfo.InvariantCulture);
         }
-        if (setting_keyAndValue[0].Equals("animationframerate"))
+        if (aKeyAndValue[0].Equals("animationframerate"))
         {
-          itsSettingAnimationFrameRate = int.Parse(setting_keyAndValue[1], CultureInfo.InvariantCulture);
+          itsSettingAnimationFrameRate = int.Parse(aKeyAndValue[1], CultureInfo.InvariantCulture);
         }
-        if (setting_keyAndValue[0].Equals("touchfilter"))
+        if (aKeyAndValue[0].Equals("touchfilter"))
         {
-          itsSettingTouchFilter = float.Parse(setting_keyAndValue[1], CultureInfo.InvariantCulture);
+          itsSettingTouchFilter = float.Parse(aKeyAndValue[1], CultureInfo.InvariantCulture);
         }
       }
       itsSettingsFileRed = true;
