@@ -3,17 +3,17 @@ using UnityEngine;
 
 public class HSLTextureGenerator : MonoBehaviour
 {
-	private int aTextureSize = 1024;
+	private int itsTextureSize = 1024;
 
 	private void Start()
 	{
-		Texture2D aTexture = new Texture2D(aTextureSize, aTextureSize);
+		Texture2D aTexture = new Texture2D(itsTextureSize, itsTextureSize);
 
-		for(int i = 0; i < aTextureSize; i++)
+		for(int i = 0; i < itsTextureSize; i++)
 		{
-			for(int j = 0; j < aTextureSize; j++)
+			for(int j = 0; j < itsTextureSize; j++)
 			{
-				float aV = j / (float) aTextureSize;
+				float aV = j / (float) itsTextureSize;
 				
 				Color aColor = new Color(aV, aV, aV);
 				aTexture.SetPixel(i, j, aColor);	
