@@ -39,7 +39,7 @@ public class TTSceneGraphNode
     private float itsAlphaGlobal = 1f;
 
     protected Vector3 itsPositionCache = Vector3.zero;
-    private Vector3 aVectorCache = new Vector3();
+    private Vector3 itsVectorCache = new Vector3();
     private Vector3 itsScaleCache = Vector3.one;
 
     public TTSceneGraphNode(Guid theNodeID, bool theIsFavourite, string theName, bool theUseDonutMovement, TTSceneGraph theSceneGraph, TTUniverse theUniverse)
@@ -373,10 +373,10 @@ public class TTSceneGraphNode
     public virtual void SetPositionLocal(Vector2 thePosition, bool theUseRestriction = true)
     {
         Vector3 aOldLocalPosition = itsTransform.localPosition;
-        aVectorCache.x = thePosition.x;
-        aVectorCache.y = thePosition.y;
-        aVectorCache.z = aOldLocalPosition.z;
-        itsTransform.localPosition = aVectorCache;
+        itsVectorCache.x = thePosition.x;
+        itsVectorCache.y = thePosition.y;
+        itsVectorCache.z = aOldLocalPosition.z;
+        itsTransform.localPosition = itsVectorCache;
 
         if (itsUseDonutMovement && theUseRestriction && !itsSceneGraph.GetNodeIsLocked(this))
         {
@@ -474,10 +474,10 @@ public class TTSceneGraphNode
             anEuler2 = 0f;
         }
 
-        aVectorCache.x = anEuler1;
-        aVectorCache.y = anEuler2;
-        aVectorCache.z = anEuler3;
-        itsTransform.localEulerAngles = aVectorCache;
+        itsVectorCache.x = anEuler1;
+        itsVectorCache.y = anEuler2;
+        itsVectorCache.z = anEuler3;
+        itsTransform.localEulerAngles = itsVectorCache;
     }
 
     public Quaternion GetRotationLocal()
