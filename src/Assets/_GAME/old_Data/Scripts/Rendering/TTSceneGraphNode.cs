@@ -611,9 +611,9 @@ public class TTSceneGraphNode
         return itsAnimationSpeedLocal;
     }
 
-    public virtual void SetAnimationSpeedTotalParent(float theAlpha)
+    public virtual void SetAnimationSpeedTotalParent(float theSpeed)
     {
-        itsAnimationSpeedTotalParent = theAlpha;
+        itsAnimationSpeedTotalParent = theSpeed;
         AdaptAnimationSpeedChildren();
     }
 
@@ -624,10 +624,10 @@ public class TTSceneGraphNode
 
     private void AdaptAnimationSpeedChildren()
     {
-        float aTotalAlphaMultiplier = GetAnimationSpeedTotal();
+        float aTotalAnimationSpeed = GetAnimationSpeedTotal();
         foreach (TTSceneGraphNode aNode in GetChildNodes())
         {
-            aNode.SetAnimationSpeedTotalParent(aTotalAlphaMultiplier);
+            aNode.SetAnimationSpeedTotalParent(aTotalAnimationSpeed);
         }
     }
 
