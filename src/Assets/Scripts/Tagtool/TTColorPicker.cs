@@ -42,13 +42,13 @@ public class TTColorPicker : DORRATECObject {
 
 	public void CreateColorpicker(int theID) {
 		if(!itsColorpickers.ContainsKey(theID)) {
-			Transform itsInstanceColorpicker = Instantiate(itsColorPickerTemplate);
-			itsInstanceColorpicker.SetParent(transform);
-			itsInstanceColorpicker.localPosition = Vector3.zero;
-			itsInstanceColorpicker.localRotation = Quaternion.identity;
-			itsInstanceColorpicker.localScale = Vector3.one;
-			itsInstanceColorpicker.gameObject.SetActive(true);
-			itsColorpickers.Add(theID, itsInstanceColorpicker);
+			Transform anInstanceColorpicker = Instantiate(itsColorPickerTemplate);
+			anInstanceColorpicker.SetParent(transform);
+			anInstanceColorpicker.localPosition = Vector3.zero;
+			anInstanceColorpicker.localRotation = Quaternion.identity;
+			anInstanceColorpicker.localScale = Vector3.one;
+			anInstanceColorpicker.gameObject.SetActive(true);
+			itsColorpickers.Add(theID, anInstanceColorpicker);
 		}
 	}
 
@@ -61,34 +61,34 @@ public class TTColorPicker : DORRATECObject {
 	}
 
 	public void Clear() {
-		List<int> itsKeyMirror = itsColorpickers.Keys.ToDynList();
-		foreach(int itsKey in itsKeyMirror) {
-			DestroyColorpicker(itsKey);
+		List<int> aKeyMirror = itsColorpickers.Keys.ToDynList();
+		foreach(int aKey in aKeyMirror) {
+			DestroyColorpicker(aKey);
 		}
 	}
 
 	public Color PickAtPosition(int theID, Vector3 thePosition) {
 		if(itsColorpickers.ContainsKey(theID)) {
-			Transform itsInstance = itsColorpickers[theID];
-			itsInstance.position = thePosition;
-			Color itsPickedColor = PickColor(itsInstance.position);
-			itsPickedColors[theID] = itsPickedColor;
-            return itsPickedColor;
+			Transform anInstance = itsColorpickers[theID];
+			anInstance.position = thePosition;
+			Color aPickedColor = PickColor(anInstance.position);
+			itsPickedColors[theID] = aPickedColor;
+            return aPickedColor;
 		}
         return new Color(0f, 0f, 0f, 0f);
 	}
 
 	private void CalculateAverageColor() {
 		itsAverageColor = new Color(0f, 0f, 0f, 0f);
-        int itsValidCount = 0;
-		foreach(Color itsColor in itsPickedColors.Values) {
-			if(!(itsColor.a < 0.01f && itsColor.r < 0.01f && itsColor.g < 0.01f && itsColor.b < 0.01f)) {
-	            itsAverageColor += itsColor;
-                itsValidCount++;
+        int aValidCount = 0;
+		foreach(Color aColor in itsPickedColors.Values) {
+			if(!(aColor.a < 0.01f && aColor.r < 0.01f && aColor.g < 0.01f && aColor.b < 0.01f)) {
+	            itsAverageColor += aColor;
+                aValidCount++;
             }
 		}
-		if(itsValidCount != 0) {
-			itsAverageColor /= itsValidCount;
+		if(aValidCount != 0) {
+			itsAverageColor /= aValidCount;
         }
 		if(!(itsAverageColor.a < 0.01f && itsAverageColor.r < 0.01f && itsAverageColor.g < 0.01f && itsAverageColor.b < 0.01f)) {
 			itsData.SetBrushColorHSLA(DORRATECUtility.RGB_to_HSL(itsAverageColor));
@@ -107,7 +107,7 @@ public class TTColorPicker : DORRATECObject {
 
 	public void CreateColorpickerCamera() {
 		// The scene camera
-		Camera itsSceneCamera = itsCameraManager.GetCameraGraphics().GetCamera();
+		Camera aSceneCamera = itsCameraManager.GetCameraGraphics().GetCamera();
 		// Create rendertextures
 		itsRenderTextureStep1 = new RenderTexture(itsRenderTextureSize, itsRenderTextureSize, 24, RenderTextureFormat.ARGB32);
 		itsRenderTextureStep1.antiAliasing = 1;
@@ -124,8 +124,8 @@ public class TTColorPicker : DORRATECObject {
 		itsColorPickerCamera = itsColorPicker.AddComponent<Camera>();
 		// Camera render parameters independent to scene graph
 		itsColorPickerCamera.orthographic = true;
-		itsColorPickerCamera.nearClipPlane = itsSceneCamera.nearClipPlane;
-		itsColorPickerCamera.farClipPlane = itsSceneCamera.farClipPlane;
+		itsColorPickerCamera.nearClipPlane = aSceneCamera.nearClipPlane;
+		itsColorPickerCamera.farClipPlane = aSceneCamera.farClipPlane;
 		itsColorPickerCamera.cullingMask = (1 << TTSceneGraphLayerManager.itsRenderLayerPaint)
 										 | (1 << TTSceneGraphLayerManager.itsRenderLayerClonesPaint)
 										 | (1 << TTSceneGraphLayerManager.itsRenderLayerInProgress)
@@ -137,9 +137,9 @@ public class TTColorPicker : DORRATECObject {
 		itsColorPickerCamera.enabled = false;
 	}
 
-	public Color PickColor(Vector3 aPosition) {
+	public Color PickColor(Vector3 thePosition) {
 		// Set position
-		itsColorPicker.transform.position = aPosition;
+		itsColorPicker.transform.position = thePosition;
 		// Set targetTexture
 		itsColorPickerCamera.targetTexture = itsRenderTextureStep1;
 		// Set black background in render target at the start, alpha included
@@ -157,15 +157,15 @@ public class TTColorPicker : DORRATECObject {
 		// Render mask out of layer
 		itsColorPickerCamera.Render();
 		// Create a new material
-		Material itsInstanceAlphaMask = new Material(Shader.Find("tagtool/AlphaMask"));
+		Material anInstanceAlphaMask = new Material(Shader.Find("tagtool/AlphaMask"));
 		// Set black border alpha mask in material
-		itsInstanceAlphaMask.SetTexture("_AlphaMask", itsRenderTextureStep1);
+		anInstanceAlphaMask.SetTexture("_AlphaMask", itsRenderTextureStep1);
 		// Render alpha mask with the layer
-		Graphics.Blit(itsRenderTextureStep2, itsRenderTextureStep3, itsInstanceAlphaMask);
-		Destroy(itsInstanceAlphaMask);
+		Graphics.Blit(itsRenderTextureStep2, itsRenderTextureStep3, anInstanceAlphaMask);
+		Destroy(anInstanceAlphaMask);
 
 		// Rectangle for the full screen
-		Rect itsRect = new Rect(0f, 0f, itsRenderTextureStep3.width, itsRenderTextureStep3.height);
+		Rect aRect = new Rect(0f, 0f, itsRenderTextureStep3.width, itsRenderTextureStep3.height);
 		// Create a texture according to the aspect ratio
 		if(itsFinalTexture != null) {
 			Destroy(itsFinalTexture);
@@ -174,7 +174,7 @@ public class TTColorPicker : DORRATECObject {
 		itsFinalTexture.wrapMode = TextureWrapMode.Clamp;
 		// Bind rendertexture temporarily
 		RenderTexture.active = itsRenderTextureStep3;
-		itsFinalTexture.ReadPixels(itsRect, 0, 0);
+		itsFinalTexture.ReadPixels(aRect, 0, 0);
 		itsFinalTexture.Apply();
 		// Unbind rendertexture
 		RenderTexture.active = null;
