@@ -142,14 +142,14 @@ public class TTGuiHUD : TTGuiGestureHandler
 	{
 		if (!itsPointerMarkers.ContainsKey(thePointerID))
 		{
-			RectTransform itsPointerMarkerTemplate = itsPointerMarkerTemplateAim;
+			RectTransform aPointerMarkerTemplate = itsPointerMarkerTemplateAim;
 
 			if (itsData.GetColorPickingActive())
 			{
-				itsPointerMarkerTemplate = itsPointerMarkerTemplatePick;
+				aPointerMarkerTemplate = itsPointerMarkerTemplatePick;
 			}
 
-			var theMarker = Instantiate(itsPointerMarkerTemplate);
+			var theMarker = Instantiate(aPointerMarkerTemplate);
 			theMarker.SetParent(transform);
 			theMarker.localPosition = Vector3.zero;
 			theMarker.localRotation = Quaternion.identity;
