@@ -107,7 +107,7 @@ public class SessionServer {
 		itsND.EventNeighbourAppeared += HandleNeighbourhoodChanged;
 		itsND.EventNeighbourRefreshed += HandleNeighbourhoodChanged;
 		itsND.EventNeighbourDisappeared += HandleNeighbourhoodChanged;
-		itsND.EventError += itsND_EventError;
+		itsND.EventError += HandleNDError;
 
 		UpdateStatusMessage();
 
@@ -115,7 +115,7 @@ public class SessionServer {
 		itsCS.EventPaketReceived += HandlePaketReceived;
 		itsCS.EventHostDisconnected += HandleHostDisconnected;
 		itsCS.EventReceiveProgress += HandleReceiveProgress;
-		itsCS.EventNetworkReset += HandleCS_EventNetworkReset;
+		itsCS.EventNetworkReset += HandleNetworkReset;
 		itsIPsLocal.Add(itsCS.LocalAddress.ToString());
 		itsND.LocalAddress = itsCS.LocalAddress;
 
@@ -160,7 +160,7 @@ public class SessionServer {
 		
 	}
 
-	private void HandleCS_EventNetworkReset(object obj) {
+	private void HandleNetworkReset(object theSender) {
 		ExitAllSessions();
 		if(EventNetworkReset != null) {
 			EventNetworkReset(this);
@@ -215,7 +215,7 @@ public class SessionServer {
 		}
 	}
 
-	private void itsND_EventError(object arg1, string theError, Exception theException) {
+	private void HandleNDError(object theSender, string theError, Exception theException) {
 		if(EventNDError != null) {
 			EventNDError(this, theError, theException);
 		}
