@@ -101,8 +101,8 @@ public class TTGuiAnimation : TTGuiControl {
 	// -----------------------------------------------------------------
 	public void AdjustHeight() {
 	
-		foreach (RectTransform theRect in itsTimeSlots) {
-			theRect.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Bottom, 0, GetRectTransform().rect.height);
+		foreach (RectTransform aTimeSlot in itsTimeSlots) {
+			aTimeSlot.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Bottom, 0, GetRectTransform().rect.height);
 		}
 	
 	}
