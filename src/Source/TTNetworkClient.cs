@@ -12,7 +12,7 @@ public class TTNetworkClient : DORRATECObject
 	private TTNetworkServer itsServer;
 	private TTNetworkManager itsNetworkManager;
 	private TTNetworkDiscovery itsNetworkDiscovery;
-	private TTNetworkClientHandshakeSender itsNetworkClientNetworkClientHandshakeSender;
+	private TTNetworkClientHandshakeSender itsNetworkClientHandshakeSender;
 	private TTGuiDeckItems itsGuiDeckItems;
 	private TTDeckList itsDeckList;
 	private NetworkClient itsClient;
@@ -91,7 +91,7 @@ public class TTNetworkClient : DORRATECObject
 		itsNetworkDiscovery.EventBroadcastsChanged += HandleEventBroadcastsChanged;
 		itsNetworkDiscovery.EventServerIsNotBroadcastingAnymore += HandleEventServerIsNotBroadcastingAnymore;
 
-		itsNetworkClientNetworkClientHandshakeSender = GetComponent<TTNetworkClientHandshakeSender>();
+		itsNetworkClientHandshakeSender = GetComponent<TTNetworkClientHandshakeSender>();
 
 		itsGuiDeckItems = DORRATECAccessor.GetObject<TTGuiDeckItems>();
 		itsDeckList = DORRATECAccessor.GetObject<TTDeckList>();
@@ -849,7 +849,7 @@ public class TTNetworkClient : DORRATECObject
 				aChunk.itsData = new byte[aByteCount];
 				Array.Copy(aCompressedBytes, aStartIndex, aChunk.itsData, 0, aByteCount);
 
-				itsNetworkClientNetworkClientHandshakeSender.AddMessage(151, aChunk, "Sent C2C_SendBigDataChunk", "cs", true);
+				itsNetworkClientHandshakeSender.AddMessage(151, aChunk, "Sent C2C_SendBigDataChunk", "cs", true);
 			}
 		}
 	}
@@ -915,7 +915,7 @@ public class TTNetworkClient : DORRATECObject
 			aChunk.itsData = new byte[aByteCount];
 			Array.Copy(aCompressedBytes, aStartIndex, aChunk.itsData, 0, aByteCount);
 
-			itsNetworkClientNetworkClientHandshakeSender.AddMessage(79, aChunk, "Sent C2S_SendBigDataChunk", "cs", true);
+			itsNetworkClientHandshakeSender.AddMessage(79, aChunk, "Sent C2S_SendBigDataChunk", "cs", true);
 		}
 	}
 
@@ -976,11 +976,11 @@ public class TTNetworkClient : DORRATECObject
 
 		if (theBigDataHeader.itsSendToAllTargets)
 		{
-			itsNetworkClientNetworkClientHandshakeSender.AddMessage(78, theBigDataHeader, "Sent C2S_SendBigDataHeader to all clients ", "cs", true);
+			itsNetworkClientHandshakeSender.AddMessage(78, theBigDataHeader, "Sent C2S_SendBigDataHeader to all clients ", "cs", true);
 		}
 		else
 		{
-			itsNetworkClientNetworkClientHandshakeSender.AddMessage(150, theBigDataHeader, "Sent C2C_SendBigDataHeader to: " + theBigDataHeader.itsConnectionIDTarget, "cs", true);
+			itsNetworkClientHandshakeSender.AddMessage(150, theBigDataHeader, "Sent C2C_SendBigDataHeader to: " + theBigDataHeader.itsConnectionIDTarget, "cs", true);
 		}
 	}
 
@@ -1013,47 +1013,47 @@ public class TTNetworkClient : DORRATECObject
 
 		if (theDrawCommand.GetType() == typeof(TTDrawCommandAnimationAdd))
 		{
-			itsNetworkClientNetworkClientHandshakeSender.AddMessage(50, theDrawCommand, "Sent C2S_AddDrawCommandAnimationAdd ", "cs", true);
+			itsNetworkClientHandshakeSender.AddMessage(50, theDrawCommand, "Sent C2S_AddDrawCommandAnimationAdd ", "cs", true);
 		}
 		else if (theDrawCommand.GetType() == typeof(TTDrawCommandAnimationDelete))
 		{
-			itsNetworkClientNetworkClientHandshakeSender.AddMessage(51, theDrawCommand, "Sent C2S_AddDrawCommandAnimationDelete ", "cs", true);
+			itsNetworkClientHandshakeSender.AddMessage(51, theDrawCommand, "Sent C2S_AddDrawCommandAnimationDelete ", "cs", true);
 		}
 		else if (theDrawCommand.GetType() == typeof(TTDrawCommandIncludeFile))
 		{
-			itsNetworkClientNetworkClientHandshakeSender.AddMessage(60, theDrawCommand, "Sent C2S_AddDrawCommandIncludeFile ", "cs", true);
+			itsNetworkClientHandshakeSender.AddMessage(60, theDrawCommand, "Sent C2S_AddDrawCommandIncludeFile ", "cs", true);
 		}
 		else if (theDrawCommand.GetType() == typeof(TTDrawCommandLineAddPoint))
 		{
-			itsNetworkClientNetworkClientHandshakeSender.AddMessage(52, theDrawCommand, "Sent C2S_AddDrawCommandLineAddPoint ", "cs", true);
+			itsNetworkClientHandshakeSender.AddMessage(52, theDrawCommand, "Sent C2S_AddDrawCommandLineAddPoint ", "cs", true);
 		}
 		else if (theDrawCommand.GetType() == typeof(TTDrawCommandLineFinish))
 		{
-			itsNetworkClientNetworkClientHandshakeSender.AddMessage(54, theDrawCommand, "Sent C2S_AddDrawCommandLineFinish ", "cs", true);
+			itsNetworkClientHandshakeSender.AddMessage(54, theDrawCommand, "Sent C2S_AddDrawCommandLineFinish ", "cs", true);
 		}
 		else if (theDrawCommand.GetType() == typeof(TTDrawCommandLineInit))
 		{
-			itsNetworkClientNetworkClientHandshakeSender.AddMessage(53, theDrawCommand, "Sent C2S_AddDrawCommandLineInit ", "cs", true);
+			itsNetworkClientHandshakeSender.AddMessage(53, theDrawCommand, "Sent C2S_AddDrawCommandLineInit ", "cs", true);
 		}
 		else if (theDrawCommand.GetType() == typeof(TTDrawCommandNodeCreateGroup))
 		{
-			itsNetworkClientNetworkClientHandshakeSender.AddMessage(56, theDrawCommand, "Sent C2S_AddDrawCommandNodeCreateGroup: " + theDrawCommand.GetNodeID(), "cs", true);
+			itsNetworkClientHandshakeSender.AddMessage(56, theDrawCommand, "Sent C2S_AddDrawCommandNodeCreateGroup: " + theDrawCommand.GetNodeID(), "cs", true);
 		}
 		else if (theDrawCommand.GetType() == typeof(TTDrawCommandNodeCreateImage))
 		{
-			itsNetworkClientNetworkClientHandshakeSender.AddMessage(57, theDrawCommand, "Sent C2S_AddDrawCommandNodeCreateImage ", "cs", true);
+			itsNetworkClientHandshakeSender.AddMessage(57, theDrawCommand, "Sent C2S_AddDrawCommandNodeCreateImage ", "cs", true);
 		}
 		else if (theDrawCommand.GetType() == typeof(TTDrawCommandNodeCreateLayer))
 		{
-			itsNetworkClientNetworkClientHandshakeSender.AddMessage(55, theDrawCommand, "Sent C2S_AddDrawCommandNodeCreateLayer: " + theDrawCommand.GetNodeID(), "cs", true);
+			itsNetworkClientHandshakeSender.AddMessage(55, theDrawCommand, "Sent C2S_AddDrawCommandNodeCreateLayer: " + theDrawCommand.GetNodeID(), "cs", true);
 		}
 		else if (theDrawCommand.GetType() == typeof(TTDrawCommandNodeCreateViewport))
 		{
-			itsNetworkClientNetworkClientHandshakeSender.AddMessage(58, theDrawCommand, "Sent C2S_AddDrawCommandNodeCreateViewport ", "cs", true);
+			itsNetworkClientHandshakeSender.AddMessage(58, theDrawCommand, "Sent C2S_AddDrawCommandNodeCreateViewport ", "cs", true);
 		}
 		else if (theDrawCommand.GetType() == typeof(TTDrawCommandNodeDelete))
 		{
-			itsNetworkClientNetworkClientHandshakeSender.AddMessage(59, theDrawCommand, "Sent C2S_AddDrawCommandNodeDelete ", "cs", true);
+			itsNetworkClientHandshakeSender.AddMessage(59, theDrawCommand, "Sent C2S_AddDrawCommandNodeDelete ", "cs", true);
 		}
 	}
 
@@ -1075,7 +1075,7 @@ public class TTNetworkClient : DORRATECObject
 		aTransform.itsRotationZ = aVisibleTransform.localRotation.z;
 		aTransform.itsRotationW = aVisibleTransform.localRotation.w;
 		aTransform.itsScale = aVisibleTransform.localScale.x;
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(61, aTransform, "Sent C2S_NodeSyncTransform ", "cs", true);
+		itsNetworkClientHandshakeSender.AddMessage(61, aTransform, "Sent C2S_NodeSyncTransform ", "cs", true);
 	}
 
 	public void SendNodeSyncAlpha(TTSceneGraphNode theNode)
@@ -1088,7 +1088,7 @@ public class TTNetworkClient : DORRATECObject
 		TTNetworkMessageNodeSyncAlpha aAlpha = new TTNetworkMessageNodeSyncAlpha();
 		aAlpha.itsNodeID = theNode.GetID().ToString();
 		aAlpha.itsAlpha = theNode.GetAlphaLocal();
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(62, aAlpha, "Sent C2S_NodeSyncAlpha ", "cs", true);
+		itsNetworkClientHandshakeSender.AddMessage(62, aAlpha, "Sent C2S_NodeSyncAlpha ", "cs", true);
 	}
 
 	public void SendNodeSyncDepth(TTSceneGraphNode theNode)
@@ -1101,7 +1101,7 @@ public class TTNetworkClient : DORRATECObject
 		TTNetworkMessageNodeSyncDepth aDepth = new TTNetworkMessageNodeSyncDepth();
 		aDepth.itsNodeID = theNode.GetID().ToString();
 		aDepth.itsDepth = theNode.GetDepth();
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(63, aDepth, "Sent C2S_NodeSyncDepth ", "cs", true);
+		itsNetworkClientHandshakeSender.AddMessage(63, aDepth, "Sent C2S_NodeSyncDepth ", "cs", true);
 	}
 
 	public void SendNodeSyncAnimationSpeed(TTSceneGraphNode theNode)
@@ -1114,7 +1114,7 @@ public class TTNetworkClient : DORRATECObject
 		TTNetworkMessageNodeSyncAnimationSpeed aAnimationSpeed = new TTNetworkMessageNodeSyncAnimationSpeed();
 		aAnimationSpeed.itsNodeID = theNode.GetID().ToString();
 		aAnimationSpeed.itsAnimationSpeed = theNode.GetAnimationSpeedLocal();
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(64, aAnimationSpeed, "Sent C2S_NodeSyncAnimationSpeed ", "cs", true);
+		itsNetworkClientHandshakeSender.AddMessage(64, aAnimationSpeed, "Sent C2S_NodeSyncAnimationSpeed ", "cs", true);
 	}
 
 	public void SendLayerSetPointCount(TTSceneGraphLayer theLayer, int thePointCount)
@@ -1127,7 +1127,7 @@ public class TTNetworkClient : DORRATECObject
 		TTNetworkMessageLayerSetPointCount aMessage = new TTNetworkMessageLayerSetPointCount();
 		aMessage.itsNodeID = theLayer.GetID().ToString();
 		aMessage.itsPointCount = thePointCount;
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(81, aMessage, "Sent C2S_LayerSetPointCount ", "cs", true);
+		itsNetworkClientHandshakeSender.AddMessage(81, aMessage, "Sent C2S_LayerSetPointCount ", "cs", true);
 	}
 
 	public void SendNodesLock(List<TTSceneGraphNode> theNodes)
@@ -1147,7 +1147,7 @@ public class TTNetworkClient : DORRATECObject
 		aMessage.itsNodeIDs = aNodeIDs;
 		aMessage.itsNetworkID = TTNetwork.GetNetworkID();
 
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(65, aMessage, "Sent C2S_NodeLock ", "cs", true);
+		itsNetworkClientHandshakeSender.AddMessage(65, aMessage, "Sent C2S_NodeLock ", "cs", true);
 	}
 
 	public void SendNodesLockActive(List<TTSceneGraphNode> theNodes)
@@ -1167,7 +1167,7 @@ public class TTNetworkClient : DORRATECObject
 		aMessage.itsNodeIDs = aNodeIDs;
 		aMessage.itsNetworkID = TTNetwork.GetNetworkID();
 
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(66, aMessage, "Sent C2S_NodeLockActive ", "cs", true);
+		itsNetworkClientHandshakeSender.AddMessage(66, aMessage, "Sent C2S_NodeLockActive ", "cs", true);
 	}
 
 	public void SendNodeBake(Guid theNodeID, bool theBake)
@@ -1180,7 +1180,7 @@ public class TTNetworkClient : DORRATECObject
 		TTNetworkMessageNodeBake aMessage = new TTNetworkMessageNodeBake();
 		aMessage.itsNodeID = theNodeID.ToString();
 		aMessage.itsBake = theBake;
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(67, aMessage, "Sent C2S_NodeBake ", "cs", true);
+		itsNetworkClientHandshakeSender.AddMessage(67, aMessage, "Sent C2S_NodeBake ", "cs", true);
 	}
 
 	public void SendTimeSync(float theTime)
@@ -1192,7 +1192,7 @@ public class TTNetworkClient : DORRATECObject
 
 		TTNetworkMessageFloat aMessage = new TTNetworkMessageFloat();
 		aMessage.itsFloat = theTime;
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(68, aMessage, "Sent C2S_TimeSync ", "crs", false);
+		itsNetworkClientHandshakeSender.AddMessage(68, aMessage, "Sent C2S_TimeSync ", "crs", false);
 	}
 
 	public void SendAnimationsTimeSync(Dictionary<Guid, TTSceneGraphAnimation> theAnimations)
@@ -1210,7 +1210,7 @@ public class TTNetworkClient : DORRATECObject
 		}
 		TTNetworkMessageAnimationsSyncTime aMessage = new TTNetworkMessageAnimationsSyncTime();
 		aMessage.itsAnimationTimes = aAnimationTimes;
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(69, aMessage, "Sent C2S_AnimationTimesSync ", "crs", false);
+		itsNetworkClientHandshakeSender.AddMessage(69, aMessage, "Sent C2S_AnimationTimesSync ", "crs", false);
 	}
 
 	public void SendAnimationsTimeSync(List<TTSceneGraphAnimation> theAnimations)
@@ -1227,7 +1227,7 @@ public class TTNetworkClient : DORRATECObject
 		}
 		TTNetworkMessageAnimationsSyncTime aMessage = new TTNetworkMessageAnimationsSyncTime();
 		aMessage.itsAnimationTimes = aAnimationTimes;
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(69, aMessage, "Sent C2S_AnimationTimesSync ", "crs", false);
+		itsNetworkClientHandshakeSender.AddMessage(69, aMessage, "Sent C2S_AnimationTimesSync ", "crs", false);
 	}
 
 	public void SendAnimationPlayPause(List<TTSceneGraphAnimations> theAnimationNodes, bool thePlay)
@@ -1244,7 +1244,7 @@ public class TTNetworkClient : DORRATECObject
 		}
 		TTNetworkMessageAnimationsPlayPause aMessage = new TTNetworkMessageAnimationsPlayPause();
 		aMessage.itsPlayPauseValues = aPlayPauseValues;
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(70, aMessage, "Sent C2S_AnimationTimesSync ", "cs", true);
+		itsNetworkClientHandshakeSender.AddMessage(70, aMessage, "Sent C2S_AnimationTimesSync ", "cs", true);
 	}
 
 	public void SendAnimationOffset(List<TTSceneGraphAnimations> theAnimationNodes)
@@ -1261,7 +1261,7 @@ public class TTNetworkClient : DORRATECObject
 		}
 		TTNetworkMessageAnimationsOffset aMessage = new TTNetworkMessageAnimationsOffset();
 		aMessage.itsOffsets = aOffsets;
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(71, aMessage, "Sent C2S_AnimationsOffset ", "cs", true);
+		itsNetworkClientHandshakeSender.AddMessage(71, aMessage, "Sent C2S_AnimationsOffset ", "cs", true);
 	}
 
 	public void SendLinearAnimationStrength(TTSceneGraphAnimations theAnimationsNode)
@@ -1291,7 +1291,7 @@ public class TTNetworkClient : DORRATECObject
 		}
 		TTNetworkMessageAnimationsManualControl aMessage = new TTNetworkMessageAnimationsManualControl();
 		aMessage.itsManualControls = aManualControls;
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(73, aMessage, "Sent C2S_AnimationManualControl ", "cs", true);
+		itsNetworkClientHandshakeSender.AddMessage(73, aMessage, "Sent C2S_AnimationManualControl ", "cs", true);
 	}
 
 	public void SendChangeBackgroundColor(Color theColor)
@@ -1303,7 +1303,7 @@ public class TTNetworkClient : DORRATECObject
 
 		TTNetworkMessageColor aMessage = new TTNetworkMessageColor();
 		aMessage.SetColor(theColor);
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(74, aMessage, "Sent C2S_BackgroundColor ", "cs", true);
+		itsNetworkClientHandshakeSender.AddMessage(74, aMessage, "Sent C2S_BackgroundColor ", "cs", true);
 	}
 
 	public void SendAimTrailCreate(int theFingerID)
@@ -1316,7 +1316,7 @@ public class TTNetworkClient : DORRATECObject
 		TTNetworkMessageAimTrailCreate aMessage = new TTNetworkMessageAimTrailCreate();
 		aMessage.itsFingerID = theFingerID;
 		aMessage.itsNetworkID = TTNetwork.GetNetworkID();
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(75, aMessage, "Sent C2S_AimTrailCreate ", "cs", true);
+		itsNetworkClientHandshakeSender.AddMessage(75, aMessage, "Sent C2S_AimTrailCreate ", "cs", true);
 	}
 
 	public void SendAimTrailDestroy(int theFingerID)
@@ -1329,7 +1329,7 @@ public class TTNetworkClient : DORRATECObject
 		TTNetworkMessageAimTrailDestroy aMessage = new TTNetworkMessageAimTrailDestroy();
 		aMessage.itsFingerID = theFingerID;
 		aMessage.itsNetworkID = TTNetwork.GetNetworkID();
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(76, aMessage, "Sent C2S_AimTrailDestroy ", "cs", true);
+		itsNetworkClientHandshakeSender.AddMessage(76, aMessage, "Sent C2S_AimTrailDestroy ", "cs", true);
 	}
 
 	public void SendAimTrailSetPosition(int theFingerID, Vector3 thePosition, Color theColor)
@@ -1345,7 +1345,7 @@ public class TTNetworkClient : DORRATECObject
 		aMessage.SetPosition(thePosition);
 		aMessage.SetColor(theColor);
 		aMessage.itsBrushSizeTimesPressure = itsData.GetBrushSize() * itsInputPressure.GetPreassureForFinger(theFingerID) * itsCameraManager.GetOrthographicSize() / 2.0f;
-		itsNetworkClientNetworkClientHandshakeSender.AddMessage(77, aMessage, "Sent C2S_AimTrailSetPosition ", "cs", true);
+		itsNetworkClientHandshakeSender.AddMessage(77, aMessage, "Sent C2S_AimTrailSetPosition ", "cs", true);
 	}
 
 	public void SendNodeDuplicate(string theNodeID, List<string> theOldGuids, List<string> theNewGuids)
@@ -1371,6 +1371,6 @@ public class TTNetworkClient : DORRATECObject
 
 	public void ClearQueue()
 	{
-		itsNetworkClientNetworkClientHandshakeSender.ClearQueue();
+		itsNetworkClientHandshakeSender.ClearQueue();
 	}
 }
