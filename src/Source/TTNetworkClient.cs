@@ -347,11 +347,11 @@ public class TTNetworkClient : DORRATECObject
 
 	private void OnReceivedDrawCommandIncludeFile(NetworkMessage theNetworkMessage)
 	{
-		TTDrawCommandIncludeFile aIncludeYoutube = theNetworkMessage.ReadMessage<TTDrawCommandIncludeFile>();
+		TTDrawCommandIncludeFile aIncludeFile = theNetworkMessage.ReadMessage<TTDrawCommandIncludeFile>();
 		if (EventReceivedDrawCommand != null)
 		{
 			Log("Received S2AC_AddDrawCommandIncludeFile: ", "cr");
-			EventReceivedDrawCommand(aIncludeYoutube);
+			EventReceivedDrawCommand(aIncludeFile);
 		}
 	}
 
