@@ -627,9 +627,9 @@ public class TTSceneGraphSelectionCube : DORRATECObject
 		if (itsData.GetSelectActive())
         {
 			if (EventTriggerStay != null) {
-				TTSceneGraphNodeComponent tg = theCollider.gameObject.GetComponent<TTSceneGraphNodeComponent>();
-				if (tg != null) {				
-					EventTriggerStay (tg.GetID ());
+				TTSceneGraphNodeComponent node = theCollider.gameObject.GetComponent<TTSceneGraphNodeComponent>();
+				if (node != null) {				
+					EventTriggerStay (node.GetID ());
 				}
 			}
 		}
