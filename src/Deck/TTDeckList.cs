@@ -926,15 +926,15 @@ public class TTDeckList : DORRATECObject
 
   private void AdaptTrashSize()
   {
-    List<TTDeckItem> aDecheItems = itsMyDeck.GetDeckItems();
-    int aCountDeckItems = aDecheItems.Count;
+    List<TTDeckItem> aDeckItems = itsMyDeck.GetDeckItems();
+    int aCountDeckItems = aDeckItems.Count;
     int aItemsToBeDeleted = aCountDeckItems - 29;
     if (aItemsToBeDeleted > 0)
     {
       for (int i = 0; i < aItemsToBeDeleted; i++)
       {
-        TTDeckItem aDeckItem = aDecheItems[0];
-        aDecheItems.Remove(aDeckItem);
+        TTDeckItem aDeckItem = aDeckItems[0];
+        aDeckItems.Remove(aDeckItem);
         DeleteDeckItemFromFile(aDeckItem, itsMyDeck);
       }
     }
