@@ -758,15 +758,15 @@ public class TTDeckList : DORRATECObject
 
   private int GetNextDeckitemOrderNumber(TTDeck theDeck)
   {
-    int theOrderNumber = 0;
+    int aOrderNumber = 0;
     foreach (TTDeckItem aItem in theDeck.GetDeckItems())
     {
-      if (aItem.GetOrder() > theOrderNumber)
+      if (aItem.GetOrder() > aOrderNumber)
       {
-        theOrderNumber = aItem.GetOrder();
+        aOrderNumber = aItem.GetOrder();
       }
     }
-    return theOrderNumber + 1;
+    return aOrderNumber + 1;
   }
 
   private void HandleDeckDestroy(TTDeck theDeck)
