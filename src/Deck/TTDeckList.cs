@@ -218,8 +218,7 @@ public class TTDeckList : DORRATECObject
 
   private void RemoveDeckItem(TTDeckItem theDeckItem, TTDeck theDeck, bool theDestroying)
   {
-    TTDeck aDeck = theDeck;
-    List<TTDeckItem> aDeckItems = aDeck.GetDeckItems();
+    List<TTDeckItem> aDeckItems = theDeck.GetDeckItems();
     aDeckItems.Remove(theDeckItem);
 
     //set new main
