@@ -56,9 +56,7 @@ public class TTSceneGraphLayer : TTSceneGraphNode, TTIFlipable
     /// <returns> Thickness </returns>
     public override float GetThickness()
     {
-        float theThickness = Mathf.Abs(itsLineDepth);
-
-        return theThickness;
+        return Mathf.Abs(itsLineDepth);
     }
 
     /// <summary>
