@@ -174,7 +174,7 @@ public class TTSceneGraphImage : TTSceneGraphNode
 		TTUniverse theUniverse = DORRATECAccessor.GetObject<TTUniverse>();
         TTCameraGraphics theCameraGraphics = DORRATECAccessor.GetObject<TTCameraManager>().GetCameraGraphics();
         float theManualScaleFactor = (1f / 3f);
-        float theImageAspect = 1f * (float)(itsMaterialPaintMode.mainTexture.width) / (float)(itsMaterialPaintMode.mainTexture.height);
+        float theImageAspect = 1f * itsMaterialPaintMode.mainTexture.width / itsMaterialPaintMode.mainTexture.height;
 
         if (theImageAspect < theCameraGraphics.GetCamera().aspect)
         {

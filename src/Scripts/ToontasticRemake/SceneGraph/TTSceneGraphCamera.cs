@@ -216,7 +216,7 @@ public class TTSceneGraphCamera : TTSceneGraphNode
 	{
 		float theAspect = (float)Screen.width / Screen.height;
 		int theWidth = theSize;
-		int theHeight = (int)((float)theWidth / theAspect);
+		int theHeight = (int)(theWidth / theAspect);
 
 		itsRenderTexture = new RenderTexture(theWidth, theHeight, 24, UnityEngine.RenderTextureFormat.ARGB32);
 		eAntialiasing theAntialiasing = TTGlobals.GetSettingExternalDisplayAntialiasing();
