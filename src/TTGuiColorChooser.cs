@@ -153,7 +153,7 @@ public class TTGuiColorChooser : TTGuiButton
 
     public override void OnPointerDown(PointerEventData theData)
     {
-        if ((UnityEngine.Object)itsLockControl) return;
+        if (itsLockControl) return;
         base.OnPointerDown(theData);
 
         itsWasTrippleTap = false;
@@ -190,7 +190,7 @@ public class TTGuiColorChooser : TTGuiButton
     public override void OnPointerUp(PointerEventData theData)
     {
 
-        if ((UnityEngine.Object)itsLockControl) return;
+        if (itsLockControl) return;
 
         itsWasTrippleTap = GetIsTrippleTap();
 
@@ -252,7 +252,7 @@ public class TTGuiColorChooser : TTGuiButton
 
 
         base.OnDrag(theData);
-        if ((UnityEngine.Object)itsLockControl) return;
+        if (itsLockControl) return;
         Vector2 position = GetMousePosition(theData.position);
 
         if (itsDownPointers.ContainsKey(theData.pointerId))

@@ -15,7 +15,7 @@ public class TTGuiColorChooserSpeedDependent : TTGuiColorChooser
 
     public override void OnPointerDown(PointerEventData theData)
     {
-        if ((UnityEngine.Object)itsLockControl) return;
+        if (itsLockControl) return;
         base.OnPointerDown(theData);
 
         TTPointer p = itsDownPointers[theData.pointerId];

@@ -152,7 +152,7 @@ public class TTGuiInspectorAnimations : TTGuiButton {
 
 			float itsOffsetFactor = 1.0f;
 			List<TTSceneGraphAnimations> itsSelectedAnimationNodes = GetAnimationNodesInSelectedRootNodes();
-			float itsPropertionalSpeed = (float)itsOffsetFactor / itsSelectedAnimationNodes.Count;
+			float itsPropertionalSpeed = itsOffsetFactor / itsSelectedAnimationNodes.Count;
 			foreach (TTSceneGraphAnimations itsAnimationNode in itsSelectedAnimationNodes) {
 				itsAnimationNode.ModifyAnimationOffsetNormalized (itsDistance * itsOffsetFactor, itsMaximumAnimationLength);
 				itsOffsetFactor -= itsPropertionalSpeed;
@@ -330,7 +330,7 @@ public class TTGuiInspectorAnimations : TTGuiButton {
 			// refresh status of animation slots
 			int itsCurrentSlot = 0;
 			foreach (TTSceneGraphAnimation itsAnimation in itsAnimations) {
-				TTGuiAnimation itsGuiAnimation = (TTGuiAnimation)Instantiate (itsGuiAnimationTemplate);
+				TTGuiAnimation itsGuiAnimation = Instantiate (itsGuiAnimationTemplate);
 				itsGuiAnimation.StartInternal();
 				itsGuiAnimation.gameObject.SetActive (true);
 				itsGuiAnimation.transform.SetParent (itsAnimationSlots);

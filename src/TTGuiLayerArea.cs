@@ -112,7 +112,7 @@ public class TTGuiLayerArea : TTGuiButton
 		base.HandleEventSettingsChanged (theObject, theSettings);
 		switch (theSettings) {
 		case TTSetting.LeftHanded:
-			itsIsLeftHanded = (bool)TTGlobals.GetSetting (TTSetting.LeftHanded);
+			itsIsLeftHanded = TTGlobals.GetSetting (TTSetting.LeftHanded);
 			AdaptBackgroundQuadCoordinates ();
 			break;
 		default:
@@ -178,7 +178,7 @@ public class TTGuiLayerArea : TTGuiButton
 		}
 
 		Vector3 aBottomLeft = itsBottomLeftWorld;
-		if ((bool)TTGlobals.GetSetting (TTSetting.LeftHanded)) {
+		if (TTGlobals.GetSetting (TTSetting.LeftHanded)) {
 			aBottomLeft = itsBottomRightWorld;
 		}
 		Rect aBoundingBoxBackground = new Rect (aBottomLeft, new Vector2 (itsWidthWorld, itsHeightWorld));
@@ -252,7 +252,7 @@ public class TTGuiLayerArea : TTGuiButton
 
 	private void CreateCard(Guid theNodeID)
 	{
-		Transform aNewCardTransform = (Transform)Instantiate (itsLayerCardTemplate);
+		Transform aNewCardTransform = Instantiate (itsLayerCardTemplate);
 		aNewCardTransform.SetParent (itsLayerCardRoot);
 		aNewCardTransform.gameObject.SetActive (true);
 
@@ -370,7 +370,7 @@ public class TTGuiLayerArea : TTGuiButton
 	{
 		base.OnPointerDown (theData);
 
-		if ((bool)itsLockControl) {
+		if (itsLockControl) {
 			return;
 		}
 
@@ -482,7 +482,7 @@ public class TTGuiLayerArea : TTGuiButton
 	void HandleEventNodeCreated(Guid theNodeID)
 	{
 		//Viewports do also have a card!
-		bool aIsViewport = itsSceneGraph.GetSceneGraphViewport(theNodeID) != null && (bool)TTGlobals.GetSetting(TTSetting.EnableViewports);
+		bool aIsViewport = itsSceneGraph.GetSceneGraphViewport(theNodeID) != null && TTGlobals.GetSetting(TTSetting.EnableViewports);
 		//make layercard on card created
 		if (aIsViewport || itsSceneGraph.GetSceneGraphEmpty(theNodeID) != null) {
 
@@ -512,7 +512,7 @@ public class TTGuiLayerArea : TTGuiButton
 			return;
 		}
 
-		bool aIsViewport = itsSceneGraph.GetSceneGraphViewport (theNodeID) != null && (bool)TTGlobals.GetSetting(TTSetting.EnableViewports);
+		bool aIsViewport = itsSceneGraph.GetSceneGraphViewport (theNodeID) != null && TTGlobals.GetSetting(TTSetting.EnableViewports);
 		if (itsCardTransforms.ContainsKey (theNodeID)) {
 			if (aIsViewport || itsSceneGraph.GetSceneGraphEmpty (theNodeID) != null || itsSceneGraph.GetSceneGraphLayer(theNodeID) != null) {
 				TTGuiLayerCard aLayerCard = itsCardTransforms [theNodeID].GetComponent<TTGuiLayerCard> ();

@@ -282,7 +282,7 @@ public class TTGuiWorkspaceCrosshair : TTGuiGestureHandler
 
 		if (itsCrossHairStart == null)
 		{
-			itsCrossHairStart = ((GameObject) Instantiate(itsGOCrossHair.gameObject)).GetComponent<TTCrossHair>();
+			itsCrossHairStart = Instantiate(itsGOCrossHair.gameObject).GetComponent<TTCrossHair>();
 			itsCrossHairStart.transform.SetParent(itsSceneGraph.transform);
 			DORRATECUtility.ResetLocal(itsCrossHairStart.transform);
 			itsCrossHairStart.gameObject.SetActive(true);
@@ -300,7 +300,7 @@ public class TTGuiWorkspaceCrosshair : TTGuiGestureHandler
 
 		if (itsCrossHairCurrent == null)
 		{
-			itsCrossHairCurrent = ((GameObject)Instantiate(itsGOCrossHair.gameObject)).GetComponent<TTCrossHair>();
+			itsCrossHairCurrent = Instantiate(itsGOCrossHair.gameObject).GetComponent<TTCrossHair>();
 			itsCrossHairCurrent.transform.SetParent(itsSceneGraph.transform);
 			DORRATECUtility.ResetLocal(itsCrossHairCurrent.transform);
 			itsCrossHairCurrent.gameObject.SetActive(true);
@@ -326,7 +326,7 @@ public class TTGuiWorkspaceCrosshair : TTGuiGestureHandler
 
 			for (int i = 0; i < 8; i++)
 			{
-				TTCrossHair aCrossHair = ((GameObject)Instantiate(itsGOCrossHair.gameObject)).GetComponent<TTCrossHair>();
+				TTCrossHair aCrossHair = Instantiate(itsGOCrossHair.gameObject).GetComponent<TTCrossHair>();
 				aCrossHair.transform.SetParent(itsSceneGraph.transform);
 				DORRATECUtility.ResetLocal(aCrossHair.transform);
 				aCrossHair.gameObject.SetActive(true);
