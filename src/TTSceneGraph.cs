@@ -332,7 +332,7 @@ public class TTSceneGraph : DORRATECObject
 	//------change stuff------------------//
 	public void MoveNodeToOrFromNirvana(TTSceneGraphNode theNode, TTSceneGraphNode theParent)
 	{
-		Transform aNodeTransform = theNode.GetTransform() as Transform;
+		Transform aNodeTransform = theNode.GetTransform();
 		
 		if(theParent == itsNirvana)
 		{
@@ -891,7 +891,7 @@ public class TTSceneGraph : DORRATECObject
 			}
 			
 			itsSceneGraphAnimationNodes[theAnimationsNode.GetID()] = theAnimationsNode;
-			itsSceneGraphNodes[theAnimationsNode.GetID()] = theAnimationsNode as TTSceneGraphNode;
+			itsSceneGraphNodes[theAnimationsNode.GetID()] = theAnimationsNode;
 			theAnimationsNode.EventDestroy += OnSceneGraphAnimationsNodeDeleted;
 		}
 		
@@ -907,7 +907,7 @@ public class TTSceneGraph : DORRATECObject
 		if(itsSceneGraphRecordings.ContainsKey(theRecording.GetID()) == false)
 		{
 			itsSceneGraphRecordings[theRecording.GetID()] = theRecording;
-			itsSceneGraphNodes[theRecording.GetID()] = theRecording as TTSceneGraphNode;
+			itsSceneGraphNodes[theRecording.GetID()] = theRecording;
 			theRecording.EventDestroy += OnSceneGraphRecordingNodeDeleted;
 		}
 		
@@ -928,7 +928,7 @@ public class TTSceneGraph : DORRATECObject
 			
 			itsSceneGraphLayers[aNodeID] = theSceneGraphLayer;
 			itsSceneGraphLayersDepthsortedList.Add(theSceneGraphLayer);
-			itsSceneGraphNodes[aNodeID] = theSceneGraphLayer as TTSceneGraphNode;
+			itsSceneGraphNodes[aNodeID] = theSceneGraphLayer;
 			theSceneGraphLayer.EventDestroy += OnSceneGraphLayerDeleted;
 
 			if(EventNodeCreated != null)
@@ -947,7 +947,7 @@ public class TTSceneGraph : DORRATECObject
 		theEmpty.EventChangeRootStatus += AddRemoveRootNode;
 		
 		itsSceneGraphEmpties[aNodeID] = theEmpty;
-		itsSceneGraphNodes[aNodeID] = theEmpty as TTSceneGraphNode;
+		itsSceneGraphNodes[aNodeID] = theEmpty;
 		theEmpty.EventDestroy += OnSceneGraphEmptyDeleted;
 		
 		if(aNodeID != itsIDNirvana)
@@ -972,7 +972,7 @@ public class TTSceneGraph : DORRATECObject
 
 
 		itsSceneGraphViewports[theViewport.GetID()] = theViewport;
-		itsSceneGraphNodes[theViewport.GetID()] = theViewport as TTSceneGraphNode;
+		itsSceneGraphNodes[theViewport.GetID()] = theViewport;
 		theViewport.EventDestroy += OnSceneGraphViewportDeleted;
 
 		if(EventNodeCreated != null)
@@ -989,7 +989,7 @@ public class TTSceneGraph : DORRATECObject
 		theCamera.EventChangeRootStatus += AddRemoveRootNode;
 		
 		itsSceneGraphCameras[theCamera.GetID()] = theCamera;
-		itsSceneGraphNodes[theCamera.GetID()] = theCamera as TTSceneGraphNode;
+		itsSceneGraphNodes[theCamera.GetID()] = theCamera;
 		theCamera.EventDestroy += OnSceneGraphCameraDeleted;
 		
 		if(EventNodeCreated != null)
@@ -1005,7 +1005,7 @@ public class TTSceneGraph : DORRATECObject
 		theSceneGraphLine.EventChangeRootStatus += AddRemoveRootNode;
 		
 		itsSceneGraphLines[theSceneGraphLine.GetID()] = theSceneGraphLine;
-		itsSceneGraphNodes[theSceneGraphLine.GetID()] = theSceneGraphLine as TTSceneGraphNode;
+		itsSceneGraphNodes[theSceneGraphLine.GetID()] = theSceneGraphLine;
 		theSceneGraphLine.EventDestroy += OnSceneGraphLineDeleted;
 
 		if(EventNodeCreated != null)
@@ -1019,7 +1019,7 @@ public class TTSceneGraph : DORRATECObject
 		theSceneGraphAnimation.EventChangeRootStatus += AddRemoveRootNode;
 		
 		itsSceneGraphAnimations[theSceneGraphAnimation.GetID()] = theSceneGraphAnimation;
-		itsSceneGraphNodes[theSceneGraphAnimation.GetID()] = theSceneGraphAnimation as TTSceneGraphNode;
+		itsSceneGraphNodes[theSceneGraphAnimation.GetID()] = theSceneGraphAnimation;
 		theSceneGraphAnimation.EventDestroy += OnSceneGraphAnimationDeleted;
 
 		if(EventNodeCreated != null)
@@ -1037,7 +1037,7 @@ public class TTSceneGraph : DORRATECObject
 		theSceneGraphImage.SetDepth(itsDataStoreNodeDepthManager.GetNewCreationDepth(false, false), false);
 		
 		itsSceneGraphImages[aNodeID] = theSceneGraphImage;
-		itsSceneGraphNodes[aNodeID] = theSceneGraphImage as TTSceneGraphNode;
+		itsSceneGraphNodes[aNodeID] = theSceneGraphImage;
 		theSceneGraphImage.EventDestroy += OnSceneGraphImageDeleted;
 		
 		if(EventNodeCreated != null)
@@ -1050,7 +1050,7 @@ public class TTSceneGraph : DORRATECObject
 		theSceneGraphMesh.EventChangeRootStatus += AddRemoveRootNode;
 		
 		itsSceneGraphMeshes[theSceneGraphMesh.GetID()] = theSceneGraphMesh;
-		itsSceneGraphNodes[theSceneGraphMesh.GetID()] = theSceneGraphMesh as TTSceneGraphNode;
+		itsSceneGraphNodes[theSceneGraphMesh.GetID()] = theSceneGraphMesh;
 		theSceneGraphMesh.EventDestroy += OnSceneGraphMeshDeleted;
 		
 		if(EventNodeCreated != null)
