@@ -593,7 +593,6 @@ public class TTGuiLayerArea : TTGuiButton
 			}
 		}
 
-		//TT-500
 		ResotreAnimationStates ();
 
 
@@ -608,7 +607,7 @@ public class TTGuiLayerArea : TTGuiButton
 	}
 
 	/// <summary>
-	/// TT-500 Layers are playing animations again if returned to animation mode
+	/// Layers are playing animations again if returned to animation mode
 	/// </summary>
 	void ResotreAnimationStates()
 	{
@@ -630,9 +629,6 @@ public class TTGuiLayerArea : TTGuiButton
 		CreateScreenshot ();
 	}
 
-	/// <summary>
-	/// TT-693
-	/// </summary>
 	/// <param name="theVacuumLayers">If set to <c>true</c> the-vacuum mode is changed to.</param>
 	void HandleEventGuiModeChanged(bool theVacuumLayers)
 	{
