@@ -113,8 +113,7 @@ public class TTGuiColorChooser : TTGuiButton
     public override void StartInternal()
     {
         base.StartInternal();
-        TTGuiWorkspaceDraw s = DORRATECAccessor.GetObject<TTGuiWorkspaceDraw>();
-        s.EventTouchCountChanged += HandleEventTouchCountChanged;
+        DORRATECAccessor.GetObject<TTGuiWorkspaceDraw>().EventTouchCountChanged += HandleEventTouchCountChanged;
 
         this.itsInspectorPaint = DORRATECAccessor.GetObject<TTGuiPanelInspectorPaint>();
 
@@ -174,9 +173,8 @@ public class TTGuiColorChooser : TTGuiButton
         if (itsDownPointers.Count == 1)
         {
             itsTimeTouchStart = Time.time;
-            Vector2 s = position;
 
-            Reset(0, s);
+            Reset(0, position);
         }
         else if (itsDownPointers.Count == 2)
         {
@@ -262,8 +260,7 @@ public class TTGuiColorChooser : TTGuiButton
 
         if (itsDownPointers.Count == 1)
         {
-            Vector2 p = position;
-            Vector2 n = CalculateNormalizedValueDrag(0, p, eColorMode.eChangePuk);
+            Vector2 n = CalculateNormalizedValueDrag(0, position, eColorMode.eChangePuk);
             ChangeColor(n);
         }
         else if (itsDownPointers.Count == 2 || (Input.GetMouseButtonDown(0) && Input.GetMouseButtonDown(1)))
@@ -294,14 +291,12 @@ public class TTGuiColorChooser : TTGuiButton
             {
                 if (Mathf.Abs(itsPointerTotalAbsoluteDeltas[theData.pointerId].x) > Mathf.Abs(itsPointerTotalAbsoluteDeltas[theData.pointerId].y))
                 {
-                    Vector2 p = s;
-                    Vector2 n = CalculateNormalizedValueDrag(1, p, eColorMode.eChangeColor, false);
+                    Vector2 n = CalculateNormalizedValueDrag(1, s, eColorMode.eChangeColor, false);
                     SetColorHSL(n.x, itsSaturation, itsBrightness, true);
                 }
                 else
                 {
-                    Vector2 p = s;
-                    Vector2 n = CalculateNormalizedValueDrag(1, p, eColorMode.eChangeAlpha, false);
+                    Vector2 n = CalculateNormalizedValueDrag(1, s, eColorMode.eChangeAlpha, false);
                     SetAlpha(n.y, true);
                 }
             }

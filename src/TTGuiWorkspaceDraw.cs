@@ -417,8 +417,7 @@ public class TTGuiWorkspaceDraw : TTGuiGestureHandler
 		if (theIncludeLayerScale)
 		{
 			TTSceneGraphNode layer = itsSceneGraph.GetSceneGraphNode(itsData.GetCurrentLayerID());
-			float scale = layer.GetScaleGlobal();
-			layerScale = scale;
+			layerScale = layer.GetScaleGlobal();
 		}
 
 		return (pressure
