@@ -162,10 +162,10 @@ public class TTGuiColorChooser : TTGuiButton
 
         if (!itsDownPointers.ContainsKey(theData.pointerId))
         {
-            TTPointer p = new TTPointer();
-            p.itsPositionCurrent = position;
-            p.itsPositionOld = p.itsPositionCurrent;
-            itsDownPointers.Add(theData.pointerId, p);
+            TTPointer pointer = new TTPointer();
+            pointer.itsPositionCurrent = position;
+            pointer.itsPositionOld = pointer.itsPositionCurrent;
+            itsDownPointers.Add(theData.pointerId, pointer);
 
         }
 
@@ -179,8 +179,8 @@ public class TTGuiColorChooser : TTGuiButton
         else if (itsDownPointers.Count == 2)
         {
             List<TTPointer> pointers = DORRATECUtility.ToDynList(itsDownPointers.Values);
-            Vector2 s = (pointers[0].itsPositionCurrent + pointers[1].itsPositionCurrent) / 2.0f;
-            Reset(0, s);
+            Vector2 center = (pointers[0].itsPositionCurrent + pointers[1].itsPositionCurrent) / 2.0f;
+            Reset(0, center);
             itsDistanceOld = Vector2.Distance(pointers[0].itsPositionCurrent, pointers[1].itsPositionCurrent);
         }
     }
@@ -260,30 +260,30 @@ public class TTGuiColorChooser : TTGuiButton
 
         if (itsDownPointers.Count == 1)
         {
-            Vector2 n = CalculateNormalizedValueDrag(0, position, eColorMode.eChangePuk);
-            ChangeColor(n);
+            Vector2 normalizedValue = CalculateNormalizedValueDrag(0, position, eColorMode.eChangePuk);
+            ChangeColor(normalizedValue);
         }
         else if (itsDownPointers.Count == 2 || (Input.GetMouseButtonDown(0) && Input.GetMouseButtonDown(1)))
         {
             List<TTPointer> pointers = DORRATECUtility.ToDynList(itsDownPointers.Values);
-            Vector2 s = (pointers[0].itsPositionCurrent + pointers[1].itsPositionCurrent) / 2.0f;
+            Vector2 center = (pointers[0].itsPositionCurrent + pointers[1].itsPositionCurrent) / 2.0f;
 
 
             bool? isSameDirection = CheckForSameDirection(pointers[0].GetDirection(), pointers[1].GetDirection());
             if (isSameDirection == theIsSameDirection && isSameDirection != null && itsTwoFingerMode != eTwoFingerMode.eChangeColor)
             {
-                Reset(1, s);
+                Reset(1, center);
                 SetTwofingerMode(eTwoFingerMode.eChangeColor);
             }
             else if (isSameDirection == !theIsSameDirection && isSameDirection != null)
             {
-                Reset(1, s);
+                Reset(1, center);
                 SetTwofingerMode(eTwoFingerMode.eNone);
             }
 
             if (Mathf.Abs(pointers[0].GetSpeed().magnitude) <= 0.1f || Mathf.Abs(pointers[1].GetSpeed().magnitude) <= 0.1f)
             {
-                Reset(1, s);
+                Reset(1, center);
                 SetTwofingerMode(eTwoFingerMode.eNone);
             }
 
@@ -291,13 +291,13 @@ public class TTGuiColorChooser : TTGuiButton
             {
                 if (Mathf.Abs(itsPointerTotalAbsoluteDeltas[theData.pointerId].x) > Mathf.Abs(itsPointerTotalAbsoluteDeltas[theData.pointerId].y))
                 {
-                    Vector2 n = CalculateNormalizedValueDrag(1, s, eColorMode.eChangeColor, false);
-                    SetColorHSL(n.x, itsSaturation, itsBrightness, true);
+                    Vector2 normalizedValue = CalculateNormalizedValueDrag(1, center, eColorMode.eChangeColor, false);
+                    SetColorHSL(normalizedValue.x, itsSaturation, itsBrightness, true);
                 }
                 else
                 {
-                    Vector2 n = CalculateNormalizedValueDrag(1, s, eColorMode.eChangeAlpha, false);
-                    SetAlpha(n.y, true);
+                    Vector2 normalizedValue = CalculateNormalizedValueDrag(1, center, eColorMode.eChangeAlpha, false);
+                    SetAlpha(normalizedValue.y, true);
                 }
             }
 
@@ -336,10 +336,10 @@ public class TTGuiColorChooser : TTGuiButton
            (aDirection2 == Vector2.zero && aDirection1 != Vector2.zero)) return false;
         else if (aDirection1 == Vector2.zero && aDirection2 == Vector2.zero) return null;
 
-        float d = Vector2.Dot(aDirection1, aDirection2);
+        float dot = Vector2.Dot(aDirection1, aDirection2);
 
-        if (d > 0) return true;
-        else if (d < 0) return false;
+        if (dot > 0) return true;
+        else if (dot < 0) return false;
         return null;
     }
 
@@ -488,12 +488,12 @@ public class TTGuiColorChooser : TTGuiButton
 
         if (theChangeData)
         {
-            Color c3 = itsColorHSLA;
-            c3.a = itsAlpha;
+            Color colorHSLA = itsColorHSLA;
+            colorHSLA.a = itsAlpha;
 
             if (EventColorChanged != null)
             {
-                EventColorChanged(c3);
+                EventColorChanged(colorHSLA);
             }
         }
     }
