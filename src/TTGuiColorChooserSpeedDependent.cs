@@ -18,9 +18,9 @@ public class TTGuiColorChooserSpeedDependent : TTGuiColorChooser
         if (itsLockControl) return;
         base.OnPointerDown(theData);
 
-        TTPointer p = itsDownPointers[theData.pointerId];
-        itsPositionXLast = p.itsPositionCurrent.x;
-        itsPositionYLast = p.itsPositionCurrent.y;
+        TTPointer pointer = itsDownPointers[theData.pointerId];
+        itsPositionXLast = pointer.itsPositionCurrent.x;
+        itsPositionYLast = pointer.itsPositionCurrent.y;
     }
 
     public override void Reset(int theIndex, Vector2 thePosition)
@@ -56,15 +56,15 @@ public class TTGuiColorChooserSpeedDependent : TTGuiColorChooser
         }
 
 
-        float ppX = (thePosition.x - itsPositionXLast) / width;
-        float puk = curveToUse.Evaluate(Mathf.Abs(ppX));
-        puk *= sensitivityX;
+        float deltaX = (thePosition.x - itsPositionXLast) / width;
+        float changeX = curveToUse.Evaluate(Mathf.Abs(deltaX));
+        changeX *= sensitivityX;
 
-        float directionX = 1f;
-        if (ppX < 0) directionX = -1f;
-        puk *= directionX;
+        float direction = 1f;
+        if (deltaX < 0) direction = -1f;
+        changeX *= direction;
         itsPositionXLast = thePosition.x;
-        itsCurrentPositionX[theIndex] += puk;
+        itsCurrentPositionX[theIndex] += changeX;
 
         if (theClampX) itsCurrentPositionX[theIndex] = Mathf.Clamp(itsCurrentPositionX[theIndex], 0f, 1f);
         else
@@ -74,15 +74,15 @@ public class TTGuiColorChooserSpeedDependent : TTGuiColorChooser
         }
 
 
-        float ppY = (thePosition.y - itsPositionYLast) / height;
-        float puk2 = curveToUse.Evaluate(Mathf.Abs(ppY));
-        puk2 *= sensitivityY;
+        float deltaY = (thePosition.y - itsPositionYLast) / height;
+        float changeY = curveToUse.Evaluate(Mathf.Abs(deltaY));
+        changeY *= sensitivityY;
 
-        directionX = 1f;
-        if (ppY < 0) directionX = -1f;
-        puk2 *= directionX;
+        direction = 1f;
+        if (deltaY < 0) direction = -1f;
+        changeY *= direction;
         itsPositionYLast = thePosition.y;
-        itsCurrentPositionY[theIndex] += puk2;
+        itsCurrentPositionY[theIndex] += changeY;
 
         if (theClampY) itsCurrentPositionY[theIndex] = Mathf.Clamp(itsCurrentPositionY[theIndex], 0f, 1f);
         else
@@ -97,10 +97,10 @@ public class TTGuiColorChooserSpeedDependent : TTGuiColorChooser
 
     public override void ChangeBrushSize(float theDifference, bool theFireEvent)
     {
-        float p = theDifference * itsBrushSizeSensitivity;
-        float dChanged = itsBrushSizeCurve.Evaluate(Mathf.Abs(p));
+        float scaledDifference = theDifference * itsBrushSizeSensitivity;
+        float dChanged = itsBrushSizeCurve.Evaluate(Mathf.Abs(scaledDifference));
         float dir = 1;
-        if (p < 0) dir = -1;
+        if (scaledDifference < 0) dir = -1;
         dChanged *= dir;
         base.ChangeBrushSize(dChanged, theFireEvent);
     }
