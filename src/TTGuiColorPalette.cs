@@ -78,10 +78,10 @@ public class TTGuiColorPalette : TTGuiButton
         float buttonSize = (rectTransform.rect.width - 2 * insetLeft) / rows;
         buttonSize += 0.15f;
 
-        float itsButtonHeight = columns * buttonSize;
-        itsRectTransformContainer.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, 0, itsButtonHeight);
-        itsRectTransformContainerBottom.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, itsButtonHeight, itsButtonHeight);
-        itsRectTransformContainerTop.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, -itsButtonHeight, itsButtonHeight);
+        float buttonHeight = columns * buttonSize;
+        itsRectTransformContainer.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, 0, buttonHeight);
+        itsRectTransformContainerBottom.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, buttonHeight, buttonHeight);
+        itsRectTransformContainerTop.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, -buttonHeight, buttonHeight);
 
 
 
@@ -95,12 +95,12 @@ public class TTGuiColorPalette : TTGuiButton
             {
                 TTGuiButtonColor buttonColor = GameObject.Instantiate(itsButtonTemplate);
                 buttonColor.StartInternal();
-                RectTransform rectTransformOld = buttonColor.GetComponent<RectTransform>();
-                rectTransformOld.SetParent(theContainer, false);
-                rectTransformOld.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, buttonSize * i, buttonSize);
-                rectTransformOld.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, buttonSizePixel * j, buttonSizePixel);
-                DORRATECUtility.SetScaleRecursively(rectTransformOld, Vector3.one);
-                DORRATECUtility.SetLPZ(rectTransformOld, 0f);
+                RectTransform buttonRectTransform = buttonColor.GetComponent<RectTransform>();
+                buttonRectTransform.SetParent(theContainer, false);
+                buttonRectTransform.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, buttonSize * i, buttonSize);
+                buttonRectTransform.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, buttonSizePixel * j, buttonSizePixel);
+                DORRATECUtility.SetScaleRecursively(buttonRectTransform, Vector3.one);
+                DORRATECUtility.SetLPZ(buttonRectTransform, 0f);
 
                 buttonColor.SetColor(itsColorsPaint[index]);
                 buttonColor.EventPressed += HandleColorButtonPressed;
