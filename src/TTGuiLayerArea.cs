@@ -428,20 +428,20 @@ public class TTGuiLayerArea : TTGuiButton
 			
 			//calculate difference to last mouse position
 			Vector2 aMousePosLast = theData.position - theData.delta;
-			Vector2 aDifferenceNormalized = GetNormalizedControlSpacePosition (aMousePosLast);
+			Vector2 aMousePosLastNormalized = GetNormalizedControlSpacePosition (aMousePosLast);
 
 			//set value as depth to all selected layers
 			Vector2 aCurrentMousePositionNormalized = GetNormalizedControlSpacePosition (theData.position);
 
-			Vector2 aDistanceNormalized = aCurrentMousePositionNormalized - aDifferenceNormalized;
+			Vector2 aDistanceNormalized = aCurrentMousePositionNormalized - aMousePosLastNormalized;
 			aDistanceNormalized *= itsSensitivity;
 
 			float aDistance = itsCurve.Evaluate (Mathf.Abs(aDistanceNormalized.y));
-			float aHasToManyMagicM = 1.0f;
+			float aDirection = 1.0f;
 			if (aDistanceNormalized.y < 0.0f) {
-				aHasToManyMagicM = -1.0f;
+				aDirection = -1.0f;
 			}
-			aDistance *= aHasToManyMagicM;
+			aDistance *= aDirection;
 
 			foreach (TTSceneGraphNode aNode in itsSceneGraph.GetSceneGraphRootNodesSelected()) {
 				float aDepth = aNode.GetDepth ();
