@@ -89,15 +89,15 @@ public class TTGuiSelection : MonoBehaviour
 	{
 		if (itsBoxID != null)
 		{
-			Vector3[] itsCorners = new Vector3[4];
-			itsRectTransform.GetWorldCorners(itsCorners);
-			float width = Mathf.Abs(itsCorners[0].x - itsCorners[3].x);
-			float height = Mathf.Abs(itsCorners[0].y - itsCorners[1].y);
+			Vector3[] corners = new Vector3[4];
+			itsRectTransform.GetWorldCorners(corners);
+			float width = Mathf.Abs(corners[0].x - corners[3].x);
+			float height = Mathf.Abs(corners[0].y - corners[1].y);
 			
-			Rect boundingArea = new Rect(itsCorners[0].x, itsCorners[0].y, width, height);
+			Rect boundingArea = new Rect(corners[0].x, corners[0].y, width, height);
 			
 			if (TTGlobals.GetSetting(TTSetting.LeftHanded))
-			{	boundingArea = new Rect(itsCorners[3].x, itsCorners[3].y, width, height);
+			{	boundingArea = new Rect(corners[3].x, corners[3].y, width, height);
 			}
 			
 			Vector3 worldCoordsNewBoxEnd = itsCanvas.worldCamera.ScreenToWorldPoint(theData.position);
