@@ -173,12 +173,12 @@ public class TTGuiWorkspace : TTGuiGestureHandler {
 
 		//Calculate the difference between the two fingers
 		//(They would be equal if both fingers moved the same amount and direction)
-		Vector2 itsDirectionCurrent = aPosFirst - aPosSecond;
-		Vector2 itsDirectionPast = aCurrentPositionFirst - aCurrentPositionSecond;
+		Vector2 aDirectionCurrent = aPosFirst - aPosSecond;
+		Vector2 aDirectionPast = aCurrentPositionFirst - aCurrentPositionSecond;
 
 		//Angle between two fingers
-		float aAngle = Vector2.Angle(itsDirectionPast, itsDirectionCurrent);
-		Vector3 aCross = Vector3.Cross(itsDirectionPast, itsDirectionCurrent);
+		float aAngle = Vector2.Angle(aDirectionPast, aDirectionCurrent);
+		Vector3 aCross = Vector3.Cross(aDirectionPast, aDirectionCurrent);
 		float aMultiplier = -1;
 
 		//If the cross product points to the back of the screen, the angle is inverted
