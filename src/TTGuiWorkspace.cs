@@ -146,15 +146,15 @@ public class TTGuiWorkspace : TTGuiGestureHandler {
 		int aFirstIndex = itsPointerIDs[0];
 		Vector2 aPosFirst = itsPointerPositions[aFirstIndex];
 		Vector2 aDeltaFirst = itsPointerDeltas[aFirstIndex];
-		Vector2 aCurrentPositionFirst = aPosFirst - aDeltaFirst;
+		Vector2 aPastPositionFirst = aPosFirst - aDeltaFirst;
 
 		int aSecondIndex = itsPointerIDs[1];
 		Vector2 aPosSecond = itsPointerPositions[aSecondIndex];
 		Vector2 aDeltaSecond = itsPointerDeltas[aSecondIndex];
-		Vector2 aCurrentPositionSecond = aPosSecond - aDeltaSecond;
+		Vector2 aPastPositionSecond = aPosSecond - aDeltaSecond;
 
 		float aCurrentDistance = Vector2.Distance(aPosFirst, aPosSecond);
-		float aPastDistance = Vector2.Distance(aCurrentPositionFirst, aCurrentPositionSecond);
+		float aPastDistance = Vector2.Distance(aPastPositionFirst, aPastPositionSecond);
 
 		return aCurrentDistance - aPastDistance;
 	}
@@ -164,17 +164,17 @@ public class TTGuiWorkspace : TTGuiGestureHandler {
 		int aFirstIndex = itsPointerIDs[0];
 		Vector2 aPosFirst = itsPointerPositions[aFirstIndex];
 		Vector2 aDeltaFirst = itsPointerDeltas[aFirstIndex];
-		Vector2 aCurrentPositionFirst = aPosFirst - aDeltaFirst;
+		Vector2 aPastPositionFirst = aPosFirst - aDeltaFirst;
 
 		int aSecondIndex = itsPointerIDs[1];
 		Vector2 aPosSecond = itsPointerPositions[aSecondIndex];
 		Vector2 aDeltaSecond = itsPointerDeltas[aSecondIndex];
-		Vector2 aCurrentPositionSecond = aPosSecond - aDeltaSecond;
+		Vector2 aPastPositionSecond = aPosSecond - aDeltaSecond;
 
 		//Calculate the difference between the two fingers
 		//(They would be equal if both fingers moved the same amount and direction)
 		Vector2 aDirectionCurrent = aPosFirst - aPosSecond;
-		Vector2 aDirectionPast = aCurrentPositionFirst - aCurrentPositionSecond;
+		Vector2 aDirectionPast = aPastPositionFirst - aPastPositionSecond;
 
 		//Angle between two fingers
 		float aAngle = Vector2.Angle(aDirectionPast, aDirectionCurrent);
