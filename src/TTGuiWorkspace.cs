@@ -352,18 +352,18 @@ public class TTGuiWorkspace : TTGuiGestureHandler {
 
 	private void CalculateCursorPosition()
 	{
-		Vector2 a = Vector2.zero;
+		Vector2 aCursorPosition = Vector2.zero;
 		if (itsPointerIDs.Count == 1)
 		{
 			int aFirstIndex = itsPointerIDs[0];
 			Vector2 aPos = itsPointerPositions[aFirstIndex];
 
-			a = GetNormalizedControlSpacePosition(aPos);
-			a.x *= GetRectTransform().rect.width;
-			a.y *= GetRectTransform().rect.height;
-			a.y += GetRectTransform().rect.height / 2;
+			aCursorPosition = GetNormalizedControlSpacePosition(aPos);
+			aCursorPosition.x *= GetRectTransform().rect.width;
+			aCursorPosition.y *= GetRectTransform().rect.height;
+			aCursorPosition.y += GetRectTransform().rect.height / 2;
 
-			itsCursorRectTransform.anchoredPosition = a;
+			itsCursorRectTransform.anchoredPosition = aCursorPosition;
 			itsDirectionBetweenTwoPointers = Vector3.up;
 		}
 		else if (itsPointerIDs.Count == 2)
@@ -388,8 +388,8 @@ public class TTGuiWorkspace : TTGuiGestureHandler {
 			itsDirectionBetweenTwoPointers.z = 0;
 			itsDirectionBetweenTwoPointers.Normalize();
 
-			a = (aFirstPositionNormalized + aSecondPositionNormalized) / 2.0f;
-			itsCursorRectTransform.anchoredPosition = a;
+			aCursorPosition = (aFirstPositionNormalized + aSecondPositionNormalized) / 2.0f;
+			itsCursorRectTransform.anchoredPosition = aCursorPosition;
 		}
 	}
 }
