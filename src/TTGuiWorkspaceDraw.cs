@@ -400,14 +400,14 @@ public class TTGuiWorkspaceDraw : TTGuiGestureHandler
 
 	}
 
-	public Vector3 CoordinateTransformToLayer(Vector3 theV)
+	public Vector3 CoordinateTransformToLayer(Vector3 thePosition)
 	{
-		TTSceneGraphNode result = itsSceneGraph.GetSceneGraphNode(itsData.GetCurrentLayerID());
-		TTSceneGraphAnimations animation = result.GetNodeAnimations();
+		TTSceneGraphNode layer = itsSceneGraph.GetSceneGraphNode(itsData.GetCurrentLayerID());
+		TTSceneGraphAnimations animation = layer.GetNodeAnimations();
 
 		float multi = animation.GetScaleGlobal();
 		Matrix4x4 trans = Matrix4x4.TRS(animation.GetPositionGlobal(), animation.GetRotationGlobal(),  new Vector3(multi, multi, 1)).inverse;
-		return trans.MultiplyPoint(theV);
+		return trans.MultiplyPoint(thePosition);
 	}
 
 	public float GetThickness(int thePointerID, bool theIncludeLayerScale)
