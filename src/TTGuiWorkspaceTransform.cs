@@ -130,13 +130,13 @@ public class TTGuiWorkspaceTransform : TTGuiGestureHandler
 				nodeRecording = nodeRecording.GetNodeRecording();
 			}
 
-			Transform transform = nodeRecording.GetTransform();
+			Transform nodeTransform = nodeRecording.GetTransform();
 			Transform newTransform = new GameObject("dummytransform: " + nodeRecording.GetID()).transform;
 
 			
-			newTransform.position = transform.position;
-			newTransform.rotation = transform.rotation;
-			newTransform.localScale = transform.localScale;
+			newTransform.position = nodeTransform.position;
+			newTransform.rotation = nodeTransform.rotation;
+			newTransform.localScale = nodeTransform.localScale;
 
 			
 			newTransform.SetParent(this.itsTransformer);
