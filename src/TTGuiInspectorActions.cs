@@ -182,14 +182,14 @@ public class TTGuiInspectorActions : TTGuiControl
 	private bool GetIsPointerInSlider(PointerEventData theData, TTGuiControl theControl)
 	{
 		Camera aCameraGui = itsCameraManager.GetCameraGui();
-		Vector3[] v = new Vector3[4];
-		theControl.GetRectTransform().GetWorldCorners(v);
+		Vector3[] worldCorners = new Vector3[4];
+		theControl.GetRectTransform().GetWorldCorners(worldCorners);
 		Vector2 screenP = theData.position;
 		Vector2[] screenCorners = new Vector2[4];
-		screenCorners[0] = RectTransformUtility.WorldToScreenPoint(aCameraGui, v[0]);
-		screenCorners[1] = RectTransformUtility.WorldToScreenPoint(aCameraGui, v[1]);
-		screenCorners[2] = RectTransformUtility.WorldToScreenPoint(aCameraGui, v[2]);
-		screenCorners[3] = RectTransformUtility.WorldToScreenPoint(aCameraGui, v[3]);
+		screenCorners[0] = RectTransformUtility.WorldToScreenPoint(aCameraGui, worldCorners[0]);
+		screenCorners[1] = RectTransformUtility.WorldToScreenPoint(aCameraGui, worldCorners[1]);
+		screenCorners[2] = RectTransformUtility.WorldToScreenPoint(aCameraGui, worldCorners[2]);
+		screenCorners[3] = RectTransformUtility.WorldToScreenPoint(aCameraGui, worldCorners[3]);
 
 		bool isOnControl = screenP.x < screenCorners[3].x && 
 			screenP.x > screenCorners[0].x;
