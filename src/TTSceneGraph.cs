@@ -1060,9 +1060,9 @@ public class TTSceneGraph : DORRATECObject
 	}
 	
 	//------getters-----------------------//
-	public TTSceneGraphNode GetSceneGraphRootNode(int theNodeID)
+	public TTSceneGraphNode GetSceneGraphRootNode(int theIndex)
 	{
-		return itsSceneGraphRootNodes[theNodeID];
+		return itsSceneGraphRootNodes[theIndex];
 	}
 	
 	public List<TTSceneGraphNode> GetSceneGraphRootNodes()
