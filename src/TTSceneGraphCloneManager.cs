@@ -20,7 +20,7 @@ public class TTSceneGraphCloneManager : DORRATECObject
 
     public void CreateCloneRig(TTSceneGraphLayer theLayer)
     {
-        if ((bool)theLayer.GetCloneRig())
+        if (theLayer.GetCloneRig())
         {
             return;
         }
@@ -39,7 +39,7 @@ public class TTSceneGraphCloneManager : DORRATECObject
 
     public void CreateCloneRigBaked(TTSceneGraphLayer theLayer)
     {
-        if ((bool)theLayer.GetCloneRigBaked())
+        if (theLayer.GetCloneRigBaked())
         {
             return;
         }

@@ -139,7 +139,7 @@ public class TTSceneGraphColorManager : DORRATECObject
 
     public void UpdateColorCodingColors()
     {
-        if ((bool)itsSceneGraph)
+        if (itsSceneGraph)
         {
             Dictionary<Guid, TTSceneGraphLayer>.ValueCollection sceneGraphLayers = itsSceneGraph.GetSceneGraphLayers().Values;
             foreach (TTSceneGraphLayer layer in sceneGraphLayers)

@@ -24,7 +24,7 @@ public class TTSceneGraphEmptyManager : DORRATECObject
 
     private void OnDrawGizmos()
     {
-        if (Application.isPlaying && (bool)itsSceneGraph)
+        if (Application.isPlaying && itsSceneGraph)
         {
             Dictionary<Guid, TTSceneGraphEmpty>.ValueCollection sceneGraphEmpties = itsSceneGraph.GetSceneGraphEmpties().Values;
             foreach (TTSceneGraphEmpty empty in sceneGraphEmpties)

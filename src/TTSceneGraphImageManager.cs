@@ -23,7 +23,7 @@ public class TTSceneGraphImageManager : DORRATECObject
 
     private void OnDrawGizmos()
     {
-        if (Application.isPlaying && (bool)itsSceneGraph)
+        if (Application.isPlaying && itsSceneGraph)
         {
             Dictionary<Guid, TTSceneGraphImage>.ValueCollection sceneGraphImages = itsSceneGraph.GetSceneGraphImages().Values;
             foreach (TTSceneGraphImage image in sceneGraphImages)

@@ -77,7 +77,7 @@ public class TTGuiMenuDecks : TTGuiControl
 
         foreach (TTDeck aDeck in theListOfDeck)
         {            
-            TTGuiButtonDeckMenuEntry aButton = Instantiate(itsButtonTemplate) as TTGuiButtonDeckMenuEntry;
+            TTGuiButtonDeckMenuEntry aButton = Instantiate(itsButtonTemplate);
             aButton.StartInternal();
             aButton.gameObject.SetActive(true);
             aButton.SetDeck(aDeck);
