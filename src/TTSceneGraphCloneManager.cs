@@ -71,50 +71,38 @@ public class TTSceneGraphCloneManager : DORRATECObject
 
     private void CreateClonesForRig(TTSceneGraphCloneRig theRig, Transform theTransform, bool theKeepScale)
     {
-        MeshRenderer component = theTransform.GetChild(0).GetComponent<MeshRenderer>();
-        Material sharedMaterial = component.sharedMaterial;
-        MeshRenderer component2 = theTransform.GetChild(1).GetComponent<MeshRenderer>();
-        Material sharedMaterial2 = component2.sharedMaterial;
-        MeshFilter component3 = theTransform.GetChild(0).GetComponent<MeshFilter>();
-        Mesh sharedMesh = component3.sharedMesh;
+        Material sharedMaterial = theTransform.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial;
+        Material sharedMaterial2 = theTransform.GetChild(1).GetComponent<MeshRenderer>().sharedMaterial;
+        Mesh sharedMesh = theTransform.GetChild(0).GetComponent<MeshFilter>().sharedMesh;
         for (int i = 0; i < 3; i++)
         {
             Transform transform = new GameObject("mesh").transform;
             transform.gameObject.layer = TTSceneGraphLayerManager.itsRenderLayerClonesPaint;
-            TTSceneGraphNodeComponent tTSceneGraphNodeComponent = transform.gameObject.AddComponent<TTSceneGraphNodeComponent>();
-            tTSceneGraphNodeComponent.SetID(theTransform.GetComponent<TTSceneGraphNodeComponent>().GetID());
-            MeshRenderer meshRenderer = transform.gameObject.AddComponent<MeshRenderer>();
-            meshRenderer.sharedMaterial = sharedMaterial;
-            MeshFilter meshFilter = transform.gameObject.AddComponent<MeshFilter>();
-            meshFilter.sharedMesh = sharedMesh;
+            transform.gameObject.AddComponent<TTSceneGraphNodeComponent>().SetID(theTransform.GetComponent<TTSceneGraphNodeComponent>().GetID());
+            transform.gameObject.AddComponent<MeshRenderer>().sharedMaterial = sharedMaterial;
+            transform.gameObject.AddComponent<MeshFilter>().sharedMesh = sharedMesh;
             Transform transform2 = new GameObject("mesh_desaturated").transform;
             transform2.SetParent(transform);
             transform2.gameObject.layer = TTSceneGraphLayerManager.itsRenderLayerClonesAnimation;
             transform2.localPosition = Vector3.zero;
             transform2.localRotation = Quaternion.identity;
             transform2.localScale = theTransform.localScale;
-            MeshRenderer meshRenderer2 = transform2.gameObject.AddComponent<MeshRenderer>();
-            meshRenderer2.sharedMaterial = sharedMaterial2;
-            MeshFilter meshFilter2 = transform2.gameObject.AddComponent<MeshFilter>();
-            meshFilter2.sharedMesh = sharedMesh;
+            transform2.gameObject.AddComponent<MeshRenderer>().sharedMaterial = sharedMaterial2;
+            transform2.gameObject.AddComponent<MeshFilter>().sharedMesh = sharedMesh;
             theRig.AddClone(i, transform, theKeepScale);
         }
     }
 
     private void CreateRasterGraphicsClonesForRig(TTSceneGraphCloneRig theRig, Transform theRasterGraphicsColorsReal, Transform theRasterGraphicsColorsGrayscale, Vector2 theOffset)
     {
-        MeshRenderer rendererReal = theRasterGraphicsColorsReal.GetComponent<MeshRenderer>();
-        Material materialReal = rendererReal.sharedMaterial;
-        MeshRenderer rendererGrayscale = theRasterGraphicsColorsGrayscale.GetComponent<MeshRenderer>();
-        Material materialGrayscale = rendererGrayscale.sharedMaterial;
+        Material materialReal = theRasterGraphicsColorsReal.GetComponent<MeshRenderer>().sharedMaterial;
+        Material materialGrayscale = theRasterGraphicsColorsGrayscale.GetComponent<MeshRenderer>().sharedMaterial;
         for (int i = 0; i < 3; i++)
         {
             Transform cloneReal = UnityEngine.Object.Instantiate(theRasterGraphicsColorsReal);
             Transform cloneGrayscale = UnityEngine.Object.Instantiate(theRasterGraphicsColorsGrayscale);
-            MeshRenderer cloneRendererReal = cloneReal.GetComponent<MeshRenderer>();
-            cloneRendererReal.sharedMaterial = materialReal;
-            MeshRenderer cloneRendererGrayscale = cloneGrayscale.GetComponent<MeshRenderer>();
-            cloneRendererGrayscale.sharedMaterial = materialGrayscale;
+            cloneReal.GetComponent<MeshRenderer>().sharedMaterial = materialReal;
+            cloneGrayscale.GetComponent<MeshRenderer>().sharedMaterial = materialGrayscale;
             theRig.AddRasterGraphicsColorsReal(i, cloneReal);
             theRig.AddRasterGraphicsColorsGrayscale(i, cloneGrayscale);
         }
@@ -136,8 +124,7 @@ public class TTSceneGraphCloneManager : DORRATECObject
                 CreateClonesForRig(cloneRigBaked, image.GetTransform(), theKeepScale: true);
             }
 
-            Dictionary<Guid, TTSceneGraphMesh> meshes = theLayer.GetMeshes();
-            foreach (TTSceneGraphMesh mesh in meshes.Values)
+            foreach (TTSceneGraphMesh mesh in theLayer.GetMeshes().Values)
             {
                 CreateClonesForRig(cloneRigBaked, mesh.GetTransform(), theKeepScale: false);
             }

@@ -107,8 +107,7 @@ public class TTSceneGraphColorManager : DORRATECObject
 
     private void HandleEventNodeSelectionstateChanged(Guid aNodeID)
     {
-        TTSceneGraphNode sceneGraphNode = itsSceneGraph.GetSceneGraphNode(aNodeID);
-        UpdateColorForNode(sceneGraphNode);
+        UpdateColorForNode(itsSceneGraph.GetSceneGraphNode(aNodeID));
     }
 
     private void HandleEventFavouriteSelectionChanged()
@@ -133,28 +132,24 @@ public class TTSceneGraphColorManager : DORRATECObject
 
     private void HandleNodeCreated(Guid theNodeID)
     {
-        TTSceneGraphNode sceneGraphNode = itsSceneGraph.GetSceneGraphNode(theNodeID);
-        UpdateColorForNode(sceneGraphNode);
+        UpdateColorForNode(itsSceneGraph.GetSceneGraphNode(theNodeID));
     }
 
     public void UpdateColorCodingColors()
     {
         if (itsSceneGraph)
         {
-            Dictionary<Guid, TTSceneGraphLayer>.ValueCollection sceneGraphLayers = itsSceneGraph.GetSceneGraphLayers().Values;
-            foreach (TTSceneGraphLayer layer in sceneGraphLayers)
+            foreach (TTSceneGraphLayer layer in itsSceneGraph.GetSceneGraphLayers().Values)
             {
                 UpdateColorForNode(layer);
             }
 
-            Dictionary<Guid, TTSceneGraphEmpty>.ValueCollection sceneGraphEmpties = itsSceneGraph.GetSceneGraphEmpties().Values;
-            foreach (TTSceneGraphEmpty empty in sceneGraphEmpties)
+            foreach (TTSceneGraphEmpty empty in itsSceneGraph.GetSceneGraphEmpties().Values)
             {
                 UpdateColorForNode(empty);
             }
 
-            Dictionary<Guid, TTSceneGraphViewport>.ValueCollection sceneGraphViewports = itsSceneGraph.GetSceneGraphViewports().Values;
-            foreach (TTSceneGraphViewport viewport in sceneGraphViewports)
+            foreach (TTSceneGraphViewport viewport in itsSceneGraph.GetSceneGraphViewports().Values)
             {
                 UpdateColorForNode(viewport);
             }
@@ -219,8 +214,7 @@ public class TTSceneGraphColorManager : DORRATECObject
 
     private void HandleEventGUIDataBackgroundColorChanged(bool theFromNetwork)
     {
-        Color backgroundColor = DORRATECUtility.HSL_to_RGB(itsData.GetBackgroundColorHSLA(true));
-        SetBackgroundColor(backgroundColor);
+        SetBackgroundColor(DORRATECUtility.HSL_to_RGB(itsData.GetBackgroundColorHSLA(true)));
         if (theFromNetwork && itsData.GetGuiMode() == TTData.eGuiMode.eAnimation && !itsMenuManager.GetIsBackgroundMenuOpened())
         {
             itsCameraManager.SetBackgroundColor(Color.black);

@@ -26,8 +26,7 @@ public class TTSceneGraphEmptyManager : DORRATECObject
     {
         if (Application.isPlaying && itsSceneGraph)
         {
-            Dictionary<Guid, TTSceneGraphEmpty>.ValueCollection sceneGraphEmpties = itsSceneGraph.GetSceneGraphEmpties().Values;
-            foreach (TTSceneGraphEmpty empty in sceneGraphEmpties)
+            foreach (TTSceneGraphEmpty empty in itsSceneGraph.GetSceneGraphEmpties().Values)
             {
                 empty.DrawGizmos();
             }

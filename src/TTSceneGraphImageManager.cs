@@ -25,8 +25,7 @@ public class TTSceneGraphImageManager : DORRATECObject
     {
         if (Application.isPlaying && itsSceneGraph)
         {
-            Dictionary<Guid, TTSceneGraphImage>.ValueCollection sceneGraphImages = itsSceneGraph.GetSceneGraphImages().Values;
-            foreach (TTSceneGraphImage image in sceneGraphImages)
+            foreach (TTSceneGraphImage image in itsSceneGraph.GetSceneGraphImages().Values)
             {
                 image.DrawGizmos();
             }
