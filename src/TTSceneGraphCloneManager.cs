@@ -25,16 +25,16 @@ public class TTSceneGraphCloneManager : DORRATECObject
             return;
         }
 
-        GameObject gameObject = new GameObject("clones_" + theLayer.GetName());
-        gameObject.transform.parent = transform;
-        gameObject.transform.localPosition = Vector3.zero;
-        gameObject.transform.localRotation = Quaternion.identity;
-        gameObject.transform.localScale = Vector3.one;
-        TTSceneGraphCloneRig tTSceneGraphCloneRig = gameObject.AddComponent<TTSceneGraphCloneRig>();
-        tTSceneGraphCloneRig.Init(itsUniverse);
-        theLayer.SetCloneRig(tTSceneGraphCloneRig);
-        tTSceneGraphCloneRig.SetPosition(theLayer.GetTransform().position, theLayer.GetBoundsCenter());
-        tTSceneGraphCloneRig.SetRotationAndScale(theLayer.GetTransform().rotation, theLayer.GetTransform().lossyScale);
+        GameObject rigObject = new GameObject("clones_" + theLayer.GetName());
+        rigObject.transform.parent = transform;
+        rigObject.transform.localPosition = Vector3.zero;
+        rigObject.transform.localRotation = Quaternion.identity;
+        rigObject.transform.localScale = Vector3.one;
+        TTSceneGraphCloneRig cloneRig = rigObject.AddComponent<TTSceneGraphCloneRig>();
+        cloneRig.Init(itsUniverse);
+        theLayer.SetCloneRig(cloneRig);
+        cloneRig.SetPosition(theLayer.GetTransform().position, theLayer.GetBoundsCenter());
+        cloneRig.SetRotationAndScale(theLayer.GetTransform().rotation, theLayer.GetTransform().lossyScale);
     }
 
     public void CreateCloneRigBaked(TTSceneGraphLayer theLayer)
@@ -44,52 +44,52 @@ public class TTSceneGraphCloneManager : DORRATECObject
             return;
         }
 
-        GameObject gameObject = new GameObject("clones_baked_" + theLayer.GetName());
-        gameObject.transform.parent = transform;
-        gameObject.transform.localPosition = Vector3.zero;
-        gameObject.transform.localRotation = Quaternion.identity;
-        gameObject.transform.localScale = Vector3.one;
-        TTSceneGraphCloneRig component = gameObject.AddComponent<TTSceneGraphCloneRig>();
-        component.Init(itsUniverse);
-        theLayer.SetCloneRigBaked(component);
+        GameObject rigObject = new GameObject("clones_baked_" + theLayer.GetName());
+        rigObject.transform.parent = transform;
+        rigObject.transform.localPosition = Vector3.zero;
+        rigObject.transform.localRotation = Quaternion.identity;
+        rigObject.transform.localScale = Vector3.one;
+        TTSceneGraphCloneRig cloneRigBaked = rigObject.AddComponent<TTSceneGraphCloneRig>();
+        cloneRigBaked.Init(itsUniverse);
+        theLayer.SetCloneRigBaked(cloneRigBaked);
     }
 
     public static void AdaptRigTransformToLayerTransform(TTSceneGraphLayer theLayer)
     {
         TTSceneGraphAnimations nodeAnimations = theLayer.GetNodeAnimations();
-        Transform transform = nodeAnimations.GetTransform();
+        Transform animationsTransform = nodeAnimations.GetTransform();
         Vector3 boundsCenter = nodeAnimations.GetBoundsCenter();
-        TTSceneGraphCloneRig tTSceneGraphCloneRig = theLayer.GetCloneRigBaked();
-        if (tTSceneGraphCloneRig == null)
+        TTSceneGraphCloneRig cloneRig = theLayer.GetCloneRigBaked();
+        if (cloneRig == null)
         {
-            tTSceneGraphCloneRig = theLayer.GetCloneRig();
+            cloneRig = theLayer.GetCloneRig();
         }
 
-        tTSceneGraphCloneRig.SetPosition(transform.position, boundsCenter);
-        tTSceneGraphCloneRig.SetRotationAndScale(transform.rotation, transform.lossyScale);
+        cloneRig.SetPosition(animationsTransform.position, boundsCenter);
+        cloneRig.SetRotationAndScale(animationsTransform.rotation, animationsTransform.lossyScale);
     }
 
     private void CreateClonesForRig(TTSceneGraphCloneRig theRig, Transform theTransform, bool theKeepScale)
     {
         Material sharedMaterial = theTransform.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial;
-        Material sharedMaterial2 = theTransform.GetChild(1).GetComponent<MeshRenderer>().sharedMaterial;
+        Material sharedMaterialDesaturated = theTransform.GetChild(1).GetComponent<MeshRenderer>().sharedMaterial;
         Mesh sharedMesh = theTransform.GetChild(0).GetComponent<MeshFilter>().sharedMesh;
         for (int i = 0; i < 3; i++)
         {
-            Transform transform = new GameObject("mesh").transform;
-            transform.gameObject.layer = TTSceneGraphLayerManager.itsRenderLayerClonesPaint;
-            transform.gameObject.AddComponent<TTSceneGraphNodeComponent>().SetID(theTransform.GetComponent<TTSceneGraphNodeComponent>().GetID());
-            transform.gameObject.AddComponent<MeshRenderer>().sharedMaterial = sharedMaterial;
-            transform.gameObject.AddComponent<MeshFilter>().sharedMesh = sharedMesh;
-            Transform transform2 = new GameObject("mesh_desaturated").transform;
-            transform2.SetParent(transform);
-            transform2.gameObject.layer = TTSceneGraphLayerManager.itsRenderLayerClonesAnimation;
-            transform2.localPosition = Vector3.zero;
-            transform2.localRotation = Quaternion.identity;
-            transform2.localScale = theTransform.localScale;
-            transform2.gameObject.AddComponent<MeshRenderer>().sharedMaterial = sharedMaterial2;
-            transform2.gameObject.AddComponent<MeshFilter>().sharedMesh = sharedMesh;
-            theRig.AddClone(i, transform, theKeepScale);
+            Transform clone = new GameObject("mesh").transform;
+            clone.gameObject.layer = TTSceneGraphLayerManager.itsRenderLayerClonesPaint;
+            clone.gameObject.AddComponent<TTSceneGraphNodeComponent>().SetID(theTransform.GetComponent<TTSceneGraphNodeComponent>().GetID());
+            clone.gameObject.AddComponent<MeshRenderer>().sharedMaterial = sharedMaterial;
+            clone.gameObject.AddComponent<MeshFilter>().sharedMesh = sharedMesh;
+            Transform cloneDesaturated = new GameObject("mesh_desaturated").transform;
+            cloneDesaturated.SetParent(clone);
+            cloneDesaturated.gameObject.layer = TTSceneGraphLayerManager.itsRenderLayerClonesAnimation;
+            cloneDesaturated.localPosition = Vector3.zero;
+            cloneDesaturated.localRotation = Quaternion.identity;
+            cloneDesaturated.localScale = theTransform.localScale;
+            cloneDesaturated.gameObject.AddComponent<MeshRenderer>().sharedMaterial = sharedMaterialDesaturated;
+            cloneDesaturated.gameObject.AddComponent<MeshFilter>().sharedMesh = sharedMesh;
+            theRig.AddClone(i, clone, theKeepScale);
         }
     }
 
