@@ -35,37 +35,37 @@ public class TTSceneGraphEmptyManager : DORRATECObject
 
     public void CreateEmpty(Guid theNodeID, Guid theRecordingNodeID, Guid theAnimationsNodeID, bool theIsFavourite, Vector3 thePosition, float theScale, Quaternion theRotation, float theDepth, float theAlpha, float theAnimationSpeed, Guid[] theChildNodes, bool theIsLoadCommand)
     {
-        Vector3 thePosition2 = Vector3.zero;
-        float theDepth2 = 0f;
-        CalculateEmptyPositionBasedOnChildren(theChildNodes, out thePosition2, out theDepth2);
+        Vector3 childrenCenter = Vector3.zero;
+        float childrenDepth = 0f;
+        CalculateEmptyPositionBasedOnChildren(theChildNodes, out childrenCenter, out childrenDepth);
         List<TTSceneGraphNode> sceneGraphNodes = itsSceneGraph.GetSceneGraphNodes(theChildNodes);
-        TTSceneGraphEmpty tTSceneGraphEmpty = new TTSceneGraphEmpty(theNodeID, theIsFavourite, $"empty", itsSceneGraph, itsUniverse);
-        itsSceneGraph.AddSceneGraphEmpty(tTSceneGraphEmpty, sceneGraphNodes);
+        TTSceneGraphEmpty empty = new TTSceneGraphEmpty(theNodeID, theIsFavourite, $"empty", itsSceneGraph, itsUniverse);
+        itsSceneGraph.AddSceneGraphEmpty(empty, sceneGraphNodes);
         if (!theIsLoadCommand)
         {
-            tTSceneGraphEmpty.SetPositionLocal(thePosition2, true);
-            tTSceneGraphEmpty.SetDepth(theDepth2, false);
+            empty.SetPositionLocal(childrenCenter, true);
+            empty.SetDepth(childrenDepth, false);
         }
 
-        TTSceneGraphRecording tTSceneGraphRecording = new TTSceneGraphRecording(theRecordingNodeID, $"recordingnode", itsSceneGraph, itsUniverse);
-        tTSceneGraphEmpty.SetNodeRecording(tTSceneGraphRecording);
-        itsSceneGraph.AddSceneGraphRecording(tTSceneGraphRecording);
-        tTSceneGraphRecording.SetParent(tTSceneGraphEmpty);
-        tTSceneGraphRecording.SetTransformToIdentity();
-        TTSceneGraphAnimations tTSceneGraphAnimations = new TTSceneGraphAnimations(theAnimationsNodeID, theNodeID, $"animationsnode", itsSceneGraph, itsUniverse);
-        tTSceneGraphEmpty.SetNodeAnimations(tTSceneGraphAnimations);
-        itsSceneGraph.AddSceneGraphAnimationsNode(tTSceneGraphAnimations, tTSceneGraphRecording);
-        tTSceneGraphAnimations.SetTransformToIdentity();
-        tTSceneGraphAnimations.SetChildNodes(sceneGraphNodes);
-        tTSceneGraphEmpty.CalculateBounds();
+        TTSceneGraphRecording recordingNode = new TTSceneGraphRecording(theRecordingNodeID, $"recordingnode", itsSceneGraph, itsUniverse);
+        empty.SetNodeRecording(recordingNode);
+        itsSceneGraph.AddSceneGraphRecording(recordingNode);
+        recordingNode.SetParent(empty);
+        recordingNode.SetTransformToIdentity();
+        TTSceneGraphAnimations animationsNode = new TTSceneGraphAnimations(theAnimationsNodeID, theNodeID, $"animationsnode", itsSceneGraph, itsUniverse);
+        empty.SetNodeAnimations(animationsNode);
+        itsSceneGraph.AddSceneGraphAnimationsNode(animationsNode, recordingNode);
+        animationsNode.SetTransformToIdentity();
+        animationsNode.SetChildNodes(sceneGraphNodes);
+        empty.CalculateBounds();
         if (theIsLoadCommand)
         {
-            tTSceneGraphEmpty.SetPositionLocal(thePosition, true);
-            tTSceneGraphEmpty.SetScaleLocal(theScale);
-            tTSceneGraphEmpty.SetRotationLocal(theRotation);
-            tTSceneGraphEmpty.SetDepth(theDepth, false);
-            tTSceneGraphEmpty.SetAlphaLocal(theAlpha);
-            tTSceneGraphEmpty.SetAnimationSpeedLocal(theAnimationSpeed);
+            empty.SetPositionLocal(thePosition, true);
+            empty.SetScaleLocal(theScale);
+            empty.SetRotationLocal(theRotation);
+            empty.SetDepth(theDepth, false);
+            empty.SetAlphaLocal(theAlpha);
+            empty.SetAnimationSpeedLocal(theAnimationSpeed);
         }
     }
 

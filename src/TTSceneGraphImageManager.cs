@@ -34,22 +34,22 @@ public class TTSceneGraphImageManager : DORRATECObject
 
     public void CreateImage(Guid theImageID, Guid theLayerID, byte[] theFileContent, bool theIsLoadCommand)
     {
-        int theRenderLayerPaint = TTSceneGraphLayerManager.itsRenderLayerPaint;
+        int renderLayerPaint = TTSceneGraphLayerManager.itsRenderLayerPaint;
         if (theIsLoadCommand)
         {
-            theRenderLayerPaint = TTSceneGraphLayerManager.itsRenderLayerLoading;
+            renderLayerPaint = TTSceneGraphLayerManager.itsRenderLayerLoading;
         }
 
-        int theRenderLayerClonesPaint = TTSceneGraphLayerManager.itsRenderLayerClonesPaint;
+        int renderLayerClonesPaint = TTSceneGraphLayerManager.itsRenderLayerClonesPaint;
         if (theIsLoadCommand)
         {
-            theRenderLayerClonesPaint = TTSceneGraphLayerManager.itsRenderLayerLoading;
+            renderLayerClonesPaint = TTSceneGraphLayerManager.itsRenderLayerLoading;
         }
 
         TTSceneGraphLayer sceneGraphLayer = itsSceneGraph.GetSceneGraphLayer(theLayerID);
         Texture2D texture = UnityEngine.Object.Instantiate(itsPhotoTexture);
         texture.LoadImage(theFileContent);
-        TTSceneGraphImage image = new TTSceneGraphImage(theImageID, itsMaterialBackground, texture, theRenderLayerPaint, theRenderLayerClonesPaint, itsSceneGraph, itsUniverse);
+        TTSceneGraphImage image = new TTSceneGraphImage(theImageID, itsMaterialBackground, texture, renderLayerPaint, renderLayerClonesPaint, itsSceneGraph, itsUniverse);
         itsSceneGraph.AddSceneGraphImage(image);
         image.SetParent(sceneGraphLayer.GetNodeAnimations());
         image.SetTransformToIdentity();
