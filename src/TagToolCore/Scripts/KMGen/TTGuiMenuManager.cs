@@ -436,10 +436,10 @@ public class TTGuiMenuManager : DORRATECObject
 			Debug.Log("OpenMenuYesNo: ");
 			CloseAll();
 
-			TTGuiMenuYesNo menu3 = itsPanelMenuYesNo.GetComponentInChildren<TTGuiMenuYesNo>(true);
-			menu3.SetText(theText);
-			menu3.SetEventYes(theEventYes);
-			menu3.SetEventNo(theEventNo);
+			TTGuiMenuYesNo menuYesNo = itsPanelMenuYesNo.GetComponentInChildren<TTGuiMenuYesNo>(true);
+			menuYesNo.SetText(theText);
+			menuYesNo.SetEventYes(theEventYes);
+			menuYesNo.SetEventNo(theEventNo);
 
 			MenuOpen(true, itsPanelMenuYesNo);
 		}
@@ -554,12 +554,12 @@ public class TTGuiMenuManager : DORRATECObject
 	{
 		CloseAll();
 		itsData.SetGuiMode(TTData.eGuiMode.eAnimation);
-		Guid guid = Guid.NewGuid();
-		Guid guid1 = Guid.NewGuid();
-		Guid guid2 = Guid.NewGuid();
+		Guid nodeID = Guid.NewGuid();
+		Guid recordingNodeID = Guid.NewGuid();
+		Guid animationsNodeID = Guid.NewGuid();
 
 		TTDrawCommandNodeCreateViewport viewport = new TTDrawCommandNodeCreateViewport();
-		viewport.Init(guid, guid1, guid2, Vector3.zero, 1.0f, Quaternion.identity, 0f, 1f, 1f, 1024, 768, TTDisplayManager.itsDisplayIDNone);
+		viewport.Init(nodeID, recordingNodeID, animationsNodeID, Vector3.zero, 1.0f, Quaternion.identity, 0f, 1f, 1f, 1024, 768, TTDisplayManager.itsDisplayIDNone);
 		itsDataStore.AddDrawCommand(viewport);
 	}
 
