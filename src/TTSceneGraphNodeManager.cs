@@ -168,8 +168,8 @@ public class TTSceneGraphNodeManager : DORRATECObject
 		List<TTSceneGraphNode> theNodes = new List<TTSceneGraphNode> (itsSceneGraph.GetSceneGraphRootNodesSelected());
 		foreach (TTSceneGraphNode theNode in theNodes) 
 		{
-			Guid theNewNodeID = theNode.GetID ();
-			Dictionary<Guid, Guid> theNewIDs = DuplicateNode (theNewNodeID, null);
+			Guid theNodeID = theNode.GetID ();
+			Dictionary<Guid, Guid> theNewIDs = DuplicateNode (theNodeID, null);
 			List<string> theOldIDs = new List<string> ();
 			List<string> theNewIDValues = new List<string> ();
 			foreach (var theKeyValue in theNewIDs) 
@@ -178,7 +178,7 @@ public class TTSceneGraphNodeManager : DORRATECObject
 				theNewIDValues.Add (theKeyValue.Value.ToString());
 			}
 
-			itsNetworkClient.SendNodeDuplicate (theNewNodeID.ToString(), theOldIDs, theNewIDValues);
+			itsNetworkClient.SendNodeDuplicate (theNodeID.ToString(), theOldIDs, theNewIDValues);
 			StartCoroutine (itsDataStore.UpdateNodeDepthOverNetwork ());
 		}
 		itsSceneGraph.SelectionChanged ();
