@@ -204,11 +204,9 @@ public class TTGuiFavouriteList : TTGuiControl
 
 	private void HandleEventSnapshotFinished(Texture2D theSnapshotColorsReal, Texture2D theSnapshotColorsGrayscale, Guid theNodeID)
 	{
-		Guid aID = theNodeID;
-
-		if (this.itsFavouriteControls.ContainsKey(aID))
+		if (this.itsFavouriteControls.ContainsKey(theNodeID))
 		{
-			TTGuiFavouriteControl aGuiFavouriteControl = this.itsFavouriteControls[aID];
+			TTGuiFavouriteControl aGuiFavouriteControl = this.itsFavouriteControls[theNodeID];
 			aGuiFavouriteControl.SetTitleImage(theSnapshotColorsGrayscale);
 		}
 	}
