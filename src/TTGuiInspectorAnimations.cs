@@ -270,8 +270,8 @@ public class TTGuiInspectorAnimations : TTGuiButton {
 	}
 
 	private void UpdateButtonStates() {
-		UpdateAnimationStates ();
 		UpdatePlayPauseButton ();	
+		UpdateAnimationStates ();
 		// record animation and deletion
 		int itsNumberSelectedFavourites = itsSceneGraph.GetFavouritesSelected ().Count;
 		itsUseFavourites = false;

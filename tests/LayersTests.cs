@@ -399,12 +399,18 @@ public class LayersTests
 			aScene.Run(itsTwoCrossingLayers);
 			TTSceneGraphNode aFavourite = Selected(aScene).Single();
 			TTSceneGraphNode anOther = Roots(aScene).Single(n => n != aFavourite);
+			// the inspector's animation slots show the clips of the favourite alone while it is selected, else of the group's tree
+			int Slots() => aScene.Run("show itsAnimationSlots").Split("TTGuiAnimation,").Length - 1;
+			string[] aRecord = { "press itsButtonRecordAnimation 5", "drag itsPanelWorkspace 1024 768 1024 968 30", "release itsButtonRecordAnimation 5", "frames 1" };
+			aScene.Run(aRecord);
 			aScene.Run("tap itsButtonFavouriteTrue", "frames 2");
 			Assert.True(aFavourite.GetIsFavourite());
 			TTGuiFavouriteList aList = aScene.Get<TTGuiFavouriteList>();
 			Assert.Empty(aList.GetControls());
 			BoxSelectBoth(aScene);
 			aScene.Run("key G", "frames 3");
+			aScene.Run(aRecord);
+			Assert.Equal(2, Slots());
 			TTGuiFavouriteControl aControl = Assert.Single(aList.GetControls()).Value;
 			Assert.Equal(aFavourite.GetID(), aList.GetControls().Keys.Single());
 			Assert.Same(aScene.Get<TTSnapshotManager>().GetSnapshotColorsReal(aFavourite.GetID()), aControl.itsIconImage.texture);
@@ -412,12 +418,14 @@ public class LayersTests
 			aScene.Run("down itsPanelFavourites 0 1024 768", "up 0 1024 768", "frames 3");
 			Assert.Equal(new[] { aFavourite }, aScene.Get<TTSceneGraph>().GetFavouritesSelected());
 			Assert.Equal(TTSceneGraphColorManager.itsColorSelectedFavourite, aControl.itsImageSelection.color);
+			Assert.Equal(1, Slots());
 			aScene.Run("drag itsSliderTransparency 1070 768 1024 768 5", "frames 2");
 			Assert.InRange(aFavourite.GetAlphaLocal(), 0.45f, 0.55f);
 			Assert.Equal(1f, anOther.GetAlphaLocal());
 			// a tap beside the controls deselects the favourite
 			aScene.Run("down itsPanelFavourites 0 1024 300", "up 0 1024 300", "frames 3");
 			Assert.Empty(aScene.Get<TTSceneGraph>().GetFavouritesSelected());
+			Assert.Equal(2, Slots());
 			aScene.Run("key U", "frames 3");
 			Assert.Empty(aList.GetControls());
 			Assert.Empty(Engine.Exceptions);
