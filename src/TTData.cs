@@ -729,9 +729,9 @@ using UnityEngine.EventSystems;
         {
             if (this.itsBrush != theBrush)
             {
+                this.itsBrush = theBrush;
                 if (this.EventBrushChange != null)
                 {
-                    this.itsBrush = theBrush;
                     this.EventBrushChange();
                 }
             }
